@@ -1,0 +1,8 @@
+namespace NetworkInfo
+{
+    public interface INetworkInfo
+    {
+        bool NetworkIsAvailable();
+        bool NetworkIsConnected();
+    }
+}

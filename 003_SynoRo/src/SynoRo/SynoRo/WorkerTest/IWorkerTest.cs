@@ -1,0 +1,7 @@
+namespace WorkerTest
+{
+    public interface IWorkerTest
+    {
+        void DoWork();
+    }
+}
