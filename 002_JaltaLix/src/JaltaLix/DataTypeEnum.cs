@@ -15,6 +15,10 @@ namespace JaltaLix
         Int64_BigInt = 9,
         Single = 10,
         Varchar = 11,
-        Text = 12
+        Text = 12,
+        Integer = 13,
+        Date = 14,
+        Real = 15,
+        Memo = 16
     }
 }

@@ -171,6 +171,22 @@ namespace JaltaLix
             {
                 retu_Str = "VARCHAR";
             }
+            else if (Type_1 == DataTypeEnum.Integer)
+            {
+                retu_Str = "INTEGER";
+            }
+            else if (Type_1 == DataTypeEnum.Date)
+            {
+                retu_Str = "DATE";
+            }
+            else if (Type_1 == DataTypeEnum.Real)
+            {
+                retu_Str = "REAL";
+            }
+            else if (Type_1 == DataTypeEnum.Memo)
+            {
+                retu_Str = "TEXT";
+            }
 
             return retu_Str;
         }

@@ -281,7 +281,7 @@ namespace SynoRo.DataObj
                     loErr.AddErrorString(sErrMsg + "\nError Occurred While Trying To Write Record In DCREXP Table.");
                     return loErr;
                 }
-                DoDCR.UpdateUpdtFlg(DcrGuid_1, RecordUpdateState.RecordInsUptInMgr, m_dAcc);
+                DoDCR.UpdateUpdtFlg(DcrGuid_1, (int)UpdtFlgEnum.Updated, m_dAcc);
                 return loErr;
             }
             catch (Exception ex)
@@ -376,7 +376,7 @@ namespace SynoRo.DataObj
                     loErr.AddErrorString(sErrMsg + " Error Occurred While Trying To Start Transaction.");
                     return loErr;
                 }
-                DoDCR.UpdateUpdtFlg(NullTo.Str(Util.GetName("DCREXP", "GUID", "'" + (DcrExpGuid_1 ?? "").Replace("'", "''") + "'", "DCRGUID", dAcc)), RecordUpdateState.RecordInsUptInMgr, dAcc);
+                DoDCR.UpdateUpdtFlg(NullTo.Str(Util.GetName("DCREXP", "GUID", "'" + (DcrExpGuid_1 ?? "").Replace("'", "''") + "'", "DCRGUID", dAcc)), (int)UpdtFlgEnum.Updated, dAcc);
                 loErr = DoDCRExp.Delete(DcrExpGuid_1, dAcc);
                 if (loErr.GetErrorState == ErrorInfo.ErrorStateEnum.UnRecoverableError)
                     return loErr;

@@ -400,7 +400,7 @@ namespace SynoRo.DataObj
                 DateTime dteSubmit = DateTime.Now;
                 sSql = "UPDATE DCR SET "
                      + " SUBMITDATE = '" + dteSubmit.ToString("yyyy-MM-dd HH:mm:ss") + "', "
-                     + " UPDTFLG = " + ((int)RecordUpdateState.RecordInsUptInMgr).ToString() + " "
+                     + " UPDTFLG = " + ((int)UpdtFlgEnum.Updated).ToString() + " "
                      + " WHERE GUID = '" + (m_DcrGuid ?? "").Replace("'", "''") + "'";
                 if (!m_dAcc.ExecuteQuery(sSql, out sErrMsg))
                 {

@@ -325,7 +325,7 @@ namespace SynoRo.UI
         return;
 
       DataObj.ErrorInfo Err = DataObj.DoDCR.Delete(DcrGuid_1);
-      if (Err.GetErrorState != DataObj.ErrorInfo.MyErrorStates.NoError)
+      if (Err.GetErrorState != DataObj.ErrorInfo.ErrorStateEnum.NoError)
       {
         base.DisplayAlert("", Err.GetErrorString, "Ok");
         return;
@@ -643,7 +643,7 @@ namespace SynoRo.UI
 
         var Err = DrObj.SubmitIt(WelbeNia.NullTo.Str(drv["DCRGUID"]), out DcrSubDt);
 
-        if (Err.GetErrorState != DataObj.ErrorInfo.MyErrorStates.NoError)
+        if (Err.GetErrorState != DataObj.ErrorInfo.ErrorStateEnum.NoError)
         {
           this.DisplayAlert("", Err.GetErrorString, "Ok");
           return;

@@ -437,7 +437,7 @@ namespace SynoRo.UI
                 
                 m_dtDcrCall = new DoDCRCall();
                 oRetu = m_dtDcrCall.OpenObj(InputPara.OpenMode, InputPara.DcrCallGuid);
-                if (oRetu.GetErrorState != ErrStateEnum.NoError)
+                if (oRetu.GetErrorState != ErrorInfo.ErrorStateEnum.NoError)
                 {
                     DisplayAlert("", oRetu.GetErrorString, "Ok");
                     return false;
@@ -608,7 +608,7 @@ namespace SynoRo.UI
                 }
                 geoLocProvider_Save();
                 oRetu = m_dtDcrCall.SaveObj(InputPara.DcrGuid);
-                if (oRetu.GetErrorState != ErrStateEnum.NoError)
+                if (oRetu.GetErrorState != ErrorInfo.ErrorStateEnum.NoError)
                 {
                     DisplayAlert("", oRetu.GetErrorString, "Ok");
                     return false;

@@ -393,7 +393,7 @@ namespace SynoRo.UI
                 workInput_Obj.asondate = SynoRo.DataSync.UtilDataSync.Date2JSonDate(DateTime.Now.Date);
 
                 string PostData;
-                if (WebApi.SerializeInJSon<WorkDetailInputPara>(workInput_Obj, out PostData, out m_eStr) == false)
+                if (WebApi.SerializeInJSon(workInput_Obj, out PostData, out m_eStr) == false)
                     return false;
 
                 if (WebApi.PostData(Url, System.Text.Encoding.ASCII.GetBytes(PostData), out cResponse, out m_eStr) == false)

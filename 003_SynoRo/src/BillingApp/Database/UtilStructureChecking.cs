@@ -20,7 +20,7 @@ public class UtilStructureChecking
 
             foreach (var e1 in DbStructure.GetStructure())
             {
-                if (!StructureChecking.CheckStructure(e1, (DbConnection)eCon, ref eStr_CheckStailScriptRetu))
+                if (!StructureChecking.CheckStructure(e1, (DbConnection)eCon, out eStr_CheckStailScriptRetu))
                 {
                     eStr_Retu = eStr_Retu + "Table : " + e1.Name + "\n" + eStr_CheckStailScriptRetu + "\n**********\n";
                 }

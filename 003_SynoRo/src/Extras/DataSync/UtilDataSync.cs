@@ -119,6 +119,7 @@ namespace SynoRo.DataSync
         public static class ErrCode {
             public static readonly int PostData = 500001;
             public static readonly int LoginFailed = 500002;
+            public static readonly int UserDefined = 1;
         }
     }
 }

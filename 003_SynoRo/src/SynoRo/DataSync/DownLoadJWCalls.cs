@@ -210,7 +210,7 @@ namespace SynoRo.DataSync
                 }
 
                 // Get Existing Joint Working Calls From DCR Call
-                s = "SELECT DISTINCT DRRID FROM DCRCALL WHERE DCRGUID = " + WelbeNia.Util.StringValue4Db(dcrguid, true) + " AND CALLTYPE = " + ((int)UtilDataSync.CallType.JoingWorking).ToString();
+                s = "SELECT DISTINCT DRRID FROM DCRCALL WHERE DCRGUID = " + WelbeNia.Util.StringValue4Db(dcrguid, true) + " AND CALLTYPE = " + ((int)DataObj.CallTypeEnum.Doctor).ToString();
                 if (!dAcc_1.GetDataTable(s, out dt, out s))
                 {
                     e.errcode = 1;
@@ -246,9 +246,9 @@ namespace SynoRo.DataSync
                     vals += "," + WelbeNia.Util.StringValue4Db(jC.drrid,
                                                                 true);
                     cols += ",CALLTYPE";
-                    vals += "," + ((int)UtilDataSync.CallType.JoingWorking).ToString();
+                    vals += "," + ((int)DataObj.CallTypeEnum.Doctor).ToString();
                     cols += ",VISITSTATUS";
-                    vals += "," + ((int)UtilDataSync.VisitStatus.Done).ToString();
+                    vals += "," + ((int)DataObj.VisitStatusEnum.Visited).ToString();
                     cols += ",CALLIN";
                     vals += "," + jC.callin.ToString();
                     cols += ",CAMPRID";

@@ -10,6 +10,7 @@ using GeoLocationInfo;
 using WelbeNia;
 using SelnoFen;
 using SynoRo.DataObj;
+using static SynoRo.DataObj.ErrorInfo;
 using SynoRo.SelectionListDialog;
 
 namespace SynoRo.UI

@@ -124,7 +124,7 @@ namespace SynoRo.UI
 			{
 				m_dtDcrExp = new DataObj.DoDCRExp();
 				var errInfo = m_dtDcrExp.OpenObj(InputPara.OpenMode, InputPara.Guid);
-				if(errInfo.GetErrorState != WelbeNia.EnErrorState.Success)
+				if(errInfo.GetErrorState != DataObj.ErrorInfo.ErrorStateEnum.NoError)
 				{
 					DisplayAlert("", errInfo.GetErrorString, "Ok");
 					return false;
@@ -166,7 +166,7 @@ namespace SynoRo.UI
 				m_dtDcrExp.AddDesc = txtDtAddDesc.Text;
 
 				var errInfo = m_dtDcrExp.SaveObj(InputPara.DcrGuid);
-				if(errInfo.GetErrorState != WelbeNia.EnErrorState.Success)
+				if(errInfo.GetErrorState != DataObj.ErrorInfo.ErrorStateEnum.NoError)
 				{
 					DisplayAlert("", errInfo.GetErrorString, "Ok");
 					return false;

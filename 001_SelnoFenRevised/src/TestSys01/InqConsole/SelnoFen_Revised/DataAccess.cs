@@ -442,7 +442,7 @@ namespace SelnoFen {
 
 
 
-        public bool CommitTrans(out string eStr_Retu) {
+        public bool CommitTrans(ref string eStr_Retu) {
             eStr_Retu = "";
             try {
                 if(!p_IsTransStarted) {

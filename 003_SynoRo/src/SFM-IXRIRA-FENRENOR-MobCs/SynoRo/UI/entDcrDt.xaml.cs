@@ -391,7 +391,7 @@ namespace SynoRo.UI
                 m_dtDcr = new DoDCR();
 
                 ErrorInfo Err_1 = m_dtDcr.OpenObj(InputPara.OpenMode, InputPara.DcrGuid);
-                if (Err_1.GetErrorState != ErrorInfo.EnumErrState.ITS_OK)
+                if (Err_1.GetErrorState != ErrorInfo.ErrorStateEnum.NoError)
                 {
                     DisplayAlert($"", Err_1.GetErrorString, "Ok");
                     return false;
@@ -584,7 +584,7 @@ $@"SELECT MP.WORKAT, MP.WTRID,
                 AddEndCity();
 
                 ErrorInfo Err_1 = m_dtDcr.SaveObj();
-                if (Err_1.GetErrorState != ErrorInfo.EnumErrState.ITS_OK)
+                if (Err_1.GetErrorState != ErrorInfo.ErrorStateEnum.NoError)
                 {
                     DisplayAlert($"", Err_1.GetErrorString, "Ok");
                     return false;
@@ -688,7 +688,7 @@ $@"SELECT MPC.CALLTYPE, MPC.CALLTIME, MPC.DRRID, MPC.CHEMRID FROM MP
                     DCRCall_1 = new DoDCRCall();
 
                     ErrorInfo Err_1 = DCRCall_1.OpenObj(DoOpenMode.Add, InputPara.DcrGuid);
-                    if (Err_1.GetErrorState != ErrorInfo.EnumErrState.ITS_OK)
+                    if (Err_1.GetErrorState != ErrorInfo.ErrorStateEnum.NoError)
                     {
                         break;
                     }
@@ -704,9 +704,9 @@ $@"SELECT MPC.CALLTYPE, MPC.CALLTIME, MPC.DRRID, MPC.CHEMRID FROM MP
                         DCRCall_1.ChemRid = NullTo.Str(dr1["CHEMRID"]);
                     }
 
-                    DCRCall_1.CallIn = (calltime_1 == 1 ? CallInEnum.Yes : CallInEnum.No);
+                    DCRCall_1.CallIn = (calltime_1 == 1 ? CallInEnum.Evening : CallInEnum.Morning);
 
-                    if (DCRCall_1.SaveObj(DcrGuid_1).GetErrorState != ErrorInfo.EnumErrState.ITS_OK)
+                    if (DCRCall_1.SaveObj(DcrGuid_1).GetErrorState != ErrorInfo.ErrorStateEnum.NoError)
                     {
                         break;
                     }

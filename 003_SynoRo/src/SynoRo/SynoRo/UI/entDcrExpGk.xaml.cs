@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -227,7 +228,7 @@ namespace SynoRo.UI
 
             ErrorInfo Err = DoDCRExp.Delete(DcrExpGuid_1);
 
-            if (Err.GetErrorState != ErrorInfo.State.Success)
+            if (Err.GetErrorState != ErrorInfo.ErrorStateEnum.NoError)
             {
                 DisplayAlert("", Err.GetErrorString, "Ok");
                 return;
@@ -294,7 +295,7 @@ namespace SynoRo.UI
         {
             try
             {
-                string sExpType = "CASE WHEN DE.EXPTYPE = " + ((int)DataObj.DcrExp.DoExpType.Phone).ToString() + " THEN 'Phone' WHEN DE.EXPTYPE = " + ((int)DataObj.DcrExp.DoExpType.Postage).ToString() + " THEN 'Postage' WHEN DE.EXPTYPE = " + ((int)DataObj.DcrExp.DoExpType.Staionary).ToString() + " THEN 'Staionary' WHEN DE.EXPTYPE = " + ((int)DataObj.DcrExp.DoExpType.CustomerMeet).ToString() + " THEN 'Customer Meet' ELSE 'Other' END";
+                string sExpType = "CASE WHEN DE.EXPTYPE = " + ((int)DataObj.ExpenseTypeEnum.PhoneFax).ToString() + " THEN 'Phone' WHEN DE.EXPTYPE = " + ((int)DataObj.ExpenseTypeEnum.Postage).ToString() + " THEN 'Postage' WHEN DE.EXPTYPE = " + ((int)DataObj.ExpenseTypeEnum.Stationary).ToString() + " THEN 'Staionary' WHEN DE.EXPTYPE = " + ((int)DataObj.ExpenseTypeEnum.CustomerMeet).ToString() + " THEN 'Customer Meet' ELSE 'Other' END";
 
                 string sSql = "SELECT DE.GUID, DE.TRANSMODE, DE.DOCNO, DE.TRANSDATE, DE.AMOUNT, " + sExpType + " AS EXPTYPE ";
                 sSql = sSql + " FROM DCREXP DE ";

@@ -224,7 +224,7 @@ namespace SynoRo.UI
 
 
 			var ei = DataObj.DoDCRCall.Delete(DcrCallGuid_1);
-			if (ei.GetErrorState != CustomEventArgs.RunState.NoError)
+			if (ei.GetErrorState != DataObj.ErrorInfo.ErrorStateEnum.NoError)
 			{ DisplayAlert("", ei.GetErrorString, "Ok"); return; }
 
 			InputPara.WorkDoneInfo_Retu.CallListChanged = true;

@@ -176,7 +176,7 @@ namespace SynoRo.UI
                 qry = "SELECT DCR.GUID AS GUID " +
                     " FROM DCR " +
                     " WHERE (DCR.ACDATE <= '2020-07-31') OR " +
-                    " (DCR.SUBMITDATE IS NOT NULL AND DCR.UPDTFLG = " + ((int)DataObj.DoDCR.SubmitStatus.Approved).ToString() + ") Order By DCR.ACDATE";
+                    " (DCR.SUBMITDATE IS NOT NULL AND DCR.UPDTFLG = " + ((int)DataObj.UpdtFlgEnum.UpLoaded).ToString() + ") Order By DCR.ACDATE";
                 if (dAcc.GetDataTable(qry, out DataTable dtDcr, out eStr) == false)
                     return;
                 foreach (DataRow dr in dtDcr.Rows)

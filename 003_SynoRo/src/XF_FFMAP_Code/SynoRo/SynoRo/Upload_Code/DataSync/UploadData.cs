@@ -358,7 +358,7 @@ namespace SynoRo.DataSync
                 if (ulDcrRetu.errcode == 0)
                 {
                     dcrInfo_1.UploadInfo_Retu.IsUploaded = true;
-                    dcrInfo_1.UploadInfo_Retu.UpdtFlg = (int)UtilMain.UpdateFlag.Deleted;
+                    dcrInfo_1.UploadInfo_Retu.UpdtFlg = (int)DataObj.UpdtFlgEnum.UpLoaded;
                     goto ExitFunction;
                 }
 

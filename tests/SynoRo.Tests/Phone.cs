@@ -1,0 +1,52 @@
+using System;
+using System.Data;
+using System.IO;
+using SelnoFen;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SynoRo.Tests
+{
+    /// <summary>The program started as the head starts it, on a fresh Personal folder, driven by console commands.</summary>
+    public sealed class Phone : IDisposable
+    {
+        public readonly string Home = Path.Combine(Path.GetTempPath(), "synoro-" + Guid.NewGuid().ToString("N"));
+        public readonly StringWriter Output = new StringWriter();
+        public readonly ConsolePlatform Platform;
+
+        public Phone(string home = null)
+        {
+            Home = home ?? Home;
+            Directory.CreateDirectory(Home);
+            Platform = new ConsolePlatform(Output);
+            Droid.MainActivity.LoadApplication(Platform, Home);
+        }
+
+        public string DbPath => Path.Combine(Home, "SynoRo.db3");
+
+        public string Do(string command) => Platform.Execute(command);
+
+        public static DataAccess Open(string dbPath)
+        {
+            var dAcc = new DataAccess(new SQLiteDataProviderPlugIn(), "SQLITE");
+            Assert.True(dAcc.OpenConnection("Data Source=" + dbPath, out string eStr), eStr);
+            return dAcc;
+        }
+
+        public DataTable Query(string sql)
+        {
+            var dAcc = Open(DbPath);
+            Assert.True(dAcc.GetDataTable(sql, out DataTable dTbl, out string eStr), eStr);
+            dAcc.CloseConnection(out eStr);
+            return dTbl;
+        }
+
+        public void Dispose()
+        {
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            try { Directory.Delete(Home, true); } catch { }
+        }
+    }
+}
