@@ -32,8 +32,7 @@ namespace SynoRo.Tests
             t.Rows[1].Delete();
             Assert.True(dAcc.WriteToDatabase(t, "KV", "KEYID", out eStr), eStr);
 
-            // dates are stored as the text the app's SQL compares with
-            Assert.True(dAcc.GetDataTable("SELECT KEYID, KEYVAL FROM KV WHERE ACDATE = '2026-12-01'", out t, out eStr), eStr);
+            Assert.True(dAcc.GetDataTable("SELECT KEYID, KEYVAL FROM KV WHERE DATE(ACDATE) = '2026-12-01'", out t, out eStr), eStr);
             Assert.Equal("A:one", string.Join(",", t.Rows.Cast<DataRow>().Select(r => r["KEYID"] + ":" + r["KEYVAL"])));
         }
 

@@ -64,6 +64,7 @@ namespace SynoRo.UI
 		private void SetMainPage()
 		{
 			Application.Current.MainPage = new NavigationPage(new MainPage());
+			WelbeNia.UtilNavigation.Navigation = Application.Current.MainPage.Navigation;
 		}
 
 		//Constructor

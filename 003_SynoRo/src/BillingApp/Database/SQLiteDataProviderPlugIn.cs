@@ -57,7 +57,7 @@ namespace SynoRo
                 foreach (DataColumn col in dRow_1.Table.Columns)
                 {
                     cols.Add(col.ColumnName);
-                    cmd.Parameters.AddWithValue("@p" + cols.Count, ParaValue(dRow_1[col, DataRowVersion.Current]));
+                    cmd.Parameters.AddWithValue("@p" + cols.Count, dRow_1[col, DataRowVersion.Current]);
                 }
                 cmd.CommandText = "INSERT INTO " + TableName_1 + " (" + string.Join(", ", cols) + ") VALUES ("
                                 + string.Join(", ", cols.Select((c, i) => "@p" + (i + 1))) + ")";
@@ -82,9 +82,9 @@ namespace SynoRo
                 foreach (DataColumn col in dRow_1.Table.Columns)
                 {
                     sets.Add(col.ColumnName + " = @p" + (sets.Count + 1));
-                    cmd.Parameters.AddWithValue("@p" + sets.Count, ParaValue(dRow_1[col, DataRowVersion.Current]));
+                    cmd.Parameters.AddWithValue("@p" + sets.Count, dRow_1[col, DataRowVersion.Current]);
                 }
-                cmd.Parameters.AddWithValue("@pk", ParaValue(dRow_1[Primary_Key_FieldName_1, DataRowVersion.Original]));
+                cmd.Parameters.AddWithValue("@pk", dRow_1[Primary_Key_FieldName_1, DataRowVersion.Original]);
                 cmd.CommandText = "UPDATE " + TableName_1 + " SET " + string.Join(", ", sets) + " WHERE " + Primary_Key_FieldName_1 + " = @pk";
                 cmd_Retu = cmd;
                 return true;
@@ -103,7 +103,7 @@ namespace SynoRo
             try
             {
                 SQLiteCommand cmd = new SQLiteCommand();
-                cmd.Parameters.AddWithValue("@pk", ParaValue(dRow_1[Primary_Key_FieldName_1, DataRowVersion.Original]));
+                cmd.Parameters.AddWithValue("@pk", dRow_1[Primary_Key_FieldName_1, DataRowVersion.Original]);
                 cmd.CommandText = "DELETE FROM " + TableName_1 + " WHERE " + Primary_Key_FieldName_1 + " = @pk";
                 cmd_Retu = cmd;
                 return true;
@@ -113,16 +113,6 @@ namespace SynoRo
                 eStr_Retu = ex.Message + " Error Occurred In SQLiteDataProviderPlugIn.GetDeleteCommand().";
                 return false;
             }
-        }
-
-        // dates are kept as text the app's SQL compares with: 'yyyy-MM-dd', or with the time where there is one
-        private static object ParaValue(object Value_1)
-        {
-            if (Value_1 is DateTime dt)
-            {
-                return dt.ToString(dt.TimeOfDay == TimeSpan.Zero ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss");
-            }
-            return Value_1 == DBNull.Value ? null : Value_1;
         }
     }
 }
