@@ -16,12 +16,16 @@ namespace SynoRo.Tests
         public readonly StringWriter Output = new StringWriter();
         public readonly ConsolePlatform Platform;
 
+        readonly bool m_OwnHome;
+
         public Phone(string home = null)
         {
+            m_OwnHome = home == null;
             Home = home ?? Home;
             Directory.CreateDirectory(Home);
             Platform = new ConsolePlatform(Output);
             Droid.MainActivity.LoadApplication(Platform, Home);
+            Platform.Execute("show");
         }
 
         public string DbPath => Path.Combine(Home, "SynoRo.db3");
@@ -46,7 +50,7 @@ namespace SynoRo.Tests
         public void Dispose()
         {
             System.Data.SQLite.SQLiteConnection.ClearAllPools();
-            try { Directory.Delete(Home, true); } catch { }
+            if (m_OwnHome) try { Directory.Delete(Home, true); } catch { }
         }
     }
 }

@@ -1,0 +1,146 @@
+// Stand-in for the company's SFM server, which cannot be had here: answers the endpoints the SynoRo client calls
+// (POST, JSON, paths matched without regard to case) from its own data file (SfmData.json beside it) and what it
+// has been sent. The login is checked on every call; every answer carries errinfo.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
+
+namespace SfmServer
+{
+    public class SfmServer
+    {
+        readonly JsonObject m_Data;
+
+        public SfmServer(string dataFile)
+        {
+            m_Data = JsonNode.Parse(File.ReadAllText(dataFile)).AsObject();
+        }
+
+        /// <summary>Starts the server on the given address (e.g. http://127.0.0.1:5080) with the given data file.</summary>
+        public static WebApplication Start(string url, string dataFile)
+        {
+            var server = new SfmServer(dataFile);
+            WebApplication app = WebApplication.CreateBuilder().Build();
+            app.Urls.Add(url);
+            app.MapPost("/{service}/{op}", async (string service, string op, HttpRequest request) =>
+            {
+                JsonObject body = (await JsonNode.ParseAsync(request.Body))?.AsObject() ?? new JsonObject();
+                JsonObject answer;
+                lock (server) answer = server.Answer(service, op, body);
+                return answer == null ? Results.NotFound() : Results.Content(answer.ToJsonString(), "application/json");
+            });
+            app.Start();
+            return app;
+        }
+
+        public static void Main(string[] args)
+        {
+            string url = "http://127.0.0.1:5080", data = Path.Combine(AppContext.BaseDirectory, "SfmData.json");
+            for (int i = 0; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "--urls") url = args[i + 1];
+                if (args[i] == "--data") data = args[i + 1];
+            }
+            Start(url, data).WaitForShutdown();
+        }
+
+        IEnumerable<JsonObject> Table(string name)
+        {
+            return (m_Data[name] as JsonArray ?? new JsonArray()).Select(n => n.AsObject());
+        }
+
+        static JsonObject ErrInfo(int loginfail, int errcode, string errdesc)
+        {
+            return new JsonObject { ["loginfail"] = loginfail, ["errcode"] = errcode, ["errdesc"] = errdesc };
+        }
+
+        static JsonObject Ok(JsonObject answer)
+        {
+            answer["errinfo"] = ErrInfo(0, 0, "");
+            return answer;
+        }
+
+        static JsonObject Lov(IEnumerable<JsonNode> records)
+        {
+            return Ok(new JsonObject { ["lov"] = new JsonArray(records.Select(r => r.DeepClone()).ToArray()) });
+        }
+
+        static DateTime Date(JsonNode d)
+        {
+            return d == null ? DateTime.MinValue : new DateTime((int)d["year"], (int)d["month"], (int)d["day"]);
+        }
+
+        static string Str(JsonNode n) { return n == null ? null : (string)n; }
+
+        /// <summary>The post and the posts under it, found through each post's parent (prid).</summary>
+        List<string> PostTree(string postRid)
+        {
+            var tree = new List<string> { postRid };
+            for (int i = 0; i < tree.Count; i++)
+                tree.AddRange(Table("posts").Where(p => Str(p["prid"]) == tree[i]).Select(p => Str(p["rid"])));
+            return tree;
+        }
+
+        JsonObject Answer(string service, string op, JsonObject body)
+        {
+            JsonNode login = body["logininfo"] ?? body;
+            JsonObject user = Table("users").FirstOrDefault(u => Str(u["loginname"]) == Str(login["loginname"]) && Str(u["loginpwd"]) == (Str(login["loginpwd"]) ?? ""));
+            if (user == null)
+                return new JsonObject { ["errinfo"] = ErrInfo(1, 500002, "Login Name Or Password Is Wrong."), ["lov"] = new JsonArray() };
+            string post = Str(user["postrid"]);
+            JsonObject ownPost = Table("posts").First(p => Str(p["rid"]) == post);
+            var ownCities = (ownPost["cityrids"] as JsonArray ?? new JsonArray()).Select(Str).ToList();
+            var ownDoctors = Table("postdr").Where(pd => Str(pd["postrid"]) == post).Select(pd => Str(pd["drrid"])).ToList();
+
+            switch (service.ToLowerInvariant() + "/" + op.ToLowerInvariant())
+            {
+                case "downloaddata.svc/setup":
+                    return Ok(new JsonObject
+                    {
+                        ["locinfoulminite"] = (int?)user["locinfoulminute"] ?? 15,
+                        ["locinfoulstime"] = (double?)user["locinfoulstime"] ?? 9.30,
+                        ["locinfouletime"] = (double?)user["locinfouletime"] ?? 19.30
+                    });
+                case "downloaddata.svc/imst":
+                    return Lov(Table("items"));
+                case "downloaddata.svc/wtmst":
+                    return Lov(Table("worktypes"));
+                case "downloaddata.svc/drcatgift":
+                    return Lov(Table("drcatgift"));
+                case "downloaddata.svc/chemcatgift":
+                    return Lov(Table("chemcatgift"));
+                case "downloaddata.svc/postmst":
+                    var tree = PostTree(post);
+                    return Lov(Table("posts").Where(p => tree.Contains(Str(p["rid"]))).Select(p =>
+                    {
+                        JsonObject r = p.DeepClone().AsObject();
+                        r["isself"] = Str(p["rid"]) == post ? 1 : 0;
+                        return r;
+                    }));
+                case "downloaddata.svc/citymst":
+                    return Lov(Table("cities").Select(c =>
+                    {
+                        JsonObject r = c.DeepClone().AsObject();
+                        r["ispostcity"] = ownCities.Contains(Str(c["rid"])) ? 1 : 0;
+                        r["ishqcity"] = Str(c["rid"]) == Str(ownPost["hqcityrid"]) ? 1 : 0;
+                        return r;
+                    }));
+                case "downloaddata.svc/drmst":
+                    return Lov(Table("doctors").Where(d => ownDoctors.Contains(Str(d["rid"]))));
+                case "downloaddata.svc/postdr":
+                    return Lov(Table("postdr").Where(pd => Str(pd["postrid"]) == post));
+                case "downloaddata.svc/chemmst":
+                    return Lov(Table("chemists").Where(c => Str(c["postrid"]) == post));
+                case "downloaddata.svc/mp":
+                    DateTime from = Date(body["fromdate"]), to = Date(body["todate"]);
+                    return Lov(Table("plans").Where(p => Str(p["postrid"]) == post && Date(p["acdate"]) >= from && Date(p["acdate"]) <= to));
+            }
+            return null;
+        }
+    }
+}
