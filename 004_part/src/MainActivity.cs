@@ -13,6 +13,7 @@ namespace SynoRo.Droid
             Forms.Init();
             DependencyService.Register<ServiceStartStop.IServiceStartStop, ServiceStartStopClass>();
             DependencyService.Register<NetworkInfo.INetworkInfo, NetworkInfoClass>();
+            DependencyService.Register<GeoLocationInfo.IGeoLocationInfoProvider, GeoLocationInfoProvider>();
             Platform_1.LoadApplication(new App(Path.Combine(PersonalFolder_1, "SynoRo.db3")));
         }
 

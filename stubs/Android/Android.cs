@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Android: Application.Context starts and stops services (one instance a service type,
-// created on the first start), Build.VERSION.SdkInt. Namespaces the head imports exist.
+// created on the first start), Build.VERSION.SdkInt, and the GPS receiver (LocationManager, from SYNORO_GPS). Namespaces the head imports exist.
 using System;
 using System.Collections.Generic;
 
@@ -32,6 +32,13 @@ namespace Android.Content
 
     public class Context
     {
+        public const string LocationService = "location";
+
+        public object GetSystemService(string name)
+        {
+            return name == LocationService ? new Android.Locations.LocationManager() : null;
+        }
+
         readonly Dictionary<Type, Android.App.Service> m_Running = new Dictionary<Type, Android.App.Service>();
 
         public ComponentName StartService(Intent service)
@@ -84,6 +91,43 @@ namespace Android.App
         public virtual StartCommandResult OnStartCommand(Android.Content.Intent intent, StartCommandFlags flags, int startId) { return StartCommandResult.NotSticky; }
         public virtual void OnDestroy() { }
         public void StopSelf() { Stopped?.Invoke(); OnDestroy(); }
+    }
+}
+
+namespace Android.Locations
+{
+    public class Location
+    {
+        public string Provider { get; set; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public float Accuracy { get; set; }
+        public bool HasAccuracy { get { return true; } }
+        public long Time { get; set; }
+    }
+
+    /// <summary>The GPS receiver: its position comes from the setting SYNORO_GPS=latitude,longitude[,accuracy];
+    /// without it there is no fix.</summary>
+    public class LocationManager
+    {
+        public const string GpsProvider = "gps";
+
+        public bool IsProviderEnabled(string provider) { return provider == GpsProvider; }
+
+        public Location GetLastKnownLocation(string provider)
+        {
+            string[] gps = (Environment.GetEnvironmentVariable("SYNORO_GPS") ?? "").Split(',');
+            if (provider != GpsProvider || gps.Length < 2) return null;
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            return new Location
+            {
+                Provider = provider,
+                Latitude = double.Parse(gps[0], inv),
+                Longitude = double.Parse(gps[1], inv),
+                Accuracy = gps.Length > 2 ? float.Parse(gps[2], inv) : 10,
+                Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
+            };
+        }
     }
 }
 

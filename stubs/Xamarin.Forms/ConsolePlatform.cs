@@ -245,7 +245,7 @@ namespace Xamarin.Forms
             int hash = target.LastIndexOf('#');
             if (hash > 0 && int.TryParse(target.Substring(hash + 1), out int kk)) { k = kk; target = target.Substring(0, hash); }
             var matches = items.Where(x => x.Element.StyleId == target).ToList();
-            if (matches.Count == 0) matches = items.Where(x => string.Equals(Text(x.Element)?.Trim(), target, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (matches.Count == 0) matches = items.Where(x => string.Equals(ShownText(x.Element), target, StringComparison.OrdinalIgnoreCase)).ToList();
             if (matches.Count == 0) matches = items.Where(x => x.Element.GetType().Name == target).ToList();
             return matches.Count >= k ? matches[k - 1] : (Shown?)null;
         }
@@ -305,6 +305,12 @@ namespace Xamarin.Forms
             return null;
         }
 
+        /// <summary>An element's text as printed: one line.</summary>
+        static string ShownText(Element e)
+        {
+            return Text(e)?.Trim().Replace("\r", "").Replace("\n", " / ");
+        }
+
         public string Screen()
         {
             var sb = new StringBuilder();
@@ -335,7 +341,7 @@ namespace Xamarin.Forms
                 if (!string.IsNullOrEmpty(s.Element.StyleId)) sb.Append(" " + s.Element.StyleId);
                 string text = Text(s.Element);
                 if (s.Element is InputView) sb.Append(": \"" + text + "\"");
-                else if (!string.IsNullOrWhiteSpace(text)) sb.Append(": " + text.Trim().Replace("\n", " / "));
+                else if (!string.IsNullOrWhiteSpace(text)) sb.Append(": " + ShownText(s.Element));
                 if (s.Element is IConsoleChoice c) sb.Append("   {" + string.Join(" | ", c.Choices.Select((x, i) => (i + 1) + " " + x)) + "}");
                 sb.AppendLine();
             }

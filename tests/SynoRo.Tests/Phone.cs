@@ -18,9 +18,9 @@ namespace SynoRo.Tests
 
         readonly bool m_OwnHome;
 
-        public Phone(string home = null)
+        public Phone(string home = null, bool ownHome = false)
         {
-            m_OwnHome = home == null;
+            m_OwnHome = home == null || ownHome;
             Home = home ?? Home;
             Directory.CreateDirectory(Home);
             Platform = new ConsolePlatform(Output);

@@ -25,6 +25,14 @@ namespace SynoRo.Tests
                 plan["acdate"]["month"] = DateTime.Today.Month;
                 plan["acdate"]["year"] = DateTime.Today.Year;
             }
+            // each post's first plan is its plan for today too
+            foreach (var first in plans.GroupBy(p => (string)p["postrid"]).Select(g => g.First()).ToList())
+            {
+                plans.Remove(plans.FirstOrDefault(p => (string)p["postrid"] == (string)first["postrid"] && (int)p["acdate"]["day"] == DateTime.Today.Day));
+                var today = first.DeepClone();
+                today["acdate"]["day"] = DateTime.Today.Day;
+                plans.Add(today);
+            }
             File.WriteAllText(DataFile, data.ToJsonString());
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -41,6 +49,28 @@ namespace SynoRo.Tests
             phone.Do("type txtDtLogInPwd " + password);
             phone.Do("type txtDtSFMUrl " + Url);
             phone.Do("tap Save");
+        }
+
+        readonly System.Collections.Generic.Dictionary<string, string> m_Prepared = new System.Collections.Generic.Dictionary<string, string>();
+
+        /// <summary>A program set up for the login with all masters downloaded (made once, then copied).</summary>
+        public Phone Prepared(string login = "am01", string password = "am123")
+        {
+            if (!m_Prepared.TryGetValue(login, out string prepared))
+            {
+                using var phone = new Phone();
+                SetUp(phone, login, password);
+                phone.Do("tap \"Download Masters\"");
+                phone.Do("tap Download");
+                prepared = m_Prepared[login] = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                Directory.CreateDirectory(prepared);
+                System.Data.SQLite.SQLiteConnection.ClearAllPools();
+                File.Copy(phone.DbPath, Path.Combine(prepared, "SynoRo.db3"));
+            }
+            string home = Path.Combine(Path.GetTempPath(), "synoro-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            File.Copy(Path.Combine(prepared, "SynoRo.db3"), Path.Combine(home, "SynoRo.db3"));
+            return new Phone(home, true);
         }
 
         public void Dispose() { m_App.StopAsync().Wait(); }

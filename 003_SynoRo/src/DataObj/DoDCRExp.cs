@@ -258,7 +258,7 @@ namespace SynoRo.DataObj
                     if (p_OpenMode == DoOpenMode.Add)
                     {
                         int iDispOrd = 0;
-                        loErr = GetNextDispOrd(p_DcrGuid, m_dAcc, out iDispOrd);
+                        loErr = GetNextDispOrd(DcrGuid_1, m_dAcc, out iDispOrd);
                         if (loErr.GetErrorState != ErrorInfo.ErrorStateEnum.NoError)
                             loErr.AddErrorString("Error Occurred While Trying To Next Display Order Of Expense.");
                         loDr = m_dTblDcrExp.Rows.Add();
@@ -269,9 +269,9 @@ namespace SynoRo.DataObj
                     loDr["DCRGUID"] = DcrGuid_1;
                     loDr["EXPTYPE"] = p_ExpType;
                     loDr["TRANSMODE"] = !string.IsNullOrWhiteSpace(p_TransMode) ? (object)p_TransMode : DBNull.Value;
-                    loDr["DOCNO"] = !string.IsNullOrWhiteSpace(p_TransMode) ? (object)p_DocNo : DBNull.Value;
+                    loDr["DOCNO"] = !string.IsNullOrWhiteSpace(p_DocNo) ? (object)p_DocNo : DBNull.Value;
                     loDr["TRANSDATE"] = (p_TransDate != DateTime.MinValue ? (object)p_TransDate : DBNull.Value);
-                    loDr["ADDDESC"] = !string.IsNullOrWhiteSpace(p_TransMode) ? (object)p_AddDesc : DBNull.Value;
+                    loDr["ADDDESC"] = !string.IsNullOrWhiteSpace(p_AddDesc) ? (object)p_AddDesc : DBNull.Value;
                     loDr["AMOUNT"] = p_Amount;
                 }
                 string sErrMsg = "";
