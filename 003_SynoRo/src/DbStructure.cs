@@ -229,6 +229,13 @@ public class DbStructure
         tbl.Fields.addField(new Field("GEOLOCPROVIDER", DataTypeEnum.Text, 10, 0, false, true));
         tbl.Fields.addField(new Field("GEOLOCDATETIME", DataTypeEnum.Date, 0, 0, false, true));
         tbl.Fields.addField(new Field("EDATETIME", DataTypeEnum.Date, 0, 0, false, true));
+        tbl.Fields.addField(new Field("CAMPRID", DataTypeEnum.Text, 16, 0, false, true));
+        tbl.Fields.addField(new Field("SCIACTYN", DataTypeEnum.Integer, 0, 0, false, true));
+        tbl.Fields.addField(new Field("NCSCIACTYN", DataTypeEnum.Integer, 0, 0, false, true));
+        tbl.Fields.addField(new Field("NOOFBRANDAWARE", DataTypeEnum.Integer, 0, 0, false, true));
+        tbl.Fields.addField(new Field("PRESSTATUS", DataTypeEnum.Integer, 0, 0, false, true));
+        tbl.Fields.addField(new Field("BUSINESSAMOUNT", DataTypeEnum.Real, 0, 0, false, true));
+        tbl.Fields.addField(new Field("ROI", DataTypeEnum.Real, 0, 0, false, true));
         return tbl;
     }
 

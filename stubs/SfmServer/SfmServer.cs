@@ -15,10 +15,26 @@ namespace SfmServer
     public class SfmServer
     {
         readonly JsonObject m_Data;
+        readonly JsonObject m_Uploads;
+        readonly string m_UploadsFile;
 
         public SfmServer(string dataFile)
         {
             m_Data = JsonNode.Parse(File.ReadAllText(dataFile)).AsObject();
+            // what it is sent is kept beside the data
+            m_UploadsFile = Path.ChangeExtension(dataFile, ".uploads.json");
+            m_Uploads = File.Exists(m_UploadsFile) ? JsonNode.Parse(File.ReadAllText(m_UploadsFile)).AsObject() : new JsonObject();
+        }
+
+        JsonArray Uploads(string name)
+        {
+            return (JsonArray)(m_Uploads[name] ??= new JsonArray());
+        }
+
+        JsonObject Saved()
+        {
+            File.WriteAllText(m_UploadsFile, m_Uploads.ToJsonString());
+            return Ok(new JsonObject { ["Saved_Retu"] = 1 });
         }
 
         /// <summary>Starts the server on the given address (e.g. http://127.0.0.1:5080) with the given data file.</summary>
@@ -139,6 +155,24 @@ namespace SfmServer
                 case "downloaddata.svc/mp":
                     DateTime from = Date(body["fromdate"]), to = Date(body["todate"]);
                     return Lov(Table("plans").Where(p => Str(p["postrid"]) == post && Date(p["acdate"]) >= from && Date(p["acdate"]) <= to));
+                case "uploaddata.svc/dcr":
+                    // one DCR a user and date: a second upload replaces the first
+                    DateTime acdate = Date(body["acdate"]);
+                    var dcrs = Uploads("dcrs");
+                    foreach (JsonNode old in dcrs.Where(d => Str(d["loginname"]) == Str(user["loginname"]) && Date(d["acdate"]) == acdate).ToList())
+                        dcrs.Remove(old);
+                    JsonObject dcr = body.DeepClone().AsObject();
+                    dcr.Remove("logininfo");
+                    dcr["loginname"] = Str(user["loginname"]);
+                    dcr["postrid"] = post;
+                    dcrs.Add(dcr);
+                    return Saved();
+                case "downloaddata.svc/jwcalls":
+                    // the doctor calls other users made that day with this user's post joint working
+                    DateTime day = Date(body["dcrdate"]);
+                    return Lov(Uploads("dcrs").Where(d => Str(d["postrid"]) != post && Date(d["acdate"]) == day)
+                        .SelectMany(d => d["lstdcrcall"].AsArray())
+                        .Where(c => !string.IsNullOrEmpty(Str(c["drrid"])) && Enumerable.Range(1, 4).Any(i => Str(c["postridjw" + i]) == post)));
             }
             return null;
         }

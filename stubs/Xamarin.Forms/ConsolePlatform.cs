@@ -401,7 +401,7 @@ namespace Xamarin.Forms
         internal static Task<bool> Alert(string title, string message, string accept, string cancel)
         {
             ConsolePlatform p = s_Current;
-            string text = (string.IsNullOrEmpty(title) ? "" : title + ": ") + message;
+            string text = ((string.IsNullOrEmpty(title) ? "" : title + ": ") + message).Replace("\n", " / ");
             if (accept == null)
             {
                 p?.m_Out.WriteLine("=== ALERT === " + text + " [" + cancel + "]");

@@ -37,7 +37,7 @@ namespace SynoRo.Tests
             Assert.Contains("lblGkTotCalls: 3", list);
             Assert.Equal("P1,2,W1,P11,first visit,1", Rows(phone.Query("SELECT POSTRID, WORKAT, WTRID, POSTRIDJW1, REMARK, UPDTFLG FROM DCR")));
             Assert.Equal("C1,0,0;C3,1,0", Rows(phone.Query("SELECT CITYRID, NIGHTHOLT, NOTWORKED FROM DCRCITY ORDER BY DISPORD")));
-            Assert.Equal("D1,0;D2,1;,0", Rows(phone.Query("SELECT DRRID, CALLIN FROM DCRCALL ORDER BY DISPORD")));
+            Assert.Equal("D2,0;D5,1;,0", Rows(phone.Query("SELECT DRRID, CALLIN FROM DCRCALL ORDER BY DISPORD")));
         }
 
         [Fact]
@@ -86,7 +86,7 @@ namespace SynoRo.Tests
             Assert.Contains("=== ALERT === Doctor Is Not Selected. [Ok]", phone.Output.ToString());
 
             phone.Do("tap .....#1");
-            phone.Do("tap \"Dr. Farah Khan / Hinjewadi, Hinjewadi / Paediatrician, Class A\"");
+            phone.Do("tap \"Dr. Asha Joshi / Pune, Pune / General Physician, Class A\"");
             phone.Do("pick sfCmbDtCallIn \"Evening Call\"");
             phone.Do("tap .....#6");
             phone.Do("tap \"Synoro Cream Sample (Stock : 0)\"");
@@ -95,9 +95,9 @@ namespace SynoRo.Tests
             phone.Do("tap \"Diary 2027 (Stock : 0)\"");
             phone.Do("type txtDtIRidInputQty1 2");
             string calls = phone.Do("tap Save");
-            Assert.Contains("lblGkCall: Dr. Farah Khan (Dr.) (EVE.)", calls);
-            Assert.Equal("2,1,1,18.52,73.85,9,gps", Rows(phone.Query("SELECT CALLTYPE, VISITSTATUS, CALLIN, LATITUDE, LONGITUDE, GEOLOCACCURACY, GEOLOCPROVIDER FROM DCRCALL WHERE DRRID = 'D5'")));
-            Assert.Equal("I5,5;I8,2", Rows(phone.Query("SELECT IRID, QTY FROM DCRCALLITEM I JOIN DCRCALL C ON C.GUID = I.DCRCALLGUID WHERE C.DRRID = 'D5' ORDER BY IRID")));
+            Assert.Contains("lblGkCall: Dr. Asha Joshi (Dr.) (EVE.)", calls);
+            Assert.Equal("2,1,1,18.52,73.85,9,gps", Rows(phone.Query("SELECT CALLTYPE, VISITSTATUS, CALLIN, LATITUDE, LONGITUDE, GEOLOCACCURACY, GEOLOCPROVIDER FROM DCRCALL WHERE DRRID = 'D1'")));
+            Assert.Equal("I5,5;I8,2", Rows(phone.Query("SELECT IRID, QTY FROM DCRCALLITEM I JOIN DCRCALL C ON C.GUID = I.DCRCALLGUID WHERE C.DRRID = 'D1' ORDER BY IRID")));
         }
 
         [Fact]
@@ -129,7 +129,7 @@ namespace SynoRo.Tests
             phone.Do("no");
             phone.Do("tap lvGkDcrCall/3/Del...");
             phone.Do("yes");
-            Assert.Equal("D1;D2", Rows(phone.Query("SELECT DRRID FROM DCRCALL ORDER BY DISPORD")));
+            Assert.Equal("D2;D5", Rows(phone.Query("SELECT DRRID FROM DCRCALL ORDER BY DISPORD")));
         }
 
         static void AddExpense(Phone phone, string type, string amount, string docNo)
