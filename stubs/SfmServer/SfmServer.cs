@@ -102,6 +102,20 @@ namespace SfmServer
             return tree;
         }
 
+        static double Num(JsonNode n) { return n == null ? 0 : (double)n; }
+
+        /// <summary>Working figures of a post for the month up to a date, from the DCRs it was sent:
+        /// field-work days, doctor calls, doctors in the post's list, and those of them met.</summary>
+        (int days, int calls, int active, List<string> met, List<string> missed) Work(string postRid, DateTime asOn)
+        {
+            var fieldWork = Table("worktypes").Where(w => (int?)w["wtcate"] == 1).Select(w => Str(w["rid"])).ToList();
+            var dcrs = Uploads("dcrs").Where(d => Str(d["postrid"]) == postRid && Date(d["acdate"]) <= asOn
+                && Date(d["acdate"]) >= asOn.AddDays(1 - asOn.Day) && fieldWork.Contains(Str(d["wtrid"]))).ToList();
+            var calls = dcrs.SelectMany(d => d["lstdcrcall"].AsArray()).Select(c => Str(c["drrid"])).Where(r => !string.IsNullOrEmpty(r)).ToList();
+            var list = Table("postdr").Where(pd => Str(pd["postrid"]) == postRid).Select(pd => Str(pd["drrid"])).ToList();
+            return (dcrs.Count, calls.Count, list.Count, list.Where(calls.Contains).ToList(), list.Where(r => !calls.Contains(r)).ToList());
+        }
+
         JsonObject Answer(string service, string op, JsonObject body)
         {
             JsonNode login = body["logininfo"] ?? body;
@@ -111,6 +125,17 @@ namespace SfmServer
             string post = Str(user["postrid"]);
             JsonObject ownPost = Table("posts").First(p => Str(p["rid"]) == post);
             var ownCities = (ownPost["cityrids"] as JsonArray ?? new JsonArray()).Select(Str).ToList();
+            var tree = PostTree(post);
+            DateTime asOn = Date(body["asondate"]), monthStart = asOn.AddDays(1 - asOn.Day);
+            var sales = Table("sales").Where(r => tree.Contains(Str(r["postrid"]))).ToList();
+            var mtdSales = sales.Where(r => Date(r["date"]) >= monthStart && Date(r["date"]) <= asOn).ToList();
+            var targets = Table("targets").Where(r => tree.Contains(Str(r["postrid"])) && Date(r["date"]) >= monthStart && Date(r["date"]) <= monthStart.AddMonths(1).AddDays(-1)).ToList();
+            // outstanding of each invoice as on the date: its amount less the receipts for it; overdue past its due date
+            var invoices = Table("invoices").Where(r => tree.Contains(Str(r["postrid"])) && Date(r["date"]) <= asOn).Select(r =>
+            {
+                double os = Num(r["amount"]) - Table("receipts").Where(c => Str(c["invno"]) == Str(r["invno"]) && Date(c["date"]) <= asOn).Sum(c => Num(c["amount"]));
+                return (r, os, od: Date(r["duedate"]) < asOn ? os : 0);
+            }).Where(i => i.os > 0).ToList();
             var ownDoctors = Table("postdr").Where(pd => Str(pd["postrid"]) == post).Select(pd => Str(pd["drrid"])).ToList();
 
             switch (service.ToLowerInvariant() + "/" + op.ToLowerInvariant())
@@ -131,7 +156,6 @@ namespace SfmServer
                 case "downloaddata.svc/chemcatgift":
                     return Lov(Table("chemcatgift"));
                 case "downloaddata.svc/postmst":
-                    var tree = PostTree(post);
                     return Lov(Table("posts").Where(p => tree.Contains(Str(p["rid"]))).Select(p =>
                     {
                         JsonObject r = p.DeepClone().AsObject();
@@ -155,6 +179,56 @@ namespace SfmServer
                 case "downloaddata.svc/mp":
                     DateTime from = Date(body["fromdate"]), to = Date(body["todate"]);
                     return Lov(Table("plans").Where(p => Str(p["postrid"]) == post && Date(p["acdate"]) >= from && Date(p["acdate"]) <= to));
+                case "downloaddata.svc/salessummary":
+                    return Ok(new JsonObject
+                    {
+                        ["salesamount"] = mtdSales.Sum(r => Num(r["salesamount"])),
+                        ["retuamount"] = mtdSales.Sum(r => Num(r["retuamount"])),
+                        ["targetamount"] = targets.Sum(r => Num(r["targetamount"])),
+                        ["secsalesamount"] = sales.Where(r => Date(r["date"]) >= monthStart.AddMonths(-1) && Date(r["date"]) < monthStart).Sum(r => Num(r["salesamount"]) - Num(r["retuamount"]))
+                    });
+                case "downloaddata.svc/salesdetail":
+                    JsonObject answer = Lov(mtdSales.GroupBy(r => (Str(r["postrid"]), Str(r["mktgeoridpool"]), Str(r["mktgeonamepool"]), Str(r["glrid"]), Str(r["glname"]))).Select(g => new JsonObject
+                    {
+                        ["postrid"] = g.Key.Item1, ["mktgeoridpool"] = g.Key.Item2, ["mktgeonamepool"] = g.Key.Item3, ["glrid"] = g.Key.Item4, ["glname"] = g.Key.Item5,
+                        ["salesamount"] = g.Sum(r => Num(r["salesamount"])), ["retuamount"] = g.Sum(r => Num(r["retuamount"]))
+                    }));
+                    answer["lovtarget"] = new JsonArray(targets.GroupBy(r => (Str(r["postrid"]), Str(r["mktgeoridpool"]), Str(r["mktgeonamepool"]))).Select(g => new JsonObject
+                    {
+                        ["postrid"] = g.Key.Item1, ["mktgeoridpool"] = g.Key.Item2, ["mktgeonamepool"] = g.Key.Item3, ["targetamount"] = g.Sum(r => Num(r["targetamount"]))
+                    }).ToArray());
+                    return answer;
+                case "downloaddata.svc/ossummary":
+                    return Ok(new JsonObject { ["osamount"] = invoices.Sum(i => i.os), ["odamount"] = invoices.Sum(i => i.od) });
+                case "downloaddata.svc/osdetail":
+                    return Lov(invoices.GroupBy(i => (Str(i.r["postrid"]), Str(i.r["mktgeoridpool"]), Str(i.r["mktgeonamepool"]), Str(i.r["glrid"]), Str(i.r["glname"]))).Select(g => new JsonObject
+                    {
+                        ["postrid"] = g.Key.Item1, ["mktgeoridpool"] = g.Key.Item2, ["mktgeonamepool"] = g.Key.Item3, ["glrid"] = g.Key.Item4, ["glname"] = g.Key.Item5,
+                        ["osamount"] = g.Sum(i => i.os), ["odamount"] = g.Sum(i => i.od)
+                    }));
+                case "downloaddata.svc/workdetail":
+                    return Lov(tree.Select(p => (p, w: Work(p, asOn))).Select(x => new JsonObject
+                    {
+                        ["postrid"] = x.p, ["workingdays"] = x.w.days, ["callcount"] = x.w.calls, ["activedrcount"] = x.w.active, ["drmatecount"] = x.w.met.Count
+                    }));
+                case "downloaddata.svc/worksummary":
+                    var self = Work(post, asOn);
+                    var team = tree.Skip(1).Select(p => Work(p, asOn)).ToList();
+                    double teamDays = team.Sum(w => w.days), teamActive = team.Sum(w => w.active);
+                    return Ok(new JsonObject
+                    {
+                        ["drcallaverageself"] = self.days == 0 ? 0 : (double)self.calls / self.days,
+                        ["drcoverageself"] = self.active == 0 ? 0 : 100.0 * self.met.Count / self.active,
+                        ["drmissedself"] = self.missed.Count,
+                        ["drcallaverage"] = teamDays == 0 ? 0 : team.Sum(w => w.calls) / teamDays,
+                        ["drcoverage"] = teamActive == 0 ? 0 : 100.0 * team.Sum(w => w.met.Count) / teamActive,
+                        ["drmissed"] = team.Sum(w => w.missed.Count)
+                    });
+                case "downloaddata.svc/misseddoctors":
+                    string asked = Str(body["postrid"]);
+                    if (!tree.Contains(asked)) return Ok(new JsonObject { ["lov"] = new JsonArray() });
+                    var missed = Work(asked, asOn).missed;
+                    return Lov(Table("doctors").Where(d => missed.Contains(Str(d["rid"]))).Select(d => d["drname"]));
                 case "uploaddata.svc/dcr":
                     // one DCR a user and date: a second upload replaces the first
                     DateTime acdate = Date(body["acdate"]);

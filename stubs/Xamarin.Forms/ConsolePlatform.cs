@@ -219,7 +219,7 @@ namespace Xamarin.Forms
             return true;
         }
 
-        /// <summary>T is an x:Name, a shown text or a type name, optionally #k for the k-th match;
+        /// <summary>T is an x:Name, a shown text (TEXT* for a text that starts so) or a type name, optionally #k for the k-th match;
         /// LIST/N is row N of a ListView and LIST/N/T an element inside that row.</summary>
         Shown? Find(string target)
         {
@@ -246,6 +246,7 @@ namespace Xamarin.Forms
             if (hash > 0 && int.TryParse(target.Substring(hash + 1), out int kk)) { k = kk; target = target.Substring(0, hash); }
             var matches = items.Where(x => x.Element.StyleId == target).ToList();
             if (matches.Count == 0) matches = items.Where(x => string.Equals(ShownText(x.Element), target, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (matches.Count == 0 && target.EndsWith("*")) matches = items.Where(x => ShownText(x.Element)?.StartsWith(target.TrimEnd('*'), StringComparison.OrdinalIgnoreCase) == true).ToList();
             if (matches.Count == 0) matches = items.Where(x => x.Element.GetType().Name == target).ToList();
             return matches.Count >= k ? matches[k - 1] : (Shown?)null;
         }

@@ -18,13 +18,11 @@ namespace SynoRo.Tests
         public Server()
         {
             var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SfmData.json"))).AsObject();
+            // the data is dated around December 2026: moved to this month
             var plans = data["plans"].AsArray();
-            foreach (var plan in plans.ToList())
-            {
-                if ((int)plan["acdate"]["day"] > DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month)) { plans.Remove(plan); continue; }
-                plan["acdate"]["month"] = DateTime.Today.Month;
-                plan["acdate"]["year"] = DateTime.Today.Year;
-            }
+            foreach (var plan in plans.Where(p => (int)p["acdate"]["day"] > DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month)).ToList())
+                plans.Remove(plan);
+            Shift(data, (DateTime.Today.Year - 2026) * 12 + DateTime.Today.Month - 12);
             // each post's first plan is its plan for today too
             foreach (var first in plans.GroupBy(p => (string)p["postrid"]).Select(g => g.First()).ToList())
             {
@@ -39,6 +37,21 @@ namespace SynoRo.Tests
             Url = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             m_App = SfmServer.SfmServer.Start(Url, DataFile);
+        }
+
+        static void Shift(JsonNode node, int months)
+        {
+            if (node is JsonArray a) foreach (var n in a) Shift(n, months);
+            if (!(node is JsonObject o)) return;
+            if (o.ContainsKey("day") && o.ContainsKey("month") && o.ContainsKey("year"))
+            {
+                var first = new DateTime((int)o["year"], (int)o["month"], 1).AddMonths(months);
+                o["day"] = Math.Min((int)o["day"], DateTime.DaysInMonth(first.Year, first.Month));
+                o["month"] = first.Month;
+                o["year"] = first.Year;
+                return;
+            }
+            foreach (var kv in o.ToList()) Shift(kv.Value, months);
         }
 
         /// <summary>Sets the program up for a login through its Setup page.</summary>

@@ -1,0 +1,82 @@
+using System.Linq;
+using Xunit;
+
+namespace SynoRo.Tests
+{
+    public class ReportTests : IClassFixture<Server>
+    {
+        readonly Server m_Server;
+        public ReportTests(Server server) { m_Server = server; }
+
+        /// <summary>Today's DCR from the plan with its first doctor call visited, uploaded.</summary>
+        static void UploadDcrWithFirstCallVisited(Phone phone)
+        {
+            phone.Do("tap \"DCR Entry\"");
+            phone.Do("tap \"New DCR\"");
+            phone.Do("tap Save");
+            phone.Do("tap lvGk/1");
+            phone.Do("tap Calls");
+            phone.Do("tap lvGkDcrCall/1/Edit");
+            phone.Do("pick sfCmbDtCallIn \"Morning Call\"");
+            phone.Do("tap Save");
+            phone.Do("back");
+            phone.Do("tap lvGk/1");
+            phone.Do("tap Upload");
+            phone.Do("back");
+        }
+
+        [Fact]
+        public void TheCardsShowTheServersFiguresAndRefreshOnATap()
+        {
+            using var phone = m_Server.Prepared();
+            string main = phone.Do("show");
+            foreach (string figure in new[] { "Label: 117000.00", "Label: 190000.00", "Label: 61.58", "Label: 79500.00", "Label: 36000.00", "Label: 15000.00", "Label: 0.00 %" })
+                Assert.Contains(figure, main);
+
+            UploadDcrWithFirstCallVisited(phone);
+            string refreshed = phone.Do("tap \"lvDashBoard/3/Updated On*\"");
+            Assert.Contains("Label: 1.00", refreshed);
+            Assert.Contains("Label: 33.33 %", refreshed);
+        }
+
+        [Fact]
+        public void SalesDetailGoesDownToTheDistributorsAndBackUp()
+        {
+            using var phone = m_Server.Prepared();
+            string posts = phone.Do("tap 117000.00");
+            Assert.Contains("Label lblName: MR Pune East", posts);
+            Assert.Contains("Label lblDetNSalesVal: 39000.00", posts);
+            string gls = phone.Do("tap lvRepo/1");
+            Assert.Contains("Label lblHeadName: Sales Of : MR Pune East", gls);
+            Assert.Contains("Label lblName: Apollo Distributors", gls);
+            Assert.Contains("Label lblDetNSalesVal: 48000.00", gls);
+            Assert.Contains("Label lblHeadName: Sales Of : AM Pune", phone.Do("back"));
+        }
+
+        [Fact]
+        public void OutstandingDetailSplitsTheOverdue()
+        {
+            using var phone = m_Server.Prepared();
+            string posts = phone.Do("tap 36000.00");
+            Assert.Matches(@"lblOsAmount: 27000\.00\s+Label: Overdue\s+Label lblOdAmount: 15000\.00", posts);
+            Assert.Matches(@"lblOsAmount: 9000\.00\s+Label: Overdue\s+Label lblOdAmount: 0\.00", posts);
+            string gls = phone.Do("tap lvRepo/1");
+            Assert.Contains("Label lblName: Shree Agencies", gls);
+        }
+
+        [Fact]
+        public void WorkDetailAndMissedDoctorsLeaveOutTheDoctorsMet()
+        {
+            using (var rep = m_Server.Prepared("mr01", "mr123")) UploadDcrWithFirstCallVisited(rep);
+            using var manager = m_Server.Prepared();
+            string work = manager.Do("tap lvDashBoard/3/Label#6");
+            Assert.Contains("Label lblDtlName: MR Pune East", work);
+            string eastRow = work.Substring(work.IndexOf("[1]"), work.IndexOf("[2]") - work.IndexOf("[1]"));
+            foreach (string figure in new[] { "lblDtlSelfAvg: 1.00", "lblDtlSelfCov: 25.00", "lblDtlSelfMissed: 3" })
+                Assert.Contains(figure, eastRow);
+            string missed = manager.Do("tap lvRepo/1/lblDtlSelfMissed");
+            Assert.Contains("Label lblDtlName: Dr. Vikram Rao", missed);
+            Assert.DoesNotContain("Dr. Asha Joshi", missed);
+        }
+    }
+}
