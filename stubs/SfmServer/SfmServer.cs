@@ -241,6 +241,17 @@ namespace SfmServer
                     dcr["postrid"] = post;
                     dcrs.Add(dcr);
                     return Saved();
+                case "uploaddata.svc/locinfo":
+                    foreach (JsonNode loc in body["lstlocinfo"].AsArray())
+                    {
+                        JsonObject l = loc.DeepClone().AsObject();
+                        l["loginname"] = Str(user["loginname"]);
+                        Uploads("locinfo").Add(l);
+                    }
+                    return Saved();
+                case "uploaddata.svc/infomessage":
+                    Uploads("infomessages").Add(new JsonObject { ["loginname"] = Str(user["loginname"]), ["activity"] = Str(body["activity"]), ["msg"] = Str(body["msg"]) });
+                    return Saved();
                 case "downloaddata.svc/jwcalls":
                     // the doctor calls other users made that day with this user's post joint working
                     DateTime day = Date(body["dcrdate"]);

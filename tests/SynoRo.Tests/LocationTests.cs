@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Xunit;
+
+namespace SynoRo.Tests
+{
+    public class LocationTests : IClassFixture<Server>, IDisposable
+    {
+        readonly Server m_Server;
+
+        public LocationTests(Server server)
+        {
+            m_Server = server;
+            StopService();
+        }
+
+        public void Dispose() { StopService(); }
+
+        static void StopService()
+        {
+            Android.App.Application.Context.StopService(new Android.Content.Intent(null, typeof(Droid.CaptureGeoLocationService)));
+        }
+
+        JsonArray Uploaded(string name) =>
+            JsonNode.Parse(File.Exists(UploadsFile) ? File.ReadAllText(UploadsFile) : "{}")[name]?.AsArray() ?? new JsonArray();
+
+        string UploadsFile => Path.ChangeExtension(m_Server.DataFile, ".uploads.json");
+
+        static bool Within(int seconds, Func<bool> condition)
+        {
+            for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(250))
+                if (condition()) return true;
+            return condition();
+        }
+
+        [Fact]
+        public void TheMainPageStartsTheCaptureWhichStoresAndUploadsThePosition()
+        {
+            Environment.SetEnvironmentVariable("SYNORO_GPS", "18.5204,73.8567,7");
+            using var phone = m_Server.Prepared("mr01", "mr123");
+            Assert.True(Within(10, () => phone.Query("SELECT * FROM LOCINFO").Rows.Count > 0));
+            Assert.Equal("18.5204,73.8567,7,gps", string.Join(",", phone.Query("SELECT * FROM LOCINFO").Rows[0].ItemArray.Skip(1).Take(4).Select(Convert.ToString)));
+
+            Assert.True(Within(90, () => Uploaded("locinfo").Any(l => (string)l["loginname"] == "mr01" && (double)l["latitude"] == 18.5204)));
+            Assert.True(Within(10, () => phone.Query("SELECT * FROM LOCINFO").Rows.Count <= 1));
+        }
+
+        /// <summary>The rows stored when the program starts again on this phone's database, the capture stopped before.</summary>
+        static int RowsAfterARestart(Phone phone)
+        {
+            StopService();
+            phone.Query("DELETE FROM LOCINFO");
+            using (var again = new Phone(phone.Home)) again.Do("show");
+            Thread.Sleep(2000);
+            return phone.Query("SELECT * FROM LOCINFO").Rows.Count;
+        }
+
+        [Fact]
+        public void NothingIsStoredWithoutAFixOrOutsideTheHours()
+        {
+            Environment.SetEnvironmentVariable("SYNORO_GPS", "18.5204,73.8567,7");
+            using var phone = m_Server.Prepared("mr01", "mr123");
+            Assert.Equal(1, RowsAfterARestart(phone));
+            Environment.SetEnvironmentVariable("SYNORO_GPS", null);
+            Assert.Equal(0, RowsAfterARestart(phone));
+
+            Environment.SetEnvironmentVariable("SYNORO_GPS", "18.5204,73.8567,7");
+            string window = DateTime.Now.Hour < 12 ? "20.00, LOCINFOULETIME = 21.00" : "2.00, LOCINFOULETIME = 3.00";
+            phone.Query("UPDATE SETUP SET LOCINFOULSTIME = " + window);
+            Assert.Equal(0, RowsAfterARestart(phone));
+        }
+
+        [Fact]
+        public void AnInfoMessageIsUploaded()
+        {
+            using var phone = m_Server.Prepared("mr01", "mr123");
+            Assert.True(DataSync.UtilDataSync.GetDataSyncWorkEnv(RunTimeConfig.g_dAcc, out var env, out string eStr), eStr);
+            Assert.Equal(0, new DataSync.UpLoadInfoMessage().Upload(env, "DCR", "Submitted late").errcode);
+            var message = Uploaded("infomessages").Single();
+            Assert.Equal(("mr01", "DCR", "Submitted late"), ((string)message["loginname"], (string)message["activity"], (string)message["msg"]));
+        }
+    }
+}
