@@ -486,8 +486,7 @@ namespace Xamarin.Forms
 
         internal override Cell CreateCell(object item)
         {
-            object content = ItemTemplate?.CreateContent();
-            Cell cell = content as Cell ?? new TextCellForItem(item);
+            Cell cell = (Cell)ItemTemplate.CreateContent();
             cell.Parent = this;
             return cell;
         }
@@ -496,12 +495,6 @@ namespace Xamarin.Forms
         {
             if (SelectionMode != ListViewSelectionMode.None) SelectedItem = item;
             ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item));
-        }
-
-        /// <summary>What a ListView without a template shows: the item's text.</summary>
-        internal class TextCellForItem : ViewCell
-        {
-            public TextCellForItem(object item) { View = new Label { Text = item?.ToString() }; }
         }
     }
 }

@@ -32,6 +32,26 @@ namespace SynoRo.Tests
 
         public string Do(string command) => Platform.Execute(command);
 
+        /// <summary>Today's DCR as planned, with its first call visited (joint working with a post, if named);
+        /// ends on the DCR list.</summary>
+        public void NewDcrWithFirstCallVisited(string jointWorking = null)
+        {
+            Do("tap \"DCR Entry\"");
+            Do("tap \"New DCR\"");
+            Do("tap Save");
+            Do("tap lvGk/1");
+            Do("tap Calls");
+            Do("tap lvGkDcrCall/1/Edit");
+            Do("pick sfCmbDtCallIn \"Morning Call\"");
+            if (jointWorking != null)
+            {
+                Do("tap .....#2");
+                Do("tap \"" + jointWorking + "\"");
+            }
+            Do("tap Save");
+            Do("back");
+        }
+
         public static DataAccess Open(string dbPath)
         {
             var dAcc = new DataAccess(new SQLiteDataProviderPlugIn(), "SQLITE");

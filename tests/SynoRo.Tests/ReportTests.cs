@@ -8,18 +8,9 @@ namespace SynoRo.Tests
         readonly Server m_Server;
         public ReportTests(Server server) { m_Server = server; }
 
-        /// <summary>Today's DCR from the plan with its first doctor call visited, uploaded.</summary>
         static void UploadDcrWithFirstCallVisited(Phone phone)
         {
-            phone.Do("tap \"DCR Entry\"");
-            phone.Do("tap \"New DCR\"");
-            phone.Do("tap Save");
-            phone.Do("tap lvGk/1");
-            phone.Do("tap Calls");
-            phone.Do("tap lvGkDcrCall/1/Edit");
-            phone.Do("pick sfCmbDtCallIn \"Morning Call\"");
-            phone.Do("tap Save");
-            phone.Do("back");
+            phone.NewDcrWithFirstCallVisited();
             phone.Do("tap lvGk/1");
             phone.Do("tap Upload");
             phone.Do("back");

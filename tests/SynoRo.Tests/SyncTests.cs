@@ -13,28 +13,12 @@ namespace SynoRo.Tests
 
         JsonArray UploadedDcrs() => JsonNode.Parse(File.ReadAllText(Path.ChangeExtension(m_Server.DataFile, ".uploads.json")))["dcrs"].AsArray();
 
-        /// <summary>Today's DCR from the plan with its first call visited, joint working with P11.</summary>
-        static void DcrWithAVisitedCall(Phone phone)
-        {
-            phone.Do("tap \"DCR Entry\"");
-            phone.Do("tap \"New DCR\"");
-            phone.Do("tap Save");
-            phone.Do("tap lvGk/1");
-            phone.Do("tap Calls");
-            phone.Do("tap lvGkDcrCall/1/Edit");
-            phone.Do("pick sfCmbDtCallIn \"Morning Call\"");
-            phone.Do("tap .....#2");
-            phone.Do("tap \"Ravi Kumar (MR Pune East)\"");
-            phone.Do("tap Save");
-            phone.Do("back");
-        }
-
         [Fact]
         public void UploadSendsTheDcrAndMarksItUploaded()
         {
             Environment.SetEnvironmentVariable("SYNORO_GPS", "18.52,73.85");
             using var phone = m_Server.Prepared();
-            DcrWithAVisitedCall(phone);
+            phone.NewDcrWithFirstCallVisited("Ravi Kumar (MR Pune East)");
             phone.Do("tap lvGk/1");
             phone.Do("tap Upload");
             Assert.Equal(3L, phone.Query("SELECT UPDTFLG FROM DCR").Rows[0][0]);
@@ -51,7 +35,7 @@ namespace SynoRo.Tests
         public void SubmitChecksTheRulesThenLocksAndUploads()
         {
             using var phone = m_Server.Prepared();
-            DcrWithAVisitedCall(phone);
+            phone.NewDcrWithFirstCallVisited("Ravi Kumar (MR Pune East)");
             phone.Do("tap lvGk/1");
             phone.Do("tap Submit...");
             phone.Do("yes");
@@ -80,7 +64,7 @@ namespace SynoRo.Tests
         {
             using (var manager = m_Server.Prepared())
             {
-                DcrWithAVisitedCall(manager);
+                manager.NewDcrWithFirstCallVisited("Ravi Kumar (MR Pune East)");
                 manager.Do("tap lvGk/1");
                 manager.Do("tap Upload");
             }
