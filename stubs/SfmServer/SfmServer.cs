@@ -123,20 +123,20 @@ namespace SfmServer
             if (user == null)
                 return new JsonObject { ["errinfo"] = ErrInfo(1, 500002, "Login Name Or Password Is Wrong."), ["lov"] = new JsonArray() };
             string post = Str(user["postrid"]);
-            JsonObject ownPost = Table("posts").First(p => Str(p["rid"]) == post);
-            var ownCities = (ownPost["cityrids"] as JsonArray ?? new JsonArray()).Select(Str).ToList();
             var tree = PostTree(post);
             DateTime asOn = Date(body["asondate"]), monthStart = asOn.AddDays(1 - asOn.Day);
-            var sales = Table("sales").Where(r => tree.Contains(Str(r["postrid"]))).ToList();
-            var mtdSales = sales.Where(r => Date(r["date"]) >= monthStart && Date(r["date"]) <= asOn).ToList();
-            var targets = Table("targets").Where(r => tree.Contains(Str(r["postrid"])) && Date(r["date"]) >= monthStart && Date(r["date"]) <= monthStart.AddMonths(1).AddDays(-1)).ToList();
+            // sales and returns of the post and those under it between two dates, and their targets of the month
+            List<JsonObject> Sales(DateTime from, DateTime to) =>
+                Table("sales").Where(r => tree.Contains(Str(r["postrid"])) && Date(r["date"]) >= from && Date(r["date"]) <= to).ToList();
+            List<JsonObject> Targets() =>
+                Table("targets").Where(r => tree.Contains(Str(r["postrid"])) && Date(r["date"]) >= monthStart && Date(r["date"]) <= monthStart.AddMonths(1).AddDays(-1)).ToList();
             // outstanding of each invoice as on the date: its amount less the receipts for it; overdue past its due date
-            var invoices = Table("invoices").Where(r => tree.Contains(Str(r["postrid"])) && Date(r["date"]) <= asOn).Select(r =>
-            {
-                double os = Num(r["amount"]) - Table("receipts").Where(c => Str(c["invno"]) == Str(r["invno"]) && Date(c["date"]) <= asOn).Sum(c => Num(c["amount"]));
-                return (r, os, od: Date(r["duedate"]) < asOn ? os : 0);
-            }).Where(i => i.os > 0).ToList();
-            var ownDoctors = Table("postdr").Where(pd => Str(pd["postrid"]) == post).Select(pd => Str(pd["drrid"])).ToList();
+            List<(JsonObject r, double os, double od)> Invoices() =>
+                Table("invoices").Where(r => tree.Contains(Str(r["postrid"])) && Date(r["date"]) <= asOn).Select(r =>
+                {
+                    double os = Num(r["amount"]) - Table("receipts").Where(c => Str(c["invno"]) == Str(r["invno"]) && Date(c["date"]) <= asOn).Sum(c => Num(c["amount"]));
+                    return (r, os, od: Date(r["duedate"]) < asOn ? os : 0);
+                }).Where(i => i.os > 0).ToList();
 
             switch (service.ToLowerInvariant() + "/" + op.ToLowerInvariant())
             {
@@ -163,6 +163,8 @@ namespace SfmServer
                         return r;
                     }));
                 case "downloaddata.svc/citymst":
+                    JsonObject ownPost = Table("posts").First(p => Str(p["rid"]) == post);
+                    var ownCities = (ownPost["cityrids"] as JsonArray ?? new JsonArray()).Select(Str).ToList();
                     return Lov(Table("cities").Select(c =>
                     {
                         JsonObject r = c.DeepClone().AsObject();
@@ -171,6 +173,7 @@ namespace SfmServer
                         return r;
                     }));
                 case "downloaddata.svc/drmst":
+                    var ownDoctors = Table("postdr").Where(pd => Str(pd["postrid"]) == post).Select(pd => Str(pd["drrid"])).ToList();
                     return Lov(Table("doctors").Where(d => ownDoctors.Contains(Str(d["rid"]))));
                 case "downloaddata.svc/postdr":
                     return Lov(Table("postdr").Where(pd => Str(pd["postrid"]) == post));
@@ -180,28 +183,30 @@ namespace SfmServer
                     DateTime from = Date(body["fromdate"]), to = Date(body["todate"]);
                     return Lov(Table("plans").Where(p => Str(p["postrid"]) == post && Date(p["acdate"]) >= from && Date(p["acdate"]) <= to));
                 case "downloaddata.svc/salessummary":
+                    var mtdSales = Sales(monthStart, asOn);
                     return Ok(new JsonObject
                     {
                         ["salesamount"] = mtdSales.Sum(r => Num(r["salesamount"])),
                         ["retuamount"] = mtdSales.Sum(r => Num(r["retuamount"])),
-                        ["targetamount"] = targets.Sum(r => Num(r["targetamount"])),
-                        ["secsalesamount"] = sales.Where(r => Date(r["date"]) >= monthStart.AddMonths(-1) && Date(r["date"]) < monthStart).Sum(r => Num(r["salesamount"]) - Num(r["retuamount"]))
+                        ["targetamount"] = Targets().Sum(r => Num(r["targetamount"])),
+                        ["secsalesamount"] = Sales(monthStart.AddMonths(-1), monthStart.AddDays(-1)).Sum(r => Num(r["salesamount"]) - Num(r["retuamount"]))
                     });
                 case "downloaddata.svc/salesdetail":
-                    JsonObject answer = Lov(mtdSales.GroupBy(r => (Str(r["postrid"]), Str(r["mktgeoridpool"]), Str(r["mktgeonamepool"]), Str(r["glrid"]), Str(r["glname"]))).Select(g => new JsonObject
+                    JsonObject answer = Lov(Sales(monthStart, asOn).GroupBy(r => (Str(r["postrid"]), Str(r["mktgeoridpool"]), Str(r["mktgeonamepool"]), Str(r["glrid"]), Str(r["glname"]))).Select(g => new JsonObject
                     {
                         ["postrid"] = g.Key.Item1, ["mktgeoridpool"] = g.Key.Item2, ["mktgeonamepool"] = g.Key.Item3, ["glrid"] = g.Key.Item4, ["glname"] = g.Key.Item5,
                         ["salesamount"] = g.Sum(r => Num(r["salesamount"])), ["retuamount"] = g.Sum(r => Num(r["retuamount"]))
                     }));
-                    answer["lovtarget"] = new JsonArray(targets.GroupBy(r => (Str(r["postrid"]), Str(r["mktgeoridpool"]), Str(r["mktgeonamepool"]))).Select(g => new JsonObject
+                    answer["lovtarget"] = new JsonArray(Targets().GroupBy(r => (Str(r["postrid"]), Str(r["mktgeoridpool"]), Str(r["mktgeonamepool"]))).Select(g => new JsonObject
                     {
                         ["postrid"] = g.Key.Item1, ["mktgeoridpool"] = g.Key.Item2, ["mktgeonamepool"] = g.Key.Item3, ["targetamount"] = g.Sum(r => Num(r["targetamount"]))
                     }).ToArray());
                     return answer;
                 case "downloaddata.svc/ossummary":
+                    var invoices = Invoices();
                     return Ok(new JsonObject { ["osamount"] = invoices.Sum(i => i.os), ["odamount"] = invoices.Sum(i => i.od) });
                 case "downloaddata.svc/osdetail":
-                    return Lov(invoices.GroupBy(i => (Str(i.r["postrid"]), Str(i.r["mktgeoridpool"]), Str(i.r["mktgeonamepool"]), Str(i.r["glrid"]), Str(i.r["glname"]))).Select(g => new JsonObject
+                    return Lov(Invoices().GroupBy(i => (Str(i.r["postrid"]), Str(i.r["mktgeoridpool"]), Str(i.r["mktgeonamepool"]), Str(i.r["glrid"]), Str(i.r["glname"]))).Select(g => new JsonObject
                     {
                         ["postrid"] = g.Key.Item1, ["mktgeoridpool"] = g.Key.Item2, ["mktgeonamepool"] = g.Key.Item3, ["glrid"] = g.Key.Item4, ["glname"] = g.Key.Item5,
                         ["osamount"] = g.Sum(i => i.os), ["odamount"] = g.Sum(i => i.od)

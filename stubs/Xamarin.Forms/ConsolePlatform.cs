@@ -280,15 +280,17 @@ namespace Xamarin.Forms
             IEnumerable<Element> children = e.LogicalChildren;
             if (e is Grid g)
             {
-                children = g.Children.Where(c => Size(g.RowDefinitions, Grid.GetRow(c)) && Size(g.ColumnDefinitions.Select(d => new RowDefinition { Height = d.Width }).ToList(), Grid.GetColumn(c)))
+                children = g.Children.Where(c => HasSize(g.RowDefinitions.Select(d => d.Height).ToList(), Grid.GetRow(c))
+                        && HasSize(g.ColumnDefinitions.Select(d => d.Width).ToList(), Grid.GetColumn(c)))
                     .OrderBy(Grid.GetRow).ThenBy(Grid.GetColumn);
             }
             foreach (Element c in children) Walk(c, depth + 1, list, row, into);
         }
 
-        static bool Size(IList<RowDefinition> defs, int index)
+        /// <summary>A row or column set to an absolute 0 hides what stands in it.</summary>
+        static bool HasSize(IList<GridLength> lengths, int index)
         {
-            return index >= defs.Count || !(defs[index].Height.GridUnitType == GridUnitType.Absolute && defs[index].Height.Value <= 0);
+            return index >= lengths.Count || !(lengths[index].GridUnitType == GridUnitType.Absolute && lengths[index].Value <= 0);
         }
 
         static string Text(Element e)

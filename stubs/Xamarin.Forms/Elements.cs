@@ -106,6 +106,19 @@ namespace Xamarin.Forms
 
         internal virtual IEnumerable<Element> LogicalChildren { get { return Enumerable.Empty<Element>(); } }
 
+        /// <summary>For a single child: the old one loses this parent, the new one gets it.</summary>
+        internal T ReplaceChild<T>(T old, T value) where T : Element
+        {
+            if (old != null) old.Parent = null;
+            if (value != null) value.Parent = this;
+            return value;
+        }
+
+        internal static IEnumerable<Element> Only(Element child)
+        {
+            return child == null ? Enumerable.Empty<Element>() : new[] { child };
+        }
+
         protected override void OnBindingContextChanged()
         {
             foreach (Element child in LogicalChildren.ToList()) child.SetInheritedContext(BindingContext);
@@ -313,9 +326,9 @@ namespace Xamarin.Forms
         public View Content
         {
             get { return m_Content; }
-            set { if (m_Content != null) m_Content.Parent = null; m_Content = value; if (value != null) value.Parent = this; }
+            set { m_Content = ReplaceChild(m_Content, value); }
         }
-        internal override IEnumerable<Element> LogicalChildren { get { return m_Content == null ? Enumerable.Empty<Element>() : new Element[] { m_Content }; } }
+        internal override IEnumerable<Element> LogicalChildren { get { return Only(m_Content); } }
     }
 
     public class Frame : ContentView
@@ -420,9 +433,9 @@ namespace Xamarin.Forms
         public View View
         {
             get { return m_View; }
-            set { if (m_View != null) m_View.Parent = null; m_View = value; if (value != null) value.Parent = this; }
+            set { m_View = ReplaceChild(m_View, value); }
         }
-        internal override IEnumerable<Element> LogicalChildren { get { return m_View == null ? Enumerable.Empty<Element>() : new Element[] { m_View }; } }
+        internal override IEnumerable<Element> LogicalChildren { get { return Only(m_View); } }
     }
 
     public abstract class ItemsView<TVisual> : View where TVisual : BindableObject
@@ -463,14 +476,14 @@ namespace Xamarin.Forms
             if (m_ItemsSource == null) return cells;
             foreach (object item in m_ItemsSource.Cast<object>().ToList())
             {
-                TVisual cell = CreateCell(item);
+                TVisual cell = CreateCell();
                 cells.Add(new KeyValuePair<object, TVisual>(item, cell));
                 cell.BindingContext = item;
             }
             return cells;
         }
 
-        internal abstract TVisual CreateCell(object item);
+        internal abstract TVisual CreateCell();
     }
 
     public class ListView : ItemsView<Cell>
@@ -484,7 +497,7 @@ namespace Xamarin.Forms
 
         public void ScrollTo(object item, ScrollToPosition position, bool animated) { }
 
-        internal override Cell CreateCell(object item)
+        internal override Cell CreateCell()
         {
             Cell cell = (Cell)ItemTemplate.CreateContent();
             cell.Parent = this;

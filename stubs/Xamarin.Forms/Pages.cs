@@ -84,9 +84,9 @@ namespace Xamarin.Forms
         public View Content
         {
             get { return m_Content; }
-            set { if (m_Content != null) m_Content.Parent = null; m_Content = value; if (value != null) value.Parent = this; }
+            set { m_Content = ReplaceChild(m_Content, value); }
         }
-        internal override IEnumerable<Element> LogicalChildren { get { return m_Content == null ? Enumerable.Empty<Element>() : new Element[] { m_Content }; } }
+        internal override IEnumerable<Element> LogicalChildren { get { return Only(m_Content); } }
     }
 
     public class NavigationPage : Page
