@@ -102,6 +102,16 @@ namespace SfmServer
             return tree;
         }
 
+        /// <summary>The posts above a post, its parent first.</summary>
+        List<string> PostsAbove(string postRid)
+        {
+            var above = new List<string>();
+            string p = postRid;
+            while (!string.IsNullOrEmpty(p = Str(Table("posts").FirstOrDefault(x => Str(x["rid"]) == p)?["prid"])))
+                above.Add(p);
+            return above;
+        }
+
         static double Num(JsonNode n) { return n == null ? 0 : (double)n; }
 
         /// <summary>Working figures of a post for the month up to a date, from the DCRs it was sent:
@@ -124,6 +134,7 @@ namespace SfmServer
                 return new JsonObject { ["errinfo"] = ErrInfo(1, 500002, "Login Name Or Password Is Wrong."), ["lov"] = new JsonArray() };
             string post = Str(user["postrid"]);
             var tree = PostTree(post);
+            var above = PostsAbove(post);
             DateTime asOn = Date(body["asondate"]), monthStart = asOn.AddDays(1 - asOn.Day);
             // sales and returns of the post and those under it between two dates, and their targets of the month
             List<JsonObject> Sales(DateTime from, DateTime to) =>
@@ -156,7 +167,7 @@ namespace SfmServer
                 case "downloaddata.svc/chemcatgift":
                     return Lov(Table("chemcatgift"));
                 case "downloaddata.svc/postmst":
-                    return Lov(Table("posts").Where(p => tree.Contains(Str(p["rid"]))).Select(p =>
+                    return Lov(Table("posts").Where(p => tree.Contains(Str(p["rid"])) || above.Contains(Str(p["rid"]))).Select(p =>
                     {
                         JsonObject r = p.DeepClone().AsObject();
                         r["isself"] = Str(p["rid"]) == post ? 1 : 0;
@@ -176,7 +187,7 @@ namespace SfmServer
                     var ownDoctors = Table("postdr").Where(pd => Str(pd["postrid"]) == post).Select(pd => Str(pd["drrid"])).ToList();
                     return Lov(Table("doctors").Where(d => ownDoctors.Contains(Str(d["rid"]))));
                 case "downloaddata.svc/postdr":
-                    return Lov(Table("postdr").Where(pd => Str(pd["postrid"]) == post));
+                    return Lov(Table("postdr").Where(pd => Str(pd["postrid"]) == post || above.Contains(Str(pd["postrid"]))));
                 case "downloaddata.svc/chemmst":
                     return Lov(Table("chemists").Where(c => Str(c["postrid"]) == post));
                 case "downloaddata.svc/mp":
@@ -218,7 +229,7 @@ namespace SfmServer
                     }));
                 case "downloaddata.svc/worksummary":
                     var self = Work(post, asOn);
-                    var team = tree.Skip(1).Select(p => Work(p, asOn)).ToList();
+                    var team = tree.Select(p => Work(p, asOn)).ToList();
                     double teamDays = team.Sum(w => w.days), teamActive = team.Sum(w => w.active);
                     return Ok(new JsonObject
                     {
@@ -258,11 +269,19 @@ namespace SfmServer
                     Uploads("infomessages").Add(new JsonObject { ["loginname"] = Str(user["loginname"]), ["activity"] = Str(body["activity"]), ["msg"] = Str(body["msg"]) });
                     return Saved();
                 case "downloaddata.svc/jwcalls":
-                    // the doctor calls other users made that day with this user's post joint working
+                    // the doctor calls other users made that day with this user's post joint working,
+                    // as seen by this user: the uploading DCR's post stands where this user's post stood
                     DateTime day = Date(body["dcrdate"]);
                     return Lov(Uploads("dcrs").Where(d => Str(d["postrid"]) != post && Date(d["acdate"]) == day)
-                        .SelectMany(d => d["lstdcrcall"].AsArray())
-                        .Where(c => !string.IsNullOrEmpty(Str(c["drrid"])) && Enumerable.Range(1, 4).Any(i => Str(c["postridjw" + i]) == post)));
+                        .SelectMany(d => d["lstdcrcall"].AsArray().Select(c => (d, c)))
+                        .Where(x => !string.IsNullOrEmpty(Str(x.c["drrid"])) && Enumerable.Range(1, 4).Any(i => Str(x.c["postridjw" + i]) == post))
+                        .Select(x =>
+                        {
+                            JsonObject c = x.c.DeepClone().AsObject();
+                            foreach (int i in Enumerable.Range(1, 4).Where(i => Str(c["postridjw" + i]) == post))
+                                c["postridjw" + i] = Str(x.d["postrid"]);
+                            return c;
+                        }));
             }
             return null;
         }

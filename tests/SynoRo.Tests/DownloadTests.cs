@@ -38,7 +38,7 @@ namespace SynoRo.Tests
             Assert.DoesNotContain("=== Popup ===", phone.Do("tap Download"));
 
             Assert.Equal("D1,D2,D3,D4", Column(phone.Query("SELECT RID FROM DRMST ORDER BY RID"), "RID"));
-            Assert.Equal("P11:1,P11L:0", Column(phone.Query("SELECT RID || ':' || ISSELF AS X FROM POSTMST ORDER BY RID"), "X"));
+            Assert.Equal("P1:0,P11:1,P11L:0", Column(phone.Query("SELECT RID || ':' || ISSELF AS X FROM POSTMST ORDER BY RID"), "X"));
             Assert.Equal("C1", Column(phone.Query("SELECT RID FROM CITYMST WHERE ISHQCITY = 1"), "RID"));
             Assert.Equal("CH1,CH2", Column(phone.Query("SELECT RID FROM CHEMMST ORDER BY RID"), "RID"));
             Assert.Equal(9, phone.Query("SELECT * FROM IMST").Rows.Count);

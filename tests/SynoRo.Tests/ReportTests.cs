@@ -28,6 +28,9 @@ namespace SynoRo.Tests
             string refreshed = phone.Do("tap \"lvDashBoard/3/Updated On*\"");
             Assert.Contains("Label: 1.00", refreshed);
             Assert.Contains("Label: 33.33 %", refreshed);
+            // the team is the post and those under it, on the card as in the report
+            Assert.Contains("Label: 10.00 %", refreshed);
+            Assert.Contains("lblHeadTeamCov: 10.00", phone.Do("tap lvDashBoard/3/Label#6"));
         }
 
         [Fact]

@@ -68,16 +68,34 @@ namespace SynoRo.Tests
                 manager.Do("tap lvGk/1");
                 manager.Do("tap Upload");
             }
+            // the representative works with his manager: his call comes back with the manager's post
             using var rep = m_Server.Prepared("mr01", "mr123");
             rep.Do("tap \"DCR Entry\"");
             rep.Do("tap \"New DCR\"");
+            rep.Do("tap +");
+            rep.Do("tap lvDtCity/2/.....");
+            rep.Do("tap Hadapsar");
+            rep.Do("tap .....#3");
+            rep.Do("tap \"Anil Mehta (AM Pune)\"");
             rep.Do("tap Save");
             rep.Do("tap lvGk/1");
             rep.Do("tap Calls");
             rep.Do("tap \"Add Call Of -->\"");
-            Assert.Contains("lblGkCall: Dr. Vikram Rao (Dr.) (MOR.)", rep.Do("tap \"Add Call Of -->\""));
-            Assert.Equal("1", Convert.ToString(rep.Query("SELECT COUNT(*) FROM DCRCALL WHERE DRRID = 'D2' AND VISITSTATUS = 1 AND POSTRIDJW1 = 'P11'").Rows[0][0]));
+            Assert.Matches(@"lblGkCall: Dr\. Vikram Rao \(Dr\.\) \(MOR\.\)\s+StackLayout slGkJWInfo\s+Label: JW\. :\s+Label lblGkJWInfo: Anil Mehta", rep.Do("tap \"Add Call Of -->\""));
+            Assert.Equal("1", Convert.ToString(rep.Query("SELECT COUNT(*) FROM DCRCALL WHERE DRRID = 'D2' AND VISITSTATUS = 1 AND POSTRIDJW1 = 'P1'").Rows[0][0]));
             Assert.Equal(4, rep.Query("SELECT * FROM DCRCALL").Rows.Count);
+
+            // his own call with the manager offers only his doctors in the manager's list
+            rep.Do("tap lvGkDcrCall/1/Del...");
+            rep.Do("yes");
+            rep.Do("tap Dr.");
+            string doctors = rep.Do("tap .....#1");
+            Assert.Contains("Dr. Asha Joshi /", doctors);
+            Assert.DoesNotContain("Dr. Meena Shah /", doctors);
+            rep.Do("tap \"Dr. Asha Joshi / Pune, Pune / General Physician, Class A\"");
+            rep.Do("pick sfCmbDtCallIn \"Evening Call\"");
+            rep.Do("tap Save");
+            Assert.Equal("P1", rep.Query("SELECT POSTRIDJW1 FROM DCRCALL WHERE DRRID = 'D1'").Rows[0][0]);
         }
     }
 }
