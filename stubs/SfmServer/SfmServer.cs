@@ -217,10 +217,13 @@ namespace SfmServer
                     var invoices = Invoices();
                     return Ok(new JsonObject { ["osamount"] = invoices.Sum(i => i.os), ["odamount"] = invoices.Sum(i => i.od) });
                 case "downloaddata.svc/osdetail":
-                    return Lov(Invoices().GroupBy(i => (Str(i.r["postrid"]), Str(i.r["mktgeoridpool"]), Str(i.r["mktgeonamepool"]), Str(i.r["glrid"]), Str(i.r["glname"]))).Select(g => new JsonObject
+                    // each row carries its GL's whole outstanding, as the client divides it among the GL's pools
+                    var all = Invoices();
+                    return Lov(all.GroupBy(i => (Str(i.r["postrid"]), Str(i.r["mktgeoridpool"]), Str(i.r["mktgeonamepool"]), Str(i.r["glrid"]), Str(i.r["glname"]))).Select(g => new JsonObject
                     {
                         ["postrid"] = g.Key.Item1, ["mktgeoridpool"] = g.Key.Item2, ["mktgeonamepool"] = g.Key.Item3, ["glrid"] = g.Key.Item4, ["glname"] = g.Key.Item5,
-                        ["osamount"] = g.Sum(i => i.os), ["odamount"] = g.Sum(i => i.od)
+                        ["osamount"] = all.Where(i => Str(i.r["glrid"]) == g.Key.Item4).Sum(i => i.os),
+                        ["odamount"] = all.Where(i => Str(i.r["glrid"]) == g.Key.Item4).Sum(i => i.od)
                     }));
                 case "downloaddata.svc/workdetail":
                     return Lov(tree.Select(p => (p, w: Work(p, asOn))).Select(x => new JsonObject

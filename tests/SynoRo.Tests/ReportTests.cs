@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace SynoRo.Tests
@@ -48,12 +49,17 @@ namespace SynoRo.Tests
         }
 
         [Fact]
-        public void OutstandingDetailSplitsTheOverdue()
+        public void OutstandingDetailSplitsAGlInTwoPools()
         {
-            using var phone = m_Server.Prepared();
-            string posts = phone.Do("tap 36000.00");
-            Assert.Matches(@"lblOsAmount: 27000\.00\s+Label: Overdue\s+Label lblOdAmount: 15000\.00", posts);
-            Assert.Matches(@"lblOsAmount: 9000\.00\s+Label: Overdue\s+Label lblOdAmount: 0\.00", posts);
+            // Apollo Distributors, with 15000 outstanding and overdue in Pune East, owes 4000 in Pune West too
+            using var server = new Server(data => data["invoices"].AsArray().Add(JsonNode.Parse(
+                "{\"invno\":\"INV5\",\"postrid\":\"P12\",\"mktgeoridpool\":\"PL2\",\"mktgeonamepool\":\"Pune West\",\"glrid\":\"G1\",\"glname\":\"Apollo Distributors\"," +
+                "\"date\":{\"day\":2,\"month\":12,\"year\":2026},\"duedate\":{\"day\":20,\"month\":1,\"year\":2027},\"amount\":4000}")));
+            using var phone = server.Prepared();
+            string posts = phone.Do("tap 40000.00");
+            Assert.Matches(@"lblHeadOsAmount: 40000\.00\s+Label: Overdue\s+Label lblHeadOdAmount: 15000\.00", posts);
+            Assert.Matches(@"lblOsAmount: 21500\.00\s+Label: Overdue\s+Label lblOdAmount: 7500\.00", posts);
+            Assert.Matches(@"lblOsAmount: 18500\.00\s+Label: Overdue\s+Label lblOdAmount: 7500\.00", posts);
             string gls = phone.Do("tap lvRepo/1");
             Assert.Contains("Label lblName: Shree Agencies", gls);
         }

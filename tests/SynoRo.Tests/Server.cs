@@ -15,9 +15,13 @@ namespace SynoRo.Tests
         public readonly string DataFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".json");
         readonly WebApplication m_App;
 
-        public Server()
+        public Server() : this(null) { }
+
+        /// <summary>The server with the shipped data changed first.</summary>
+        internal Server(Action<JsonObject> change)
         {
             var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SfmData.json"))).AsObject();
+            change?.Invoke(data);
             // the data is dated around December 2026: moved to this month
             var plans = data["plans"].AsArray();
             foreach (var plan in plans.Where(p => (int)p["acdate"]["day"] > DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month)).ToList())
@@ -86,6 +90,6 @@ namespace SynoRo.Tests
             return new Phone(home, true);
         }
 
-        public void Dispose() { m_App.StopAsync().Wait(); }
+        public void Dispose() { System.Threading.Tasks.Task.Run(() => m_App.StopAsync()).Wait(); }
     }
 }
