@@ -34,12 +34,17 @@ namespace SynoRo.Tests
 
             Assert.True(dAcc.GetDataTable("SELECT KEYID, KEYVAL FROM KV WHERE DATE(ACDATE) = '2026-12-01'", out t, out eStr), eStr);
             Assert.Equal("A:one", string.Join(",", t.Rows.Cast<DataRow>().Select(r => r["KEYID"] + ":" + r["KEYVAL"])));
+
+            // the adapter overload leaves the table's view showing its rows
+            t.Rows.Add("C", "3");
+            Assert.True(dAcc.WriteToDatabase(t, out eStr), eStr);
+            Assert.Equal(2, t.DefaultView.Count);
         }
 
         [Fact]
         public void CommitsAndRollsBackTransactions()
         {
-            var dAcc = NewDb(out _);
+            var dAcc = NewDb(out string path);
             string eStr = "";
             Assert.True(dAcc.BeginTrans(out eStr), eStr);
             dAcc.ExecuteQuery("INSERT INTO KV (KEYID) VALUES ('KEPT')", out eStr);
@@ -48,6 +53,16 @@ namespace SynoRo.Tests
             dAcc.ExecuteQuery("INSERT INTO KV (KEYID) VALUES ('LOST')", out eStr);
             Assert.True(dAcc.RollbackTrans(out eStr), eStr);
 
+            // a connection closed inside a transaction drops it
+            Assert.True(dAcc.BeginTrans(out eStr), eStr);
+            dAcc.ExecuteQuery("INSERT INTO KV (KEYID) VALUES ('CLOSED')", out eStr);
+            Assert.True(dAcc.CloseConnection(out eStr), eStr);
+            Assert.True(dAcc.OpenConnection("Data Source=" + path, out eStr), eStr);
+            Assert.True(dAcc.BeginTrans(out eStr), eStr);
+            Assert.True(dAcc.CommitTrans(ref eStr), eStr);
+
+            // a second open is refused and keeps the first connection
+            Assert.False(dAcc.OpenConnection("Data Source=" + path, out eStr));
             dAcc.GetDataTable("SELECT KEYID FROM KV", out DataTable t, out eStr);
             Assert.Equal(new[] { "KEPT" }, t.Rows.Cast<DataRow>().Select(r => (string)r[0]));
         }

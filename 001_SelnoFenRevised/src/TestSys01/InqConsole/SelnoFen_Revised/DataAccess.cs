@@ -166,7 +166,7 @@ namespace SelnoFen {
                 goto Tag_Exit;
             }
             finally {
-                if(!Reval) {
+                if(!Reval && Cnn != null) {
                     CloseCnn(Cnn);
                     p_CnnString      =  "";
                     p_DbCnn          =  null;
@@ -187,10 +187,13 @@ namespace SelnoFen {
             //--
             try {
                 eStr_Retu      =  "";
-                if((p_DbCnn == null) || (p_DbCnn.State != ConnectionState.Open)) {
+                if(p_DbCnn == null) {
                    return true;
                 }
 
+                DisposeIt(p_DbTrans);
+                p_DbTrans          =  null;
+                p_IsTransStarted   =  false;
                 p_DbCnn.Close();
                 DisposeIt(p_DbCnn);
                 p_DbCnn        =  null;
@@ -598,6 +601,7 @@ namespace SelnoFen {
                     da.DeleteCommand     =  cb.GetDeleteCommand();
                     SetCommandTimeOut(da.DeleteCommand, p_DefaultCommandTimeOut);
                 }
+                dView.RowStateFilter =  DataViewRowState.CurrentRows;
 
                 //---
                 da.Update(dTbl_1);
@@ -656,6 +660,7 @@ namespace SelnoFen {
                        }
 
                        cmd_Retu.ExecuteNonQuery();
+                       DisposeIt(cmd_Retu);
                     }
                 }
 
