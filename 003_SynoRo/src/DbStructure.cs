@@ -154,7 +154,7 @@ public class DbStructure
         tbl.Fields.addField(new Field("POSTRIDJW2", DataTypeEnum.Text, 16, 0, false, true));
         tbl.Fields.addField(new Field("POSTRIDJW3", DataTypeEnum.Text, 16, 0, false, true));
         tbl.Fields.addField(new Field("POSTRIDJW4", DataTypeEnum.Text, 16, 0, false, true));
-        tbl.Fields.addField(new Field("DISPORD", DataTypeEnum.Text, 16, 0, false, true));
+        tbl.Fields.addField(new Field("DISPORD", DataTypeEnum.Integer, 0, 0, false, true));
         return tbl;
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using Android.App;
 using Android.Content;
@@ -45,8 +46,8 @@ namespace SynoRo.Droid
                 if (loc != null && loc.ErrNo == 0)
                 {
                     dAcc.ExecuteQuery("INSERT INTO LOCINFO (EDATETIME, LATITUDE, LONGITUDE, GEOLOCACCURACY, GEOLOCPROVIDER, GEOLOCDATETIME) VALUES ('"
-                        + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "', " + loc.Latitude.ToString("0.000000") + ", " + loc.Longitude.ToString("0.000000") + ", "
-                        + loc.Accuracy.ToString("0.00") + ", " + Util.StringValue4Db(loc.ProviderName, true) + ", '" + loc.CapturedDateTime.ToString("yyyy-MM-dd HH:mm:ss") + "')", out eStr);
+                        + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "', " + loc.Latitude.ToString("0.000000", CultureInfo.InvariantCulture) + ", " + loc.Longitude.ToString("0.000000", CultureInfo.InvariantCulture) + ", "
+                        + loc.Accuracy.ToString("0.00", CultureInfo.InvariantCulture) + ", " + Util.StringValue4Db(loc.ProviderName, true) + ", '" + loc.CapturedDateTime.ToString("yyyy-MM-dd HH:mm:ss") + "')", out eStr);
                 }
                 if (m_Minutes >= setting.UlMinute && DependencyService.Get<NetworkInfo.INetworkInfo>().NetworkIsConnected()
                     && DataSync.UtilDataSync.GetDataSyncWorkEnv(dAcc, out DataSync.DataSyncWorkEnvironment dswEnv, out eStr))

@@ -48,6 +48,21 @@ namespace SynoRo.Tests
         }
 
         [Fact]
+        public void UnderADecimalCommaLocaleTheNumbersGoInAsNumbers()
+        {
+            using var phone = new Phone();
+            m_Server.SetUp(phone, "mr01", "mr123");
+            using (new InCulture("de-DE"))
+            {
+                phone.Do("tap \"Download Masters\"");
+                phone.Do("tap Download");
+            }
+            Assert.Equal("1,0.01,23.59", Column(phone.Query("SELECT LOCINFOULMINUTE || ',' || LOCINFOULSTIME || ',' || LOCINFOULETIME AS X FROM SETUP WHERE ID = 1"), "X"));
+            Assert.Equal(9, phone.Query("SELECT * FROM IMST").Rows.Count);
+            Assert.NotEqual(0, phone.Query("SELECT * FROM MPCALL").Rows.Count);
+        }
+
+        [Fact]
         public void AWrongPasswordShowsTheLoginFailureAndAClose()
         {
             using var phone = new Phone();

@@ -64,6 +64,7 @@ namespace SynoRo.Tests
             Environment.SetEnvironmentVariable("SYNORO_GPS", "18.5204,73.8567,7");
             using var phone = m_Server.Prepared("mr01", "mr123");
             Assert.Equal(1, RowsAfterARestart(phone));
+            using (new InCulture("de-DE")) Assert.Equal(1, RowsAfterARestart(phone));
             Environment.SetEnvironmentVariable("SYNORO_GPS", null);
             Assert.Equal(0, RowsAfterARestart(phone));
 
@@ -71,6 +72,26 @@ namespace SynoRo.Tests
             string window = DateTime.Now.Hour < 12 ? "20.00, LOCINFOULETIME = 21.00" : "2.00, LOCINFOULETIME = 3.00";
             phone.Query("UPDATE SETUP SET LOCINFOULSTIME = " + window);
             Assert.Equal(0, RowsAfterARestart(phone));
+
+            // hours and minutes are read from hh.mm exactly
+            phone.Query("UPDATE SETUP SET LOCINFOULSTIME = 9.30, LOCINFOULETIME = 2.30");
+            Assert.True(WelbeNia.CaptureLocationTimeSetting.Get(out var setting, out string eStr), eStr);
+            Assert.Equal((570, 150), (setting.UlSTimeInMinute, setting.UlETimeInMinute));
+        }
+
+        [Fact]
+        public void AnUploadOfAHundredRowsLosesNoneThatShareTheLastTime()
+        {
+            using var phone = m_Server.Prepared("mr01", "mr123");
+            StopService();
+            phone.Query("DELETE FROM LOCINFO");
+            for (int i = 1; i <= 101; i++)
+                phone.Query("INSERT INTO LOCINFO (EDATETIME, LATITUDE, LONGITUDE, GEOLOCACCURACY, GEOLOCPROVIDER, GEOLOCDATETIME) VALUES ('"
+                    + new DateTime(2026, 12, 1, 10, 0, 0).AddSeconds(Math.Min(i, 100)).ToString("yyyy-MM-dd HH:mm:ss") + "', 12.97, 77.59, 5, 'gps', '2026-12-01 10:00:00')");
+            Assert.True(DataSync.UtilDataSync.GetDataSyncWorkEnv(RunTimeConfig.g_dAcc, out var env, out string eStr), eStr);
+            Assert.Equal(0, new DataSync.UpLoadLocInfo().Upload(env, RunTimeConfig.g_dAcc).errcode);
+            Assert.Equal(101, Uploaded("locinfo").Count(l => (double)l["latitude"] == 12.97));
+            Assert.Equal(0, phone.Query("SELECT * FROM LOCINFO").Rows.Count);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using SelnoFen;
 using Xamarin.Forms;
@@ -9,6 +10,14 @@ using Xunit;
 
 namespace SynoRo.Tests
 {
+    /// <summary>The program's threads in another culture (the phone's regional settings) until disposed.</summary>
+    public sealed class InCulture : IDisposable
+    {
+        readonly CultureInfo m_Old = CultureInfo.CurrentCulture;
+        public InCulture(string name) { CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(name); }
+        public void Dispose() { CultureInfo.CurrentCulture = m_Old; CultureInfo.DefaultThreadCurrentCulture = null; }
+    }
+
     /// <summary>The program started as the head starts it, on a fresh Personal folder, driven by console commands.</summary>
     public sealed class Phone : IDisposable
     {

@@ -37,10 +37,16 @@ namespace SynoRo.Tests
         [Fact]
         public void SalesDetailGoesDownToTheDistributorsAndBackUp()
         {
-            using var phone = m_Server.Prepared();
-            string posts = phone.Do("tap 117000.00");
+            // the manager sells 5000 to Apollo Distributors himself, as Pune East does
+            using var server = new Server(data => data["sales"].AsArray().Add(JsonNode.Parse(
+                "{\"postrid\":\"P1\",\"mktgeoridpool\":\"PL1\",\"mktgeonamepool\":\"Pune East\",\"glrid\":\"G1\",\"glname\":\"Apollo Distributors\"," +
+                "\"date\":{\"day\":1,\"month\":12,\"year\":2026},\"salesamount\":5000,\"retuamount\":0}")));
+            using var phone = server.Prepared();
+            string posts = phone.Do("tap 122000.00");
             Assert.Contains("Label lblName: MR Pune East", posts);
             Assert.Contains("Label lblDetNSalesVal: 39000.00", posts);
+            // his own distributor is a row of his, apart from Pune East's
+            Assert.Matches(@"lblName: Apollo Distributors\s+Grid gridDtl(\s+Label lblDet\w+: [\w.]+){5}\s+Label lblDetNSalesVal: 5000\.00", posts);
             string gls = phone.Do("tap lvRepo/1");
             Assert.Contains("Label lblHeadName: Sales Of : MR Pune East", gls);
             Assert.Contains("Label lblName: Apollo Distributors", gls);

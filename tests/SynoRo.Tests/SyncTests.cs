@@ -80,8 +80,12 @@ namespace SynoRo.Tests
             rep.Do("tap Save");
             rep.Do("tap lvGk/1");
             rep.Do("tap Calls");
-            rep.Do("tap \"Add Call Of -->\"");
-            Assert.Matches(@"lblGkCall: Dr\. Vikram Rao \(Dr\.\) \(MOR\.\)\s+StackLayout slGkJWInfo\s+Label: JW\. :\s+Label lblGkJWInfo: Anil Mehta", rep.Do("tap \"Add Call Of -->\""));
+            // pulled on a phone whose regional settings write a decimal comma
+            using (new InCulture("de-DE"))
+            {
+                rep.Do("tap \"Add Call Of -->\"");
+                Assert.Matches(@"lblGkCall: Dr\. Vikram Rao \(Dr\.\) \(MOR\.\)\s+StackLayout slGkJWInfo\s+Label: JW\. :\s+Label lblGkJWInfo: Anil Mehta", rep.Do("tap \"Add Call Of -->\""));
+            }
             Assert.Equal("1", Convert.ToString(rep.Query("SELECT COUNT(*) FROM DCRCALL WHERE DRRID = 'D2' AND VISITSTATUS = 1 AND POSTRIDJW1 = 'P1'").Rows[0][0]));
             Assert.Equal(4, rep.Query("SELECT * FROM DCRCALL").Rows.Count);
 

@@ -310,7 +310,7 @@ namespace DashBoard
                     return false;
                 }
 
-                if (!WelbeNia.WebApi.PostData(ActionUrl, Encoding.ASCII.GetBytes(JsonStr), out WebResp, out ErrStr))
+                if (!WelbeNia.WebApi.PostData(ActionUrl, Encoding.UTF8.GetBytes(JsonStr), out WebResp, out ErrStr))
                 {
                     return false;
                 }

@@ -281,7 +281,7 @@ namespace SynoRo.DataObj
                     loErr.AddErrorString(sErrMsg + "\nError Occurred While Trying To Write Record In DCREXP Table.");
                     return loErr;
                 }
-                DoDCR.UpdateUpdtFlg(DcrGuid_1, (int)UpdtFlgEnum.Updated, m_dAcc);
+                loErr = DoDCR.UpdateUpdtFlg(DcrGuid_1, (int)UpdtFlgEnum.Updated, m_dAcc);
                 return loErr;
             }
             catch (Exception ex)
@@ -327,6 +327,7 @@ namespace SynoRo.DataObj
         private void AssignProp()
         {
             DataRow loDr = m_dTblDcrExp.Rows[0];
+            p_DcrGuid = NullTo.Str(loDr["DCRGUID"]);
             p_ExpType = (ExpenseTypeEnum)NullTo.Int32(loDr["EXPTYPE"]);
             p_TransMode = NullTo.Str(loDr["TRANSMODE"]);
             p_DocNo = NullTo.Str(loDr["DOCNO"]);
@@ -376,7 +377,9 @@ namespace SynoRo.DataObj
                     loErr.AddErrorString(sErrMsg + " Error Occurred While Trying To Start Transaction.");
                     return loErr;
                 }
-                DoDCR.UpdateUpdtFlg(NullTo.Str(Util.GetName("DCREXP", "GUID", "'" + (DcrExpGuid_1 ?? "").Replace("'", "''") + "'", "DCRGUID", dAcc)), (int)UpdtFlgEnum.Updated, dAcc);
+                loErr = DoDCR.UpdateUpdtFlg(NullTo.Str(Util.GetName("DCREXP", "GUID", "'" + (DcrExpGuid_1 ?? "").Replace("'", "''") + "'", "DCRGUID", dAcc)), (int)UpdtFlgEnum.Updated, dAcc);
+                if (loErr.GetErrorState == ErrorInfo.ErrorStateEnum.UnRecoverableError)
+                    return loErr;
                 loErr = DoDCRExp.Delete(DcrExpGuid_1, dAcc);
                 if (loErr.GetErrorState == ErrorInfo.ErrorStateEnum.UnRecoverableError)
                     return loErr;

@@ -89,7 +89,7 @@ namespace SynoRo.SelectionListDialog
 
         public void Close()
         {
-            m_PopupDlg.IsVisible = false;
+            m_PopupDlg.Dismiss();
         }
 
         bool Populate_dTblChemMst(List<string> lstFilterCityName_1, out string eStr_Retu)

@@ -116,7 +116,7 @@ namespace SynoRo.UI
                 },out jSonString ,out m_eStr ))
                     return false;
 
-                if (!WebApi.PostData(requestUri, Encoding.ASCII.GetBytes(jSonString), out webResponse, out m_eStr))
+                if (!WebApi.PostData(requestUri, Encoding.UTF8.GetBytes(jSonString), out webResponse, out m_eStr))
                     return false;
                 if (!WebApi.WebResponse_Get_Response_String(webResponse, out jSonString, out m_eStr))
                     return false;

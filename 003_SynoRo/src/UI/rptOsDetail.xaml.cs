@@ -157,7 +157,7 @@ namespace SynoRo.UI
                 if (!WebApi.SerializeInJSon(rInp, out sPara, out m_eStr))
                     return false;
 
-                if (!WebApi.PostData(sUrl, Encoding.ASCII.GetBytes(sPara), out hRes, out m_eStr))
+                if (!WebApi.PostData(sUrl, Encoding.UTF8.GetBytes(sPara), out hRes, out m_eStr))
                 {
                     return false;
                 }
@@ -203,8 +203,9 @@ namespace SynoRo.UI
                         if (String.IsNullOrWhiteSpace(ArRec.glrid))
                             continue;
 
-                        double discOsAmt = Math.Round(ArRec.osamount / dic[ArRec.glrid].Count(), 2);
-                        double discOdAmt = Math.Round(ArRec.odamount / dic[ArRec.glrid].Count(), 2);
+                        int poolCount = dic.ContainsKey(ArRec.glrid) ? dic[ArRec.glrid].Count() : 1;
+                        double discOsAmt = Math.Round(ArRec.osamount / poolCount, 2);
+                        double discOdAmt = Math.Round(ArRec.odamount / poolCount, 2);
 
                         deRecPost.OsAmount = Math.Round(deRecPost.OsAmount + discOsAmt, 2);
                         deRecPost.OdAmount = Math.Round(deRecPost.OdAmount + discOdAmt, 2);
@@ -212,7 +213,7 @@ namespace SynoRo.UI
                         DisplayElement deRecCur = deRecPost;
                         if (m_SfmLineNo > 0)
                         {
-                            DisplayElement deRecPoo = deRecCur.GetElement(ArRec.mktgeoridpool, DisplayElement.TypeIdEnum.Pool);
+                            DisplayElement deRecPoo = deRecCur.Children.Find(c => c.Rid == ArRec.mktgeoridpool && c.TypeId == DisplayElement.TypeIdEnum.Pool);
                             if (deRecPoo == null)
                             {
                                 deRecPoo = new DisplayElement();
@@ -227,7 +228,7 @@ namespace SynoRo.UI
 
                             deRecCur = deRecPoo;
                         }
-                        DisplayElement deRecGL = deRecCur.GetElement(ArRec.glrid, DisplayElement.TypeIdEnum.GL);
+                        DisplayElement deRecGL = deRecCur.Children.Find(c => c.Rid == ArRec.glrid && c.TypeId == DisplayElement.TypeIdEnum.GL);
                         if (deRecGL == null)
                         {
                             deRecGL = new DisplayElement();

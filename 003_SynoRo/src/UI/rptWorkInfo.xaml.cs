@@ -380,7 +380,10 @@ namespace SynoRo.UI
             {
                 dAcc = UtildAcc.GetNew_Opened_dAcc(RunTimeConfig.g_dAcc);
                 if (dAcc == null)
+                {
+                    m_eStr = "Can't Create Data Access Object.";
                     return false;
+                }
                 if (SynoRo.DataSync.UtilDataSync.GetDataSyncWorkEnv(dAcc, out dSWEnv, out m_eStr) == false)
                     return false;
                 //--------------------------------
@@ -396,7 +399,7 @@ namespace SynoRo.UI
                 if (WebApi.SerializeInJSon(workInput_Obj, out PostData, out m_eStr) == false)
                     return false;
 
-                if (WebApi.PostData(Url, System.Text.Encoding.ASCII.GetBytes(PostData), out cResponse, out m_eStr) == false)
+                if (WebApi.PostData(Url, System.Text.Encoding.UTF8.GetBytes(PostData), out cResponse, out m_eStr) == false)
                     return false;
 
                 if (WebApi.WebResponse_Get_Response_String(cResponse, out PostData, out m_eStr) == false)

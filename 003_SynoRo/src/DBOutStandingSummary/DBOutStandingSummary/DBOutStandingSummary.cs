@@ -376,7 +376,7 @@ namespace DashBoard
                 if (!WebApi.SerializeInJSon(inpPara, out serializedValue_l, out errStr_l))
                     return false;
 
-                byte1_l = System.Text.Encoding.ASCII.GetBytes(serializedValue_l);
+                byte1_l = System.Text.Encoding.UTF8.GetBytes(serializedValue_l);
 
                 if (!WebApi.PostData(url_l, byte1_l, out resp_l, out errStr_l))
                     return false;

@@ -90,6 +90,9 @@ namespace SynoRo.DataSync
                 foreach(DataRow dRow in dt.Rows) {
                     edtm = WelbeNia.NullTo.DateTime(dRow["EDATETIME"]);
                     gldtm = WelbeNia.NullTo.DateTime(dRow["GEOLOCDATETIME"]);
+                    if (lstLocInfo_Retu.Count >= 100 && edtm > maxEDateTime_Retu) {
+                        break;
+                    }
                     if (edtm > maxEDateTime_Retu)
                     {
                         maxEDateTime_Retu = edtm;
@@ -106,9 +109,6 @@ namespace SynoRo.DataSync
                     locInfoRec.provider = WelbeNia.NullTo.Str(dRow["GEOLOCPROVIDER"]);
                     locInfoRec.captureon = UtilDataSync.Date2JSonDate(gldtm);
                     lstLocInfo_Retu.Add(locInfoRec);
-                    if(lstLocInfo_Retu.Count >= 100) {
-                        break;
-                    }
                 }
 
             } catch (Exception ex) {

@@ -62,6 +62,11 @@ namespace SynoRo.DataSync
                 {
                     RetuInfo_Ret.IsUploaded = 1;
                 }
+                else
+                {
+                    RetuInfo_Ret.errcode = 1;
+                    RetuInfo_Ret.errstr = errstr + " Error Occurred While Trying To Mark DCR As Uploaded.";
+                }
             }
             catch(Exception ex) {
                 RetuInfo_Ret.errcode = -1;

@@ -73,7 +73,7 @@ namespace SynoRo.DataSync
                     eStr_Retu = eStr_Retu + "Error Occurred While Trying To Create JSON String Of Login Info.";
                     return false;
                 }
-                dWEnv.byteArrLogInIfno = System.Text.Encoding.ASCII.GetBytes(dWEnv.jSonStrLoginInfo);
+                dWEnv.byteArrLogInIfno = System.Text.Encoding.UTF8.GetBytes(dWEnv.jSonStrLoginInfo);
                 dataSyncwEnv_Retu = dWEnv;
                 return true;
 

@@ -461,7 +461,7 @@ namespace DashBoard
 
 				if (!WebApi.SerializeInJSon(o_InputPara, out sPostData, out sErrMsg)) { return false; }
 
-				if (!WebApi.PostData(sUrl, Encoding.ASCII.GetBytes(sPostData), out o_Response, out sErrMsg)) { return false; }
+				if (!WebApi.PostData(sUrl, Encoding.UTF8.GetBytes(sPostData), out o_Response, out sErrMsg)) { return false; }
 
 				if (!WebApi.WebResponse_Get_Response_String(o_Response, out sPostData, out sErrMsg)) { return false; }
 

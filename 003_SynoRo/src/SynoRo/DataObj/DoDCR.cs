@@ -346,6 +346,7 @@ namespace SynoRo.DataObj
                 {
                     functionReturnValue.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
                     functionReturnValue.AddErrorString(s);
+                    return functionReturnValue;
                 }
 
                 ReInitProp();

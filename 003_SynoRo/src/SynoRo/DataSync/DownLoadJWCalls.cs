@@ -275,15 +275,15 @@ namespace SynoRo.DataSync
                     cols += ",PRESSTATUS";
                     vals += "," + jC.presstatus.ToString();
                     cols += ",BUSINESSAMOUNT";
-                    vals += "," + jC.businessamount.ToString("0.00");
+                    vals += "," + jC.businessamount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
                     cols += ",ROI";
-                    vals += "," + jC.roi.ToString("0.00");
+                    vals += "," + jC.roi.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
                     cols += ",LATITUDE";
-                    vals += "," + jC.latitude.ToString("0.0000");
+                    vals += "," + jC.latitude.ToString("0.0000", System.Globalization.CultureInfo.InvariantCulture);
                     cols += ",LONGITUDE";
-                    vals += "," + jC.longitude.ToString("0.0000");
+                    vals += "," + jC.longitude.ToString("0.0000", System.Globalization.CultureInfo.InvariantCulture);
                     cols += ",GEOLOCACCURACY";
-                    vals += "," + jC.geolocaccuracy.ToString("0.000000");
+                    vals += "," + jC.geolocaccuracy.ToString("0.000000", System.Globalization.CultureInfo.InvariantCulture);
                     cols += ",GEOLOCPROVIDER";
                     vals += "," + WelbeNia.Util.StringValue4Db(jC.geolocprovider,
                                                                 true);

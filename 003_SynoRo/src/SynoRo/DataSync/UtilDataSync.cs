@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using WelbeNia;
 
 namespace SynoRo.DataSync
@@ -712,7 +713,7 @@ namespace SynoRo.DataSync
                     di["INAME"] = WelbeNia.Util.StringValue4Db(rec.iname, true);
                     di["IALIAS"] = WelbeNia.Util.StringValue4Db(rec.ialias, true);
                     di["SFMITEMCAT"] = rec.sfmitemcat.ToString();
-                    di["CLQTY"] = rec.clqty.ToString("0.000");
+                    di["CLQTY"] = rec.clqty.ToString("0.000", CultureInfo.InvariantCulture);
                     #endregion - Fill Column Values To Update
 
                     #region - Remove Server IDs From Local Database Table

@@ -203,6 +203,7 @@ namespace SynoRo.UI
                 dAcc = WelbeNia.UtildAcc.GetNew_Opened_dAcc(RunTimeConfig.g_dAcc);
                 if (dAcc == null)
                 {
+                    m_eStr = "Can't Create Data Access Object.";
                     return false;
                 }
 
@@ -226,7 +227,7 @@ namespace SynoRo.UI
                 {
                     return false;
                 }
-                if (WelbeNia.WebApi.PostData(URL, System.Text.Encoding.ASCII.GetBytes(jsonStr), out respPara, out m_eStr) == false)
+                if (WelbeNia.WebApi.PostData(URL, System.Text.Encoding.UTF8.GetBytes(jsonStr), out respPara, out m_eStr) == false)
                 {
                     return false;
                 }
@@ -267,7 +268,7 @@ namespace SynoRo.UI
                         deChild = deMain;
                         if (m_SfmLineNo > 0)
                         {
-                            deChildPool = deChild.GetElement(rd.mktgeoridpool, DisplayElement.TypeIdEnum.Pool);
+                            deChildPool = deChild.Children.Find(c => c.Rid == rd.mktgeoridpool && c.TypeId == DisplayElement.TypeIdEnum.Pool);
                             if (deChildPool == null)
                             {
                                 deChildPool = new DisplayElement();
@@ -282,7 +283,7 @@ namespace SynoRo.UI
                             deChildPool.NetSalesAmount = Math.Round(deChildPool.NetSalesAmount + SalesAmountNet, 2);
                             deChild = deChildPool;
                         }
-                        deChildGL = deChild.GetElement(rd.glrid, DisplayElement.TypeIdEnum.GL);
+                        deChildGL = deChild.Children.Find(c => c.Rid == rd.glrid && c.TypeId == DisplayElement.TypeIdEnum.GL);
                         if (deChildGL == null)
                         {
                             deChildGL = new DisplayElement();
@@ -306,7 +307,7 @@ namespace SynoRo.UI
                         if (deMain != null)
                         {
                             deChild = deMain;
-                            deChildPool = deChild.GetElement(rd.mktgeoridpool, DisplayElement.TypeIdEnum.Pool);
+                            deChildPool = deChild.Children.Find(c => c.Rid == rd.mktgeoridpool && c.TypeId == DisplayElement.TypeIdEnum.Pool);
                             if (deChildPool == null)
                             {
                                 deChildPool = new DisplayElement();

@@ -58,6 +58,7 @@ namespace SynoRo.UI
         protected override bool OnBackButtonPressed()
         {
             this.IsEnabled = false;
+            CloseDo();
             return base.OnBackButtonPressed();
         }
 
@@ -572,6 +573,7 @@ namespace SynoRo.UI
         {
             try
             {
+                CloseDo();
                 if (!Navigation.NavigationStack.Contains(this)) return;
 
                 Navigation.PopAsync();

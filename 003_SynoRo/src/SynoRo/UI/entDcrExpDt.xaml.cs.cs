@@ -33,7 +33,7 @@ namespace SynoRo.UI
 				newState = 0;
 
 			m_FormState = newState;
-			if(m_FormState <= 0)
+			if(m_FormState <= 0 && curState > 0)
 				NavigateToBack();
 
 			return m_FormState > 0;
@@ -185,6 +185,7 @@ namespace SynoRo.UI
 		{
 			try
 			{
+				CloseDo();
 				if(!Navigation.NavigationStack.Contains(this))
 					return;
 				Navigation.PopAsync();
@@ -219,6 +220,7 @@ namespace SynoRo.UI
 		protected override bool OnBackButtonPressed()
 		{
 			IsEnabled = false;
+			CloseDo();
 			return base.OnBackButtonPressed();
 		}
 

@@ -361,6 +361,7 @@ namespace SynoRo.DataObj
                 {
                     objErrInfo.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
                     objErrInfo.AddErrorString(strErrMsg);
+                    return objErrInfo;
                 }
                 ReInitProp();
                 objErrInfo = GetRecords(OpenMode_1);
@@ -773,7 +774,11 @@ namespace SynoRo.DataObj
                     objErrInfo.AddErrorString(strErrMsg + " Error Occurred While Trying To Start Database Transaction.");
                     return objErrInfo;
                 }
-                DoDCR.UpdateUpdtFlg(NullTo.Str(Util.GetName("DCRCALL", "GUID", "'" + SqlStr(DCRCallGuid_1) + "'", "DCRGUID", dAcc)), 1, dAcc);
+                objErrInfo = DoDCR.UpdateUpdtFlg(NullTo.Str(Util.GetName("DCRCALL", "GUID", "'" + SqlStr(DCRCallGuid_1) + "'", "DCRGUID", dAcc)), 1, dAcc);
+                if (objErrInfo.GetErrorState != ErrorStateEnum.NoError)
+                {
+                    return objErrInfo;
+                }
                 objErrInfo = Delete(DCRCallGuid_1, dAcc);
                 if (objErrInfo.GetErrorState != ErrorStateEnum.NoError)
                 {

@@ -93,7 +93,7 @@ namespace SynoRo.SelectionListDialog
 
         public void Close()
         {
-            m_PopupDlg.IsVisible = false;
+            m_PopupDlg.Dismiss();
         }
         bool CreateHelpScreen(double Width_1, double Height_1, out string eStr_Retu)
         {

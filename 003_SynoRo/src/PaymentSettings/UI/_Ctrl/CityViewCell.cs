@@ -51,8 +51,8 @@ namespace SynoRo.UI
 
             // City Name control launcher
             lblDtGeoRidCityHelp = new Label();
-            lblDtGeoRidCity.HorizontalOptions = LayoutOptions.Start;
-            lblDtGeoRidCity.VerticalOptions = LayoutOptions.Center;
+            lblDtGeoRidCityHelp.HorizontalOptions = LayoutOptions.Start;
+            lblDtGeoRidCityHelp.VerticalOptions = LayoutOptions.Center;
             lblDtGeoRidCityHelp.Text = ".....";
             lblDtGeoRidCityHelp.FontSize = Device.GetNamedSize(NamedSize.Large, lblDtGeoRidCityHelp);
             lblDtGeoRidCityHelp.FontAttributes = FontAttributes.Bold;

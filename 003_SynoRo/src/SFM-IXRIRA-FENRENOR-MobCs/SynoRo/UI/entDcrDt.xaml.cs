@@ -598,6 +598,7 @@ $@"SELECT MP.WORKAT, MP.WTRID,
                 }
 
                 InputPara.WorkDoneInfo_Retu.HasSaved = true;
+                InputPara.WorkDoneInfo_Retu.DcrGuid_Saved = DcrGuid_1;
                 return true;
             }
             catch (Exception excp_1)

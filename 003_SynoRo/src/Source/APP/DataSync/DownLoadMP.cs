@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace SynoRo.DataSync
@@ -322,7 +323,7 @@ namespace SynoRo.DataSync
                         strIdInt = strIdInt + "," + WelbeNia.Util.StringValue4Db(call.chemrid, true);
 
                         strGetAllRids = strGetAllRids + ",CALLTIME";
-                        strIdInt = strIdInt + "," + call.calltime.ToString("0.00");
+                        strIdInt = strIdInt + "," + call.calltime.ToString("0.00", CultureInfo.InvariantCulture);
 
                         strGetAllRids = strGetAllRids + ",POSTRIDJW1";
                         strIdInt = strIdInt + "," + WelbeNia.Util.StringValue4Db(call.postridjw1, true);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SynoRo.DataSync
 {
@@ -96,9 +97,9 @@ namespace SynoRo.DataSync
                 }
 
                 strQry = "UPDATE SETUP  SET " +
-                    "  LOCINFOULMINUTE = " + m_RetuVal.locinfoulminite.ToString("0") +
-                    ", LOCINFOULSTIME = " + m_RetuVal.locinfoulstime.ToString("0.00") +
-                    ", LOCINFOULETIME = " + m_RetuVal.locinfouletime.ToString("0.00") +
+                    "  LOCINFOULMINUTE = " + m_RetuVal.locinfoulminite.ToString("0", CultureInfo.InvariantCulture) +
+                    ", LOCINFOULSTIME = " + m_RetuVal.locinfoulstime.ToString("0.00", CultureInfo.InvariantCulture) +
+                    ", LOCINFOULETIME = " + m_RetuVal.locinfouletime.ToString("0.00", CultureInfo.InvariantCulture) +
                     " WHERE ID=1";
 
                 string strErr;

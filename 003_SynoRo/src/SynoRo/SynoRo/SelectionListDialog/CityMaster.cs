@@ -115,7 +115,7 @@ namespace SynoRo.SelectionListDialog
 
 		public void Close()
 		{
-			m_PopupDlg.IsVisible = false;
+			m_PopupDlg.Dismiss();
 		}
 
 		#endregion PubMethod

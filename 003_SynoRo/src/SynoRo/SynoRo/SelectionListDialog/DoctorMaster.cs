@@ -110,7 +110,7 @@ namespace SynoRo.SelectionListDialog
 
 		public void Close()
 		{
-			m_PopupDlg.IsVisible = false;
+			m_PopupDlg.Dismiss();
 		}
 
 		#endregion PubMethod

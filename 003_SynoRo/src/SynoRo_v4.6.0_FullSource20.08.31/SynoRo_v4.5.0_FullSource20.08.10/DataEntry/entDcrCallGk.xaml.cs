@@ -256,9 +256,8 @@ namespace SynoRo.UI
 				m_dlMst.DownLoad(lstDownLoadMastersEnum, new DownLoadMasters.DialogBoxClosedDeligate(m_dlMst_Closed));
 				if (m_dlMst.HasError) { DisplayAlert("", m_dlMst.ErrStr, "Ok"); m_dlMst = null; }
 			}
-			catch (Exception)
-			{
-			}
+			catch (Exception ex)
+			{ DisplayAlert("", ex.Message + " Error Occurred In DownLoadJwCalls().", "Ok"); }
 		}
 
 		private void m_dlMst_Closed()

@@ -177,6 +177,7 @@ namespace SynoRo.UI
         {
             ViewCell lVC = s as ViewCell;
             DashBoard.IDashBoardItem l = (lVC.BindingContext as DashBoard.IDashBoardItem);
+            if (l == null) return;
             lVC.View = l.GetView();
             l.RefreshView(); 
         }

@@ -75,7 +75,11 @@ namespace SynoRo.SelectionListDialog
             m_CloseOnCancelDlg = CloseOnCancelDelegage_1;
             m_lv.SelectedItem = null;
             string eStr = "";
-            Populate_dTblImst(lstSfmItemCat_1, out eStr);
+            if (!Populate_dTblImst(lstSfmItemCat_1, out eStr))
+            {
+                Application.Current.MainPage.DisplayAlert("", eStr, "Ok");
+                return;
+            }
             if (CallType_1 != null && Dr_Or_Chem_CatRid_1 != null)
             {
                 Filter_Gift_Input_By_Category(CallType_1, Dr_Or_Chem_CatRid_1);
@@ -97,7 +101,7 @@ namespace SynoRo.SelectionListDialog
                 DATE_IN_qry = "SELECT 'D' AS FLG, IRID, DRCATRID AS CATRID FROM DRCATGIFT UNION SELECT 'C' AS FLG, IRID, CHEMCATRID AS CATRID FROM CHEMCATGIFT";
                 DATE_IN_qry = "SELECT * FROM (" + DATE_IN_qry + ") U Order By U.IRID";
                 var lstAsIs = default(DataTable);
-                if (!RunTimeConfig.g_dAcc.GetDataTable(DATE_IN_qry, out lstAsIs, out eStr_Retu)) { return; }
+                if (!RunTimeConfig.g_dAcc.GetDataTable(DATE_IN_qry, out lstAsIs, out eStr_Retu)) { Application.Current.MainPage.DisplayAlert("", eStr_Retu, "Ok"); return; }
                 const int SFM_MKTG_GIFT = 4;
                 const int SFM_SALES_GIFT = 3;
                 foreach (DataRow Dr in m_dTblImst.Rows)
@@ -140,14 +144,14 @@ namespace SynoRo.SelectionListDialog
                 }
                 m_dTblImst.AcceptChanges();
             }
-            catch { }
+            catch (Exception e) { Application.Current.MainPage.DisplayAlert("", e.Message + " Error Occurred In Filter_Gift_Input_By_Category().", "Ok"); }
         }
         #endregion
 
         #region << Close Current Step Help Dialog.  >>
         public void Close()
         {
-            m_PopupDlg.IsVisible = false;
+            m_PopupDlg.Dismiss();
         }
         #endregion
 

@@ -351,7 +351,7 @@ namespace WelbeNia
         {
             Time_HH_MM_1 = Math.Round(Time_HH_MM_1, 2);
             double HourPart = Math.Floor(Time_HH_MM_1);
-            return (int)(Math.Floor(Time_HH_MM_1 * 100) - HourPart * 100);
+            return (int)(Math.Round(Time_HH_MM_1 * 100) - HourPart * 100);
         }
 
         public static bool IsValidTime_HHMM(double Time_HH_MM_1)
@@ -713,7 +713,7 @@ namespace WelbeNia
         public static bool WebResponse_Get_Response_ByteArr(System.Net.WebResponse WebResponse_1, out byte[] ByteArr_Retu, out string eStr_Retu)
         {
             Stream thePictureStream;
-            byte[] ReadInBytes = null;
+            MemoryStream ReadInBytes = null;
             
 
             int l = 0;
@@ -724,7 +724,7 @@ namespace WelbeNia
             try
             {
                 thePictureStream = WebResponse_1.GetResponseStream();
-                ReadInBytes = new byte[thePictureStream.Length];
+                ReadInBytes = new MemoryStream();
                 l = 0;
                 while (true)
                 {
@@ -733,10 +733,10 @@ namespace WelbeNia
                     {
                         break;
                     }
-                    ReadInBytes[l] = (byte)X;
+                    ReadInBytes.WriteByte((byte)X);
                     l=l+1;
                 }
-                ByteArr_Retu = ReadInBytes;
+                ByteArr_Retu = ReadInBytes.ToArray();
                 return true;
             }
             catch (Exception e)
