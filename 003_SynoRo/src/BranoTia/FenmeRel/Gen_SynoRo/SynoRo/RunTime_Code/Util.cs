@@ -716,7 +716,6 @@ namespace WelbeNia
             MemoryStream ReadInBytes = null;
             
 
-            int l = 0;
             int X = 0;
             ByteArr_Retu = null;
             eStr_Retu = null; 
@@ -725,7 +724,6 @@ namespace WelbeNia
             {
                 thePictureStream = WebResponse_1.GetResponseStream();
                 ReadInBytes = new MemoryStream();
-                l = 0;
                 while (true)
                 {
                     X = thePictureStream.ReadByte();
@@ -734,7 +732,6 @@ namespace WelbeNia
                         break;
                     }
                     ReadInBytes.WriteByte((byte)X);
-                    l=l+1;
                 }
                 ByteArr_Retu = ReadInBytes.ToArray();
                 return true;
