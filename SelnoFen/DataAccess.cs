@@ -61,7 +61,7 @@ namespace SelnoFen {
         // Public Properites
         // -------------------------------------------------------------------------------
 
-        public DataProviderEnum DataProProvider {
+        public DataProviderEnum DataProvider {
             get { return p_DataProvider; }
         }
 
@@ -261,7 +261,7 @@ namespace SelnoFen {
         // -------------------------------------------------------------------------------
         // Public Method(s) -- Query
         // -------------------------------------------------------------------------------
-        public IDataProviderPlugIn GetNewDataProviderPulgIn() {
+        public IDataProviderPlugIn GetNewDataProviderPlugIn() {
             IDataProviderPlugIn   Reval;
 
             Reval  =  null;
@@ -307,7 +307,7 @@ namespace SelnoFen {
                     goto Tag_Exit;
                 }
                 //--
-                daAdapter        =  p_DataProviderPlugIn.GetDataAdapertObject();
+                daAdapter        =  p_DataProviderPlugIn.GetDataAdapterObject();
                 if(daAdapter == null) {
                     eStr_Retu      =  "Data Provider Returns Null DataAdapter Object.";
                     Reval          =  false;
@@ -553,7 +553,7 @@ namespace SelnoFen {
             //--
             try {                
                 //---
-                da  =  p_DataProviderPlugIn.GetDataAdapertObject();
+                da  =  p_DataProviderPlugIn.GetDataAdapterObject();
                 if(da == null) {
                     eStr_Retu  =  "Data Provider Plugin Returns Null Data Adapter Object.";
                     return false;
@@ -699,9 +699,8 @@ namespace SelnoFen {
                     return;
                 }
 
-                if(Obj_1 is IDisposable) {
-                    IDisposable a  =  Obj_1 as IDisposable;
-                    a.Dispose();
+                if(Obj_1 is IDisposable Disposable) {
+                    Disposable.Dispose();
                 }
             }
             catch {

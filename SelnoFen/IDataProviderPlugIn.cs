@@ -13,7 +13,7 @@ namespace SelnoFen {
         DbConnection         GetConnectionObject();
         DbCommand            GetCommandObject();
         DbCommandBuilder     GetCommandBuilderObject();
-        DbDataAdapter        GetDataAdapertObject();
+        DbDataAdapter        GetDataAdapterObject();
         //--
         bool  GetInsertCommand(System.Data.DataRow dRow_1, string TableName_1, out DbCommand cmd_Retu, out string eStr_Retu);
         bool  GetUpdateCommand(System.Data.DataRow dRow_1, string TableName_1, string Primary_Key_FieldName_1, out DbCommand cmd_Retu, out string eStr_Retu);

@@ -26,7 +26,7 @@ namespace SynoRo
             return new SQLiteCommandBuilder();
         }
 
-        public DbDataAdapter GetDataAdapertObject()
+        public DbDataAdapter GetDataAdapterObject()
         {
             return new SQLiteDataAdapter();
         }

@@ -393,7 +393,7 @@ namespace WelbeNia
             DataAccess newAcc = null; 
             try
             {
-                newAcc = new DataAccess(dAcc_1.GetNewDataProviderPulgIn(), dAcc_1.DbmsName);
+                newAcc = new DataAccess(dAcc_1.GetNewDataProviderPlugIn(), dAcc_1.DbmsName);
                 string errStr;
                 if (newAcc.OpenConnection(dAcc_1.GetConnectionString(), out errStr))
                 {
