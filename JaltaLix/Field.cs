@@ -90,9 +90,7 @@ namespace JaltaLix
 
         public string getDataBaseTypeDefinition()
         {
-            string retu_Str = "";
-
-            retu_Str = getDataBaseTypeName(p_Type);
+            string retu_Str = getDataBaseTypeName(p_Type);
 
             if (CanHave_Width_Or_Precision(p_Type) && p_Width_Precision > 0)
             {
