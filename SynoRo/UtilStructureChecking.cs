@@ -8,7 +8,7 @@ public class UtilStructureChecking
     public static void CheckStructure(out string eStr_Retu)
     {
         DbConnection eCon = null;
-        string eStr_CheckStailScriptRetu = null;
+        string eStr_CheckRetu = null;
 
 
         eStr_Retu = "";
@@ -20,9 +20,9 @@ public class UtilStructureChecking
 
             foreach (var e1 in DbStructure.GetStructure())
             {
-                if (!StructureChecking.CheckStructure(e1, (DbConnection)eCon, out eStr_CheckStailScriptRetu))
+                if (!StructureChecking.CheckStructure(e1, eCon, out eStr_CheckRetu))
                 {
-                    eStr_Retu = eStr_Retu + "Table : " + e1.Name + "\n" + eStr_CheckStailScriptRetu + "\n**********\n";
+                    eStr_Retu = eStr_Retu + "Table : " + e1.Name + "\n" + eStr_CheckRetu + "\n**********\n";
                 }
             }
         }

@@ -355,7 +355,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlImst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlImst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }
@@ -388,7 +388,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlDrMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlDrMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }
@@ -421,7 +421,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlChemMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlChemMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }
@@ -454,7 +454,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlCityMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlCityMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }
@@ -487,7 +487,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlPostMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlPostMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }
@@ -520,7 +520,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlWtMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlWtMst.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }
@@ -619,7 +619,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlDrCatGift.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlDrCatGift.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }
@@ -652,7 +652,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlChemCatGift.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlChemCatGift.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }
@@ -685,7 +685,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlPostDr.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlPostDr.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }
@@ -718,7 +718,7 @@ namespace SynoRo.DataSync
                 eInfo = await Task.Run<ErrInfo>(
                     () =>
                     {
-                        return dlSetup.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInIfno);
+                        return dlSetup.DownLoadData(this.DataSyncWEnv.ServerUrl1, this.DataSyncWEnv.byteArrLogInInfo);
                     }
                     );
                 if (eInfo.errcode != 0) { return eInfo; }

@@ -30,7 +30,7 @@ namespace SynoRo.DataSync
         public string ServerUrl1;
         public LoginInfo LogInInfo = new LoginInfo();
         public string jSonStrLoginInfo;
-        public byte[] byteArrLogInIfno;
+        public byte[] byteArrLogInInfo;
     }
 
     public static class UtilDataSync
@@ -73,7 +73,7 @@ namespace SynoRo.DataSync
                     eStr_Retu = eStr_Retu + "Error Occurred While Trying To Create JSON String Of Login Info.";
                     return false;
                 }
-                dWEnv.byteArrLogInIfno = System.Text.Encoding.UTF8.GetBytes(dWEnv.jSonStrLoginInfo);
+                dWEnv.byteArrLogInInfo = System.Text.Encoding.UTF8.GetBytes(dWEnv.jSonStrLoginInfo);
                 dataSyncwEnv_Retu = dWEnv;
                 return true;
 

@@ -236,7 +236,7 @@ namespace WelbeNia
             }
             catch (Exception e)
             {
-                eStr_Retu = e.Message.ToString() + " Error Occurred In Util.RecordExist().";
+                eStr_Retu = e.Message + " Error Occurred In Util.RecordExist().";
                 return false;
             }
         }
@@ -712,7 +712,7 @@ namespace WelbeNia
 
         public static bool WebResponse_Get_Response_ByteArr(System.Net.WebResponse WebResponse_1, out byte[] ByteArr_Retu, out string eStr_Retu)
         {
-            Stream thePictureStream;
+            Stream ResponseStream;
             MemoryStream ReadInBytes = null;
             
 
@@ -722,11 +722,11 @@ namespace WelbeNia
 
             try
             {
-                thePictureStream = WebResponse_1.GetResponseStream();
+                ResponseStream = WebResponse_1.GetResponseStream();
                 ReadInBytes = new MemoryStream();
                 while (true)
                 {
-                    X = thePictureStream.ReadByte();
+                    X = ResponseStream.ReadByte();
                     if (X < 0)
                     {
                         break;
@@ -772,9 +772,7 @@ namespace WelbeNia
                 Type objType = typeof(T_ObjType);
                 System.IO.MemoryStream ms = new System.IO.MemoryStream( Encoding.UTF8.GetBytes(jSonString_1) );
                 System.Runtime.Serialization.Json.DataContractJsonSerializer DataJsonSerializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(objType);
-                object ObjX = (object)DataJsonSerializer.ReadObject(ms);
-
-                obj_Retu = (T_ObjType)ObjX; 
+                obj_Retu = (T_ObjType)DataJsonSerializer.ReadObject(ms);
                 return true; 
             }
             catch (Exception e)
