@@ -30,17 +30,17 @@ namespace SynoRo.DataObj
 
         public string IdNo(int Index_1)
         {
-            int Cntr_2 = 0;
+            int Cntr = 0;
             string IdNo_Retu = "";
 
             foreach (ItemRec rec1 in m_colItemRec.Values)
             {
                 if (!rec1.Deleted)
                 {
-                    Cntr_2++;
+                    Cntr++;
                 }
 
-                if (Cntr_2 == Index_1)
+                if (Cntr == Index_1)
                 {
                     IdNo_Retu = rec1.IdNo;
                     break;
@@ -278,26 +278,26 @@ namespace SynoRo.DataObj
                     return Info_Retu;
                 }
 
-                string IdNo_1;
-                ItemRec rec1_1;
+                string sIdNo;
+                ItemRec rec;
                 foreach (DataRow row1 in m_dTblDCRCallItem.Rows)
                 {
-                    IdNo_1 = AddIn_colItemRec();
-                    if (string.IsNullOrWhiteSpace(IdNo_1))
+                    sIdNo = AddIn_colItemRec();
+                    if (string.IsNullOrWhiteSpace(sIdNo))
                     {
                         Info_Retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
                         Info_Retu.AddErrorString("Can't Add Element In Item Collection.");
                         return Info_Retu;
                     }
 
-                    rec1_1 = m_colItemRec[IdNo_1];
-                    rec1_1.NewAdd = false;
-                    rec1_1.Deleted = false;
-                    rec1_1.Guid = NullTo.Str(row1["GUID"]);
-                    rec1_1.IRid = NullTo.Str(row1["IRID"]);
-                    rec1_1.Qty = NullTo.Dbl(row1["QTY"]);
+                    rec = m_colItemRec[sIdNo];
+                    rec.NewAdd = false;
+                    rec.Deleted = false;
+                    rec.Guid = NullTo.Str(row1["GUID"]);
+                    rec.IRid = NullTo.Str(row1["IRID"]);
+                    rec.Qty = NullTo.Dbl(row1["QTY"]);
 
-                    SetIName(rec1_1, m_dAcc);
+                    SetIName(rec, m_dAcc);
                 }
             }
             catch (Exception ex)
@@ -312,21 +312,21 @@ namespace SynoRo.DataObj
 
         private ErrorInfo GetRecords()
         {
-            string Sql_1;
-            string ErrMsg_1;
-            string DcrCallGuid_1;
+            string Sql;
+            string ErrMsg;
+            string DcrCallGuid;
             ErrorInfo Info_Retu = new ErrorInfo();
 
             try
             {
-                DcrCallGuid_1 = string.IsNullOrWhiteSpace(p_DcrCallGuid) ? "_X1234_" : p_DcrCallGuid;
-                Sql_1 = "SELECT * FROM DCRCALLITEM " +
-                        "WHERE DCRCALLGUID='" + DcrCallGuid_1.Replace("'", "''") + "' " +
+                DcrCallGuid = string.IsNullOrWhiteSpace(p_DcrCallGuid) ? "_X1234_" : p_DcrCallGuid;
+                Sql = "SELECT * FROM DCRCALLITEM " +
+                        "WHERE DCRCALLGUID='" + DcrCallGuid.Replace("'", "''") + "' " +
                         "Order By DISPORD";
-                if (!m_dAcc.GetDataTable(Sql_1, out m_dTblDCRCallItem, out ErrMsg_1))
+                if (!m_dAcc.GetDataTable(Sql, out m_dTblDCRCallItem, out ErrMsg))
                 {
                     Info_Retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
-                    Info_Retu.AddErrorString(ErrMsg_1 +
+                    Info_Retu.AddErrorString(ErrMsg +
                                              "\nError Occurred While Trying To Retrieve DCR Call Item Records.");
                     return Info_Retu;
                 }
@@ -352,17 +352,16 @@ namespace SynoRo.DataObj
                     return Info_Retu;
                 }
 
-                const int IndVal_2 = 0;
-                int Cntr_2 = IndVal_2;
-                foreach (ItemRec rec1_1 in m_colItemRec.Values)
+                int Cntr = 0;
+                foreach (ItemRec rec in m_colItemRec.Values)
                 {
-                    if (!rec1_1.Deleted)
+                    if (!rec.Deleted)
                     {
-                        Cntr_2++;
-                        if (string.IsNullOrWhiteSpace(rec1_1.IRid))
+                        Cntr++;
+                        if (string.IsNullOrWhiteSpace(rec.IRid))
                         {
                             Info_Retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
-                            Info_Retu.AddErrorString("Item Is Not Spciefied At Line #" + Cntr_2);
+                            Info_Retu.AddErrorString("Item Is Not Spciefied At Line #" + Cntr);
                             return Info_Retu;
                         }
                     }
@@ -381,49 +380,48 @@ namespace SynoRo.DataObj
         private ErrorInfo WriteDb(string DcrCallGuid_1, bool DeleteIt_1)
         {
             DataRow row1;
-            const int IndVal_3 = 0;
             var retu = new ErrorInfo();
 
             try
             {
-                int Cntr_3 = IndVal_3;
-                string ErrMsg_3;
-                foreach (ItemRec rec1_1 in m_colItemRec.Values)
+                int Cntr = 0;
+                string ErrMsg;
+                foreach (ItemRec rec in m_colItemRec.Values)
                 {
-                    if (rec1_1.NewAdd)
+                    if (rec.NewAdd)
                     {
                         continue;
                     }
 
-                    if (!(rec1_1.Deleted | DeleteIt_1) && p_OpenMode != DoOpenMode.Delete)
+                    if (!(rec.Deleted | DeleteIt_1) && p_OpenMode != DoOpenMode.Delete)
                     {
                         continue;
                     }
 
-                    foreach (DataRow row_4 in m_dTblDCRCallItem.Rows)
+                    foreach (DataRow dRow in m_dTblDCRCallItem.Rows)
                     {
-                        if (row_4.RowState == DataRowState.Deleted ||
-                            NullTo.Str(row_4["GUID"]) != rec1_1.Guid)
+                        if (dRow.RowState == DataRowState.Deleted ||
+                            NullTo.Str(dRow["GUID"]) != rec.Guid)
                         {
                             continue;
                         }
 
-                        row_4.Delete();
+                        dRow.Delete();
                         break;
                     }
                 }
 
-                Cntr_3 = IndVal_3;
-                foreach (ItemRec rec1_1 in m_colItemRec.Values)
+                Cntr = 0;
+                foreach (ItemRec rec in m_colItemRec.Values)
                 {
-                    if (rec1_1.Deleted || DeleteIt_1 || p_OpenMode == DoOpenMode.Delete)
+                    if (rec.Deleted || DeleteIt_1 || p_OpenMode == DoOpenMode.Delete)
                     {
                         continue;
                     }
 
                     row1 = null;
-                    Cntr_3++;
-                    if (rec1_1.NewAdd)
+                    Cntr++;
+                    if (rec.NewAdd)
                     {
                         row1 = m_dTblDCRCallItem.Rows.Add();
                         row1["GUID"] = Guid.NewGuid().ToString().Replace("-", "");
@@ -431,25 +429,25 @@ namespace SynoRo.DataObj
                     }
                     else
                     {
-                        foreach (DataRow row_4 in m_dTblDCRCallItem.Rows)
+                        foreach (DataRow dRow in m_dTblDCRCallItem.Rows)
                         {
-                            if (row_4.RowState != DataRowState.Deleted &&
-                                NullTo.Str(row_4["GUID"]) == rec1_1.Guid)
+                            if (dRow.RowState != DataRowState.Deleted &&
+                                NullTo.Str(dRow["GUID"]) == rec.Guid)
                             {
-                                row1 = row_4;
+                                row1 = dRow;
                             }
                         }
                     }
 
-                    row1["DISPORD"] = Cntr_3;
-                    row1["IRID"] = rec1_1.IRid;
-                    row1["QTY"] = rec1_1.Qty;
+                    row1["DISPORD"] = Cntr;
+                    row1["IRID"] = rec.IRid;
+                    row1["QTY"] = rec.Qty;
                 }
 
-                if (!m_dAcc.WriteToDatabase(m_dTblDCRCallItem, "DCRCALLITEM", "GUID", out ErrMsg_3))
+                if (!m_dAcc.WriteToDatabase(m_dTblDCRCallItem, "DCRCALLITEM", "GUID", out ErrMsg))
                 {
                     retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
-                    retu.AddErrorString(ErrMsg_3 +
+                    retu.AddErrorString(ErrMsg +
                                         "\nError Occurred While Trying To Write Data In DCRCALLITEM Table.");
                 }
             }
@@ -478,20 +476,20 @@ namespace SynoRo.DataObj
 
         private string AddIn_colItemRec()
         {
-            var scrapVar_0 = "";
+            var sIdNo = "";
             try
             {
-                scrapVar_0 = "I" + (m_colItemRec.Count + 1);
-                var objRec_1 = new ItemRec {IdNo = scrapVar_0, NewAdd = true};
-                m_colItemRec.Add(scrapVar_0, objRec_1);
+                sIdNo = "I" + (m_colItemRec.Count + 1);
+                var objRec = new ItemRec {IdNo = sIdNo, NewAdd = true};
+                m_colItemRec.Add(sIdNo, objRec);
             }
             catch
             {
-                scrapVar_0 = "";
+                sIdNo = "";
                 // return default value
             }
 
-            return scrapVar_0;
+            return sIdNo;
         }
 
         private bool GetFrom_colItemRec(string IdNo_1, out ItemRec ItemRec_Retu)
@@ -506,32 +504,32 @@ namespace SynoRo.DataObj
             return ItemRec_Retu != null;
         }
 
-        private void SetIName(ItemRec rec1_1, DataAccess dAcc_1)
+        private void SetIName(ItemRec rec_1, DataAccess dAcc_1)
         {
-            string Sql_2;
-            DataTable dTbl_2;
-            string ErrMsg_2;
-            DataRow tmpRow_2;
-            DataAccess dAcc_tmp_2 = null;
+            string Sql;
+            DataTable dTbl;
+            string ErrMsg;
+            DataRow dRow;
+            DataAccess dAcc = null;
 
             try
             {
-                dAcc_tmp_2 = dAcc_1 == null ? UtildAcc.GetNew_Opened_dAcc(RunTimeConfig.g_dAcc) : dAcc_1;
-                rec1_1.IName = "";
-                rec1_1.SfmItemCate = SfmItemCategoryEnum.Other;
+                dAcc = dAcc_1 == null ? UtildAcc.GetNew_Opened_dAcc(RunTimeConfig.g_dAcc) : dAcc_1;
+                rec_1.IName = "";
+                rec_1.SfmItemCate = SfmItemCategoryEnum.Other;
 
-                if (string.IsNullOrWhiteSpace(rec1_1.IRid))
+                if (string.IsNullOrWhiteSpace(rec_1.IRid))
                 {
                     return;
                 }
 
-                Sql_2 = "SELECT INAME, SFMITEMCAT FROM IMST WHERE RID='" + rec1_1.IRid.Replace("'", "''") + "'";
+                Sql = "SELECT INAME, SFMITEMCAT FROM IMST WHERE RID='" + rec_1.IRid.Replace("'", "''") + "'";
 
-                if (dAcc_tmp_2.GetDataTable(Sql_2, out dTbl_2, out ErrMsg_2) && dTbl_2.Rows.Count > 0)
+                if (dAcc.GetDataTable(Sql, out dTbl, out ErrMsg) && dTbl.Rows.Count > 0)
                 {
-                    tmpRow_2 = dTbl_2.Rows[0];
-                    rec1_1.IName = NullTo.Str(tmpRow_2["INAME"]);
-                    rec1_1.SfmItemCate = (SfmItemCategoryEnum) NullTo.Int32(tmpRow_2["SFMITEMCAT"]);
+                    dRow = dTbl.Rows[0];
+                    rec_1.IName = NullTo.Str(dRow["INAME"]);
+                    rec_1.SfmItemCate = (SfmItemCategoryEnum) NullTo.Int32(dRow["SFMITEMCAT"]);
                 }
             }
             catch
@@ -539,9 +537,9 @@ namespace SynoRo.DataObj
             }
             finally
             {
-                if (dAcc_tmp_2 != dAcc_1)
+                if (dAcc != dAcc_1)
                 {
-                    UtildAcc.ClosedAcc(dAcc_tmp_2);
+                    UtildAcc.ClosedAcc(dAcc);
                 }
             }
         }
@@ -552,12 +550,12 @@ namespace SynoRo.DataObj
 
             try
             {
-                var Sql_2 = "DELETE FROM DCRCALLITEM WHERE DCRCALLGUID = '" + (DcrCallGuid_1 ?? "").Replace("'", "''") + "'";
-                string ErrMsg_2;
-                if (!dAcc_1.ExecuteQuery(Sql_2, out ErrMsg_2))
+                var Sql = "DELETE FROM DCRCALLITEM WHERE DCRCALLGUID = '" + (DcrCallGuid_1 ?? "").Replace("'", "''") + "'";
+                string ErrMsg;
+                if (!dAcc_1.ExecuteQuery(Sql, out ErrMsg))
                 {
                     retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
-                    retu.AddErrorString(ErrMsg_2);
+                    retu.AddErrorString(ErrMsg);
                 }
             }
             catch (Exception ex)

@@ -30,17 +30,17 @@ namespace SynoRo.DataObj
 
         public string IdNo(int Index_1)
         {
-            int Cntr_2 = 0;
+            int Cntr = 0;
             string IdNo_Retu = "";
 
             foreach (CityRec rec1 in m_colCityRec.Values)
             {
                 if (!rec1.Deleted)
                 {
-                    Cntr_2++;
+                    Cntr++;
                 }
 
-                if (Cntr_2 == Index_1)
+                if (Cntr == Index_1)
                 {
                     IdNo_Retu = rec1.IdNo;
                     break;
@@ -289,27 +289,27 @@ namespace SynoRo.DataObj
                     return Info_Retu;
                 }
 
-                string IdNo_1;
-                CityRec rec1_1;
+                string sIdNo;
+                CityRec rec;
                 foreach (DataRow row1 in m_dTblDCRCity.Rows)
                 {
-                    IdNo_1 = AddIn_colCityRec();
-                    if (string.IsNullOrWhiteSpace(IdNo_1))
+                    sIdNo = AddIn_colCityRec();
+                    if (string.IsNullOrWhiteSpace(sIdNo))
                     {
                         Info_Retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
                         Info_Retu.AddErrorString("Can't Add Element In City Collection.");
                         return Info_Retu;
                     }
 
-                    rec1_1 = m_colCityRec[IdNo_1];
-                    rec1_1.NewAdd = false;
-                    rec1_1.Deleted = false;
-                    rec1_1.Guid = NullTo.Str(row1["GUID"]);
-                    rec1_1.CityRid = NullTo.Str(row1["CITYRID"]);
-                    rec1_1.NightHolt = NullTo.Int32(row1["NIGHTHOLT"]);
-                    rec1_1.NotWorked = NullTo.Int32(row1["NOTWORKED"]);
+                    rec = m_colCityRec[sIdNo];
+                    rec.NewAdd = false;
+                    rec.Deleted = false;
+                    rec.Guid = NullTo.Str(row1["GUID"]);
+                    rec.CityRid = NullTo.Str(row1["CITYRID"]);
+                    rec.NightHolt = NullTo.Int32(row1["NIGHTHOLT"]);
+                    rec.NotWorked = NullTo.Int32(row1["NOTWORKED"]);
 
-                    SetCityName(rec1_1, m_dAcc);
+                    SetCityName(rec, m_dAcc);
                 }
             }
             catch (Exception ex)
@@ -324,21 +324,21 @@ namespace SynoRo.DataObj
 
         private ErrorInfo GetRecords()
         {
-            string Sql_1;
-            string ErrMsg_1;
-            string DcrGuid_1;
+            string Sql;
+            string ErrMsg;
+            string DcrGuid;
             ErrorInfo Info_Retu = new ErrorInfo();
 
             try
             {
-                DcrGuid_1 = string.IsNullOrWhiteSpace(p_DcrGuid) ? "_X1234_" : p_DcrGuid;
-                Sql_1 = "SELECT * FROM DCRCITY " +
-                        "WHERE DCRGUID='" + DcrGuid_1.Replace("'", "''") + "' " +
+                DcrGuid = string.IsNullOrWhiteSpace(p_DcrGuid) ? "_X1234_" : p_DcrGuid;
+                Sql = "SELECT * FROM DCRCITY " +
+                        "WHERE DCRGUID='" + DcrGuid.Replace("'", "''") + "' " +
                         "Order By DISPORD";
-                if (!m_dAcc.GetDataTable(Sql_1, out m_dTblDCRCity, out ErrMsg_1))
+                if (!m_dAcc.GetDataTable(Sql, out m_dTblDCRCity, out ErrMsg))
                 {
                     Info_Retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
-                    Info_Retu.AddErrorString(ErrMsg_1 +
+                    Info_Retu.AddErrorString(ErrMsg +
                                              "\nError Occurred While Trying To Retrieve DCR City Records.");
                     return Info_Retu;
                 }
@@ -364,17 +364,16 @@ namespace SynoRo.DataObj
                     return Info_Retu;
                 }
 
-                const int IndVal_2 = 0;
-                int Cntr_2 = IndVal_2;
-                foreach (CityRec rec1_1 in m_colCityRec.Values)
+                int Cntr = 0;
+                foreach (CityRec rec in m_colCityRec.Values)
                 {
-                    if (!rec1_1.Deleted)
+                    if (!rec.Deleted)
                     {
-                        Cntr_2++;
-                        if (string.IsNullOrWhiteSpace(rec1_1.CityRid))
+                        Cntr++;
+                        if (string.IsNullOrWhiteSpace(rec.CityRid))
                         {
                             Info_Retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
-                            Info_Retu.AddErrorString("City Is Not Spciefied At Line #" + Cntr_2);
+                            Info_Retu.AddErrorString("City Is Not Spciefied At Line #" + Cntr);
                             return Info_Retu;
                         }
                     }
@@ -393,49 +392,48 @@ namespace SynoRo.DataObj
         private ErrorInfo WriteDb(string DcrGuid_1, bool DeleteIt_1)
         {
             DataRow row1;
-            const int IndVal_3 = 0;
             var retu = new ErrorInfo();
 
             try
             {
-                int Cntr_3 = IndVal_3;
-                string ErrMsg_3;
-                foreach (CityRec rec1_1 in m_colCityRec.Values)
+                int Cntr = 0;
+                string ErrMsg;
+                foreach (CityRec rec in m_colCityRec.Values)
                 {
-                    if (rec1_1.NewAdd)
+                    if (rec.NewAdd)
                     {
                         continue;
                     }
 
-                    if (!(rec1_1.Deleted | DeleteIt_1) && p_OpenMode != DoOpenMode.Delete)
+                    if (!(rec.Deleted | DeleteIt_1) && p_OpenMode != DoOpenMode.Delete)
                     {
                         continue;
                     }
 
-                    foreach (DataRow row_4 in m_dTblDCRCity.Rows)
+                    foreach (DataRow dRow in m_dTblDCRCity.Rows)
                     {
-                        if (row_4.RowState == DataRowState.Deleted ||
-                            NullTo.Str(row_4["GUID"]) != rec1_1.Guid)
+                        if (dRow.RowState == DataRowState.Deleted ||
+                            NullTo.Str(dRow["GUID"]) != rec.Guid)
                         {
                             continue;
                         }
 
-                        row_4.Delete();
+                        dRow.Delete();
                         break;
                     }
                 }
 
-                Cntr_3 = IndVal_3;
-                foreach (CityRec rec1_1 in m_colCityRec.Values)
+                Cntr = 0;
+                foreach (CityRec rec in m_colCityRec.Values)
                 {
-                    if (rec1_1.Deleted || DeleteIt_1 || p_OpenMode == DoOpenMode.Delete)
+                    if (rec.Deleted || DeleteIt_1 || p_OpenMode == DoOpenMode.Delete)
                     {
                         continue;
                     }
 
                     row1 = null;
-                    Cntr_3++;
-                    if (rec1_1.NewAdd)
+                    Cntr++;
+                    if (rec.NewAdd)
                     {
                         row1 = m_dTblDCRCity.Rows.Add();
                         row1["GUID"] = Guid.NewGuid().ToString().Replace("-", "");
@@ -443,26 +441,26 @@ namespace SynoRo.DataObj
                     }
                     else
                     {
-                        foreach (DataRow row_4 in m_dTblDCRCity.Rows)
+                        foreach (DataRow dRow in m_dTblDCRCity.Rows)
                         {
-                            if (row_4.RowState != DataRowState.Deleted &&
-                                NullTo.Str(row_4["GUID"]) == rec1_1.Guid)
+                            if (dRow.RowState != DataRowState.Deleted &&
+                                NullTo.Str(dRow["GUID"]) == rec.Guid)
                             {
-                                row1 = row_4;
+                                row1 = dRow;
                             }
                         }
                     }
 
-                    row1["DISPORD"] = Cntr_3;
-                    row1["CITYRID"] = rec1_1.CityRid;
-                    row1["NIGHTHOLT"] = rec1_1.NightHolt;
-                    row1["NOTWORKED"] = rec1_1.NotWorked;
+                    row1["DISPORD"] = Cntr;
+                    row1["CITYRID"] = rec.CityRid;
+                    row1["NIGHTHOLT"] = rec.NightHolt;
+                    row1["NOTWORKED"] = rec.NotWorked;
                 }
 
-                if (!m_dAcc.WriteToDatabase(m_dTblDCRCity, "DCRCITY", "GUID", out ErrMsg_3))
+                if (!m_dAcc.WriteToDatabase(m_dTblDCRCity, "DCRCITY", "GUID", out ErrMsg))
                 {
                     retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
-                    retu.AddErrorString(ErrMsg_3 +
+                    retu.AddErrorString(ErrMsg +
                                         "\nError Occurred While Trying To Write Data In DCRCITY Table.");
                 }
             }
@@ -491,20 +489,20 @@ namespace SynoRo.DataObj
 
         private string AddIn_colCityRec()
         {
-            var scrapVar_0 = "";
+            var sIdNo = "";
             try
             {
-                scrapVar_0 = "I" + (m_colCityRec.Count + 1);
-                var objRec_1 = new CityRec {IdNo = scrapVar_0, NewAdd = true};
-                m_colCityRec.Add(scrapVar_0, objRec_1);
+                sIdNo = "I" + (m_colCityRec.Count + 1);
+                var objRec = new CityRec {IdNo = sIdNo, NewAdd = true};
+                m_colCityRec.Add(sIdNo, objRec);
             }
             catch
             {
-                scrapVar_0 = "";
+                sIdNo = "";
                 // return default value
             }
 
-            return scrapVar_0;
+            return sIdNo;
         }
 
         private bool GetFrom_colCityRec(string IdNo_1, out CityRec CityRec_Retu)
@@ -521,15 +519,15 @@ namespace SynoRo.DataObj
 
         private void SetCityName(CityRec cRec_1, DataAccess dAcc_1)
         {
-            string Sql_2;
-            DataTable dTbl_2;
-            string ErrMsg_2;
-            DataRow tmpRow_2;
-            DataAccess dAcc_tmp_2 = null;
+            string Sql;
+            DataTable dTbl;
+            string ErrMsg;
+            DataRow dRow;
+            DataAccess dAcc = null;
 
             try
             {
-                dAcc_tmp_2 = dAcc_1 == null ? UtildAcc.GetNew_Opened_dAcc(RunTimeConfig.g_dAcc) : dAcc_1;
+                dAcc = dAcc_1 == null ? UtildAcc.GetNew_Opened_dAcc(RunTimeConfig.g_dAcc) : dAcc_1;
                 cRec_1.CityName = "";
 
                 if (string.IsNullOrWhiteSpace(cRec_1.CityRid))
@@ -537,12 +535,12 @@ namespace SynoRo.DataObj
                     return;
                 }
 
-                Sql_2 = "SELECT CITYNAME FROM CITYMST WHERE RID='" + cRec_1.CityRid.Replace("'", "''") + "'";
+                Sql = "SELECT CITYNAME FROM CITYMST WHERE RID='" + cRec_1.CityRid.Replace("'", "''") + "'";
 
-                if (dAcc_tmp_2.GetDataTable(Sql_2, out dTbl_2, out ErrMsg_2) && dTbl_2.Rows.Count > 0)
+                if (dAcc.GetDataTable(Sql, out dTbl, out ErrMsg) && dTbl.Rows.Count > 0)
                 {
-                    tmpRow_2 = dTbl_2.Rows[0];
-                    cRec_1.CityName = NullTo.Str(tmpRow_2["CITYNAME"]);
+                    dRow = dTbl.Rows[0];
+                    cRec_1.CityName = NullTo.Str(dRow["CITYNAME"]);
                 }
             }
             catch
@@ -550,9 +548,9 @@ namespace SynoRo.DataObj
             }
             finally
             {
-                if (dAcc_tmp_2 != dAcc_1)
+                if (dAcc != dAcc_1)
                 {
-                    UtildAcc.ClosedAcc(dAcc_tmp_2);
+                    UtildAcc.ClosedAcc(dAcc);
                 }
             }
         }
@@ -563,12 +561,12 @@ namespace SynoRo.DataObj
 
             try
             {
-                var Sql_2 = "DELETE FROM DCRCITY WHERE DCRGUID = '" + (DcrGuid_1 ?? "").Replace("'", "''") + "'";
-                string ErrMsg_2;
-                if (!dAcc_1.ExecuteQuery(Sql_2, out ErrMsg_2))
+                var Sql = "DELETE FROM DCRCITY WHERE DCRGUID = '" + (DcrGuid_1 ?? "").Replace("'", "''") + "'";
+                string ErrMsg;
+                if (!dAcc_1.ExecuteQuery(Sql, out ErrMsg))
                 {
                     retu.SetErrorState = ErrorInfo.ErrorStateEnum.UnRecoverableError;
-                    retu.AddErrorString(ErrMsg_2);
+                    retu.AddErrorString(ErrMsg);
                 }
             }
             catch (Exception ex)
