@@ -10,7 +10,7 @@ namespace SynoRo.Droid
     {
         readonly LocationManager m_LocationManager = (LocationManager)global::Android.App.Application.Context.GetSystemService(global::Android.Content.Context.LocationService);
 
-        public bool IsListnerStarted { get; private set; }
+        public bool IsListenerStarted { get; private set; }
 
         public event Action<LocationInfo> LocationUpdated;
 
@@ -39,16 +39,16 @@ namespace SynoRo.Droid
             return new List<string> { LocationManager.GpsProvider };
         }
 
-        public bool StartLocationListner(out string eStr_Retu)
+        public bool StartLocationListener(out string eStr_Retu)
         {
             eStr_Retu = "";
-            IsListnerStarted = true;
+            IsListenerStarted = true;
             return true;
         }
 
-        public void StopLocationListner()
+        public void StopLocationListener()
         {
-            IsListnerStarted = false;
+            IsListenerStarted = false;
         }
 
         static LocationInfo ToLocationInfo(Location Loc_1)

@@ -279,7 +279,7 @@ namespace DashBoard
 			DataAccess o_DAcc = null;
 
 			double dVal_DrCallAverage = 0;
-			double dVal_DrCallAverageSlef = 0;
+			double dVal_DrCallAverageSelf = 0;
 			double dVal_DrCoverage = 0;
 			double dVal_DrCoverageSelf = 0;
 			double dVal_DrMissed = 0;
@@ -310,7 +310,7 @@ namespace DashBoard
 					}
 					else if (sInfoId == InfoIds.DrCallAverageSelf)
 					{
-						dVal_DrCallAverageSlef = NullTo.Dbl(sInfoVal);
+						dVal_DrCallAverageSelf = NullTo.Dbl(sInfoVal);
 					}
 					else if (sInfoId == InfoIds.DrCoverage)
 					{
@@ -335,7 +335,7 @@ namespace DashBoard
 				}
 
 				m_lblDrCallAverage.Text = dVal_DrCallAverage.ToString("0.00");
-				m_lblDrCallAverageSelf.Text = dVal_DrCallAverageSlef.ToString("0.00");
+				m_lblDrCallAverageSelf.Text = dVal_DrCallAverageSelf.ToString("0.00");
 				m_lblDrCoverage.Text = dVal_DrCoverage.ToString("0.00") + " %";
 				m_lblDrCoverageSelf.Text = dVal_DrCoverageSelf.ToString("0.00") + " %";
 				m_lblDrMissed.Text = dVal_DrMissed.ToString("0");

@@ -28,7 +28,7 @@ namespace SynoRo.DataObj
         double p_Latitude;
         double p_Longitude;
         double p_GeoLocAccuracy;
-        string p_GeoLocProivder;
+        string p_GeoLocProvider;
         DateTime p_GeoLocDateTime;
         DoDCRCallItem p_dtDcrCallItem;
 
@@ -190,11 +190,11 @@ namespace SynoRo.DataObj
         {
             get
             {
-                return p_GeoLocProivder;
+                return p_GeoLocProvider;
             }
             set
             {
-                p_GeoLocProivder = value;
+                p_GeoLocProvider = value;
             }
         }
         public DateTime GeoLocDateTime
@@ -451,7 +451,7 @@ namespace SynoRo.DataObj
             p_Latitude = 0.0;
             p_Longitude = 0.0;
             p_GeoLocAccuracy = 0.0;
-            p_GeoLocProivder = "";
+            p_GeoLocProvider = "";
             p_GeoLocDateTime = DateTime.MinValue;
         }
 
@@ -473,7 +473,7 @@ namespace SynoRo.DataObj
             p_Latitude = NullTo.Dbl(drRow["LATITUDE"]);
             p_Longitude = NullTo.Dbl(drRow["LONGITUDE"]);
             p_GeoLocAccuracy = NullTo.Dbl(drRow["GEOLOCACCURACY"]);
-            p_GeoLocProivder = NullTo.Str(drRow["GEOLOCPROVIDER"]);
+            p_GeoLocProvider = NullTo.Str(drRow["GEOLOCPROVIDER"]);
             p_GeoLocDateTime = NullTo.DateTime(drRow["GEOLOCDATETIME"]);
         }
 
@@ -655,7 +655,7 @@ namespace SynoRo.DataObj
                     drCur["LATITUDE"] = p_Latitude;
                     drCur["LONGITUDE"] = p_Longitude;
                     drCur["GEOLOCACCURACY"] = p_GeoLocAccuracy;
-                    drCur["GEOLOCPROVIDER"] = p_GeoLocProivder;
+                    drCur["GEOLOCPROVIDER"] = p_GeoLocProvider;
                     if (p_GeoLocDateTime == DateTime.MinValue)
                     {
                         drCur["GEOLOCDATETIME"] = DBNull.Value;

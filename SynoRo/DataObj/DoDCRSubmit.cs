@@ -96,7 +96,7 @@ namespace SynoRo.DataObj
                 }
                 DataRow dRow;
                 dRow = m_dTblDcr.Rows[0];
-                string sPOsTRid = NullTo.Str(dRow["POSTRID"]);
+                string sPostRid = NullTo.Str(dRow["POSTRID"]);
                 string sAcDate = NullTo.DateTime(dRow["ACDATE"]).ToString("yyyy-MM-dd");
                 sSql = "SELECT DISTINCT CASE WHEN DM.RID IS NULL THEN CM.CITY ELSE DM.CITY END AS CITYNAME "
                  + " FROM DCR "

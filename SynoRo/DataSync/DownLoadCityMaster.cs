@@ -97,7 +97,7 @@ namespace SynoRo.DataSync
                     return errInfo;
                 }
 
-                #region - Cretae Data Table From Local Database
+                #region - Create Data Table From Local Database
                 DataTable dt;
                 string sSql = "SELECT DISTINCT RID FROM CITYMST";
                 string sErrMsg;
@@ -107,7 +107,7 @@ namespace SynoRo.DataSync
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Create Table Of City Master IDs.";
                     return errInfo;
                 }
-                #endregion - Cretae Data Table From Local Database
+                #endregion - Create Data Table From Local Database
                 Dictionary<string, string> di = new Dictionary<string, string>();
                 di.Add("RID", "");
                 di.Add("CITYNAME", "");

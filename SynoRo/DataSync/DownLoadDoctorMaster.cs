@@ -116,7 +116,7 @@ namespace SynoRo.DataSync
                     return errInfo;
                 }
 
-                #region - Cretae Data Table From Local Database
+                #region - Create Data Table From Local Database
                 DataTable dt;
                 string sSql = "SELECT DISTINCT RID FROM DRMST ";
                 string sErrMsg;
@@ -126,7 +126,7 @@ namespace SynoRo.DataSync
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Create Table Of Doctor Master IDs.";
                     return errInfo;
                 }
-                #endregion - Cretae Data Table From Local Database
+                #endregion - Create Data Table From Local Database
                 Dictionary<string, string> di = new Dictionary<string, string>();
                 di.Add("RID", "");
                 di.Add("MDLNO", "");

@@ -40,11 +40,11 @@ namespace SynoRo.DataSync
         private Button m_btnClose = null;
         private bool m_DownLoadIsRunning = false;
 
-        public delegate void DialogBoxClosedDeligate();
-        private DialogBoxClosedDeligate m_dlgCloseDeligate = null;
+        public delegate void DialogBoxClosedDelegate();
+        private DialogBoxClosedDelegate m_dlgCloseDelegate = null;
 
         //1. Data Sync.
-        public async void DownLoad(List<DownLoadMastersEnum> lstDownLoadOpt_1, DialogBoxClosedDeligate dlgCloseDeligate_1 = null)
+        public async void DownLoad(List<DownLoadMastersEnum> lstDownLoadOpt_1, DialogBoxClosedDelegate dlgCloseDelegate_1 = null)
         {
             int DownLoadErrCount = 0;
             bool ProcYn = false;
@@ -85,7 +85,7 @@ namespace SynoRo.DataSync
                 }
 
                 ProcYn = true;
-                m_dlgCloseDeligate = dlgCloseDeligate_1;
+                m_dlgCloseDelegate = dlgCloseDelegate_1;
                 m_PopupDlg.IsOpen = true;
                 m_aiProcess.IsRunning = true;
                 m_aiProcess.IsVisible = true;
@@ -327,7 +327,7 @@ namespace SynoRo.DataSync
         {
             try
             {
-                this.m_dlgCloseDeligate?.Invoke();
+                this.m_dlgCloseDelegate?.Invoke();
             }
             catch { }
         }

@@ -29,7 +29,7 @@ namespace SynoRo.DataSync
             public readonly List<DcrInfo> lstDcrInfo = new List<DcrInfo>();
         };
 
-        public delegate void DialogBoxClosedDeligate(InputPara iPara_1);
+        public delegate void DialogBoxClosedDelegate(InputPara iPara_1);
 
         public DataSyncWorkEnvironment DataSyncWEnv;
 
@@ -38,7 +38,7 @@ namespace SynoRo.DataSync
 
         int m_PopupDlg_Flg = 0;//0=>Not Done, 1=>Created, -1=>Creation Error
         InputPara m_iPara;
-        DialogBoxClosedDeligate m_dlgCloseDeligate;
+        DialogBoxClosedDelegate m_dlgCloseDelegate;
         SfPopupLayout m_PopupDlg;
         Label m_lblErrMsg;
         Label m_lblProcessMsg;
@@ -46,7 +46,7 @@ namespace SynoRo.DataSync
         Button m_btnClose;
 
         //********************************************************************************************
-        public async void Upload(InputPara iPara_1, DialogBoxClosedDeligate dlgCloseDeligate_1)
+        public async void Upload(InputPara iPara_1, DialogBoxClosedDelegate dlgCloseDelegate_1)
         {
             int ErrCount = 0;
             bool ProcYn = false;
@@ -90,7 +90,7 @@ namespace SynoRo.DataSync
                     goto ExitFunction;
                 }
 
-                m_dlgCloseDeligate = dlgCloseDeligate_1;
+                m_dlgCloseDelegate = dlgCloseDelegate_1;
                 m_PopupDlg.IsOpen = true;
 
                 m_aiProcess.IsRunning = true;
@@ -295,7 +295,7 @@ namespace SynoRo.DataSync
             //Not All Devices Recognise Closing Event
             try
             {
-                m_dlgCloseDeligate?.Invoke(m_iPara);
+                m_dlgCloseDelegate?.Invoke(m_iPara);
             }
             catch
             {

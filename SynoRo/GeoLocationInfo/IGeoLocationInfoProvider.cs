@@ -9,10 +9,10 @@ namespace GeoLocationInfo
         LocationInfo GetLastKnownLocationGPS();
         LocationInfo GetLastKnownLocationNetwork();
         List<string> GetLocationProviderNames();
-        bool StartLocationListner(out string eStr_Retu);
-        void StopLocationListner();
+        bool StartLocationListener(out string eStr_Retu);
+        void StopLocationListener();
 
-        bool IsListnerStarted { get; }
+        bool IsListenerStarted { get; }
         event System.Action<LocationInfo> LocationUpdated;
     }
 }

@@ -76,13 +76,13 @@ namespace SynoRo.SelectionListDialog
         public bool IsVisible
         { get { return m_PopupDlg.PopupView.IsVisible; } }
 
-        public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegage_1, CloseOnCancelDelegate CloseOnCancelDelegage_1)
+        public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegate_1, CloseOnCancelDelegate CloseOnCancelDelegate_1)
         {
             if (m_PopupDlg.PopupView.IsVisible == true)
                 return;
 
-            m_CloseOnSelDlg = CloseOnSelectionDelegage_1;
-            m_CloseOnCancelDlg = CloseOnCancelDelegage_1;
+            m_CloseOnSelDlg = CloseOnSelectionDelegate_1;
+            m_CloseOnCancelDlg = CloseOnCancelDelegate_1;
             m_lv.SelectedItem = null;
             m_PopupDlg.IsOpen = true;
         }
@@ -94,7 +94,7 @@ namespace SynoRo.SelectionListDialog
 
         bool Populate_dTblChemMst(List<string> lstFilterCityName_1, out string eStr_Retu)
         {
-            string MklFnlQry = "", Q1 = "", Q2 = "";
+            string FinalQry = "", Q1 = "", Q2 = "";
             eStr_Retu = "";
 
             string CityRange = "";   // If no filter then (1=1) to be used else use selected cities from given list
@@ -117,9 +117,9 @@ namespace SynoRo.SelectionListDialog
                 // Q2 To Show All Chemists
                 Q2 = "SELECT 2 AS FLG, RID, CHEMNAME, CITY, MCLNO FROM CHEMMST WHERE " + CityRange;
 
-                MklFnlQry = "SELECT X.* FROM (" + Q1 + " UNION " + Q2 + ") X" + " Order By X.FLG, X.CHEMNAME";
+                FinalQry = "SELECT X.* FROM (" + Q1 + " UNION " + Q2 + ") X" + " Order By X.FLG, X.CHEMNAME";
 
-                if (RunTimeConfig.g_dAcc.GetDataTable(MklFnlQry, out m_dTblChemMst, out eStr_Retu) == false)
+                if (RunTimeConfig.g_dAcc.GetDataTable(FinalQry, out m_dTblChemMst, out eStr_Retu) == false)
                 {
                     eStr_Retu = eStr_Retu + " Error Occurred While Trying To Retrieve Records For Chemist Selection List.";
                     return false;
@@ -306,10 +306,10 @@ namespace SynoRo.SelectionListDialog
 
         void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            SetFiler(e.NewTextValue);
+            SetFilter(e.NewTextValue);
         }
 
-        void SetFiler(string Requested_Filter_String_1)
+        void SetFilter(string Requested_Filter_String_1)
         {
             string ConcatCol_Forsearch = "";
             try

@@ -88,7 +88,7 @@ namespace SynoRo.SelectionListDialog
 			}
 		}
 
-		public void Show(bool ShowOnlyPostCity_1, CloseOnSelectionDelegate CloseOnSelectionDelegage_1, CloseOnCancelDelegate CloseOnCancelDelegage_1)
+		public void Show(bool ShowOnlyPostCity_1, CloseOnSelectionDelegate CloseOnSelectionDelegate_1, CloseOnCancelDelegate CloseOnCancelDelegate_1)
 		{
 			if (m_PopupDlg.PopupView.IsVisible == true)
 			{
@@ -106,8 +106,8 @@ namespace SynoRo.SelectionListDialog
 				m_Filter_Fixed = "(1=1)";
 			}
 
-			m_CloseOnSelDlg = CloseOnSelectionDelegage_1;
-			m_CloseOnCancelDlg = CloseOnCancelDelegage_1;
+			m_CloseOnSelDlg = CloseOnSelectionDelegate_1;
+			m_CloseOnCancelDlg = CloseOnCancelDelegate_1;
 
 			m_lv.SelectedItem = null;
 			m_PopupDlg.IsOpen = true;
@@ -357,11 +357,11 @@ namespace SynoRo.SelectionListDialog
 		// Filters the list each time the search text changes.
 		private void SearchBox_TextChanged (object sender, TextChangedEventArgs e)
 		{
-			SetFiler(e.NewTextValue);
+			SetFilter(e.NewTextValue);
 		}
 
 		// This function builds appropriate filterring expression  string and assigns  it to the dataview of the data table.
-		private void SetFiler(string Requested_Filter_String_1)
+		private void SetFilter(string Requested_Filter_String_1)
 		{
 			List<string> lstFilters;
 			string Col_Name = "";

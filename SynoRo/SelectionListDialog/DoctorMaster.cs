@@ -94,15 +94,15 @@ namespace SynoRo.SelectionListDialog
 			}
 		}
 
-		public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegage_1, CloseOnCancelDelegate CloseOnCancelDelegage_1)
+		public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegate_1, CloseOnCancelDelegate CloseOnCancelDelegate_1)
 		{
 			if (m_PopupDlg.PopupView.IsVisible == true)
 			{
 				return;
 			}
 
-			m_CloseOnSelDlg = CloseOnSelectionDelegage_1;
-			m_CloseOnCancelDlg = CloseOnCancelDelegage_1;
+			m_CloseOnSelDlg = CloseOnSelectionDelegate_1;
+			m_CloseOnCancelDlg = CloseOnCancelDelegate_1;
 
 			m_lv.SelectedItem = null;
 			m_PopupDlg.IsOpen = true;
@@ -410,11 +410,11 @@ namespace SynoRo.SelectionListDialog
 		// Filters the list each time the search text changes.
 		private void SearchBox_TextChanged (object sender, TextChangedEventArgs e)
 		{
-			SetFiler(e.NewTextValue);
+			SetFilter(e.NewTextValue);
 		}
 
 		// This function builds appropriate filterring expression  string and assigns  it to the dataview of the data table.
-		private void SetFiler(string Requested_Filter_String_1)
+		private void SetFilter(string Requested_Filter_String_1)
 		{
 			List<string> lstFilters;
 			string Col_Name = "";

@@ -60,19 +60,19 @@ namespace SynoRo.SelectionListDialog
         #endregion
 
         #region << #$ Show Current Step Help Dialog. $# >>
-        public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegage_1, CloseOnCancelDelegate CloseOnCancelDelegage_1, List<int> lstSfmItemCat_1 = null)
+        public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegate_1, CloseOnCancelDelegate CloseOnCancelDelegate_1, List<int> lstSfmItemCat_1 = null)
         {
-            Show_In(CloseOnSelectionDelegage_1, CloseOnCancelDelegage_1, lstSfmItemCat_1);
+            Show_In(CloseOnSelectionDelegate_1, CloseOnCancelDelegate_1, lstSfmItemCat_1);
         }
-        public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegage_1, CloseOnCancelDelegate CloseOnCancelDelegage_1, List<int> lstSfmItemCat_1 = null, CallTypeEnum? CallType_1 = null, string Dr_Or_Chem_CatRid_1 = null)
+        public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegate_1, CloseOnCancelDelegate CloseOnCancelDelegate_1, List<int> lstSfmItemCat_1 = null, CallTypeEnum? CallType_1 = null, string Dr_Or_Chem_CatRid_1 = null)
         {
-            Show_In(CloseOnSelectionDelegage_1, CloseOnCancelDelegage_1, lstSfmItemCat_1, CallType_1, Dr_Or_Chem_CatRid_1);
+            Show_In(CloseOnSelectionDelegate_1, CloseOnCancelDelegate_1, lstSfmItemCat_1, CallType_1, Dr_Or_Chem_CatRid_1);
         }
-        private void Show_In(CloseOnSelectionDelegate CloseOnSelectionDelegage_1, CloseOnCancelDelegate CloseOnCancelDelegage_1, List<int> lstSfmItemCat_1 = null, CallTypeEnum? CallType_1 = null, string Dr_Or_Chem_CatRid_1 = null)
+        private void Show_In(CloseOnSelectionDelegate CloseOnSelectionDelegate_1, CloseOnCancelDelegate CloseOnCancelDelegate_1, List<int> lstSfmItemCat_1 = null, CallTypeEnum? CallType_1 = null, string Dr_Or_Chem_CatRid_1 = null)
         {
             if (m_PopupDlg.PopupView.IsVisible) { return; }
-            m_CloseOnSelDlg = CloseOnSelectionDelegage_1;
-            m_CloseOnCancelDlg = CloseOnCancelDelegage_1;
+            m_CloseOnSelDlg = CloseOnSelectionDelegate_1;
+            m_CloseOnCancelDlg = CloseOnCancelDelegate_1;
             m_lv.SelectedItem = null;
             string eStr = "";
             if (!Populate_dTblImst(lstSfmItemCat_1, out eStr))
@@ -89,7 +89,7 @@ namespace SynoRo.SelectionListDialog
         private void Filter_Gift_Input_By_Category(CallTypeEnum? CallType_1, string Dr_Or_Chem_CatRid_1)
         {
             string eStr_Retu = "";
-            string DATE_IN_qry = "";
+            string CatGift_qry = "";
             string CATRID = "";
             string RID = "";
             string FLG = "";
@@ -98,10 +98,10 @@ namespace SynoRo.SelectionListDialog
             {
                 if (CallType_1 == null) { return; }
                 if (String.IsNullOrWhiteSpace(Dr_Or_Chem_CatRid_1)) { Dr_Or_Chem_CatRid_1 = ""; }
-                DATE_IN_qry = "SELECT 'D' AS FLG, IRID, DRCATRID AS CATRID FROM DRCATGIFT UNION SELECT 'C' AS FLG, IRID, CHEMCATRID AS CATRID FROM CHEMCATGIFT";
-                DATE_IN_qry = "SELECT * FROM (" + DATE_IN_qry + ") U Order By U.IRID";
+                CatGift_qry = "SELECT 'D' AS FLG, IRID, DRCATRID AS CATRID FROM DRCATGIFT UNION SELECT 'C' AS FLG, IRID, CHEMCATRID AS CATRID FROM CHEMCATGIFT";
+                CatGift_qry = "SELECT * FROM (" + CatGift_qry + ") U Order By U.IRID";
                 var lstAsIs = default(DataTable);
-                if (!RunTimeConfig.g_dAcc.GetDataTable(DATE_IN_qry, out lstAsIs, out eStr_Retu)) { Application.Current.MainPage.DisplayAlert("", eStr_Retu, "Ok"); return; }
+                if (!RunTimeConfig.g_dAcc.GetDataTable(CatGift_qry, out lstAsIs, out eStr_Retu)) { Application.Current.MainPage.DisplayAlert("", eStr_Retu, "Ok"); return; }
                 const int SFM_MKTG_GIFT = 4;
                 const int SFM_SALES_GIFT = 3;
                 foreach (DataRow Dr in m_dTblImst.Rows)
@@ -156,7 +156,7 @@ namespace SynoRo.SelectionListDialog
         #endregion
 
         #region << Populate_dTblImst >>
-        private bool Populate_dTblImst(List<int> lstSfmItemCal_1, out string eStr_Retu)
+        private bool Populate_dTblImst(List<int> lstSfmItemCat_1, out string eStr_Retu)
         {
             string qry = "";
             eStr_Retu = "";
@@ -165,16 +165,16 @@ namespace SynoRo.SelectionListDialog
                 string qryClear = "";
                 string qryReal = "";
                 string qryCond = "";
-                if (lstSfmItemCal_1 == null || lstSfmItemCal_1.Count <= 0)
+                if (lstSfmItemCat_1 == null || lstSfmItemCat_1.Count <= 0)
                 {
                     qryCond = "(1=1)";
                 }
                 else
                 {
                     qryCond = "1001";
-                    foreach (var I_0 in lstSfmItemCal_1)
+                    foreach (var SfmItemCat in lstSfmItemCat_1)
                     {
-                        qryCond = qryCond + "," + I_0.ToString();
+                        qryCond = qryCond + "," + SfmItemCat.ToString();
                     }
                     qryCond = "SFMITEMCAT IN (" + qryCond + ")";
                 }
@@ -307,13 +307,13 @@ namespace SynoRo.SelectionListDialog
             lbl.BindingContextChanged += (s, e) => {
                 var lbl1 = (Label)s;
                 var drv = lbl1.BindingContext as System.Data.DataRowView;
-                string sxx = "";
+                string sStock = "";
                 if (drv == null) { return; }
                 if (WelbeNia.NullTo.Str(drv["RID"]) != "_CLEAR_")
                 {
-                    sxx = " (Stock : " + WelbeNia.NullTo.Dbl(drv["CLQTY"]).ToString() + ")";
+                    sStock = " (Stock : " + WelbeNia.NullTo.Dbl(drv["CLQTY"]).ToString() + ")";
                 }
-                lbl1.Text = WelbeNia.NullTo.Str(drv["INAME"] + sxx);
+                lbl1.Text = WelbeNia.NullTo.Str(drv["INAME"] + sStock);
             };
             lbl.HeightRequest = 35;
             gr.Children.Add(lbl, 0, 0);
@@ -354,9 +354,9 @@ namespace SynoRo.SelectionListDialog
         }
         private void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            SetFiler(e.NewTextValue);
+            SetFilter(e.NewTextValue);
         }
-        private void SetFiler(string Requested_Filter_String_1)
+        private void SetFilter(string Requested_Filter_String_1)
         {
             var lstTokens = default(List<string>);
             string Or_Str = "";
@@ -368,9 +368,9 @@ namespace SynoRo.SelectionListDialog
                 lstTokens = WelbeNia.Util.GetListOfStringForRowFilterLikeOperator(Requested_Filter_String_1);
                 if (lstTokens.Count > 0)
                 {
-                    foreach (var S_0 in lstTokens)
+                    foreach (var sToken in lstTokens)
                     {
-                        RowFilter += (RowFilter == "" ? "" : " AND ") + Or_Str + " LIKE '%" + S_0 + "%'";
+                        RowFilter += (RowFilter == "" ? "" : " AND ") + Or_Str + " LIKE '%" + sToken + "%'";
                     }
                 }
                 m_dTblImst.DefaultView.RowFilter = RowFilter;

@@ -82,11 +82,11 @@ namespace SynoRo.SelectionListDialog
                 return m_PopupDlg.PopupView.IsVisible;
             }
         }
-        public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegage_1, CloseOnCancelDelegate CloseOnCancelDelegage_1)
+        public void Show(CloseOnSelectionDelegate CloseOnSelectionDelegate_1, CloseOnCancelDelegate CloseOnCancelDelegate_1)
         {
             if (m_PopupDlg.PopupView.IsVisible) return;
-            m_CloseOnSelDlg = CloseOnSelectionDelegage_1;
-            m_CloseOnCancelDlg = CloseOnCancelDelegage_1;
+            m_CloseOnSelDlg = CloseOnSelectionDelegate_1;
+            m_CloseOnCancelDlg = CloseOnCancelDelegate_1;
             m_lv.SelectedItem = null;
             m_PopupDlg.IsOpen = true;
         }
@@ -280,23 +280,23 @@ namespace SynoRo.SelectionListDialog
         }
         void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            SetFiler(e.NewTextValue);
+            SetFilter(e.NewTextValue);
         }
 
-        void SetFiler(string Requested_Filter_String_1)
+        void SetFilter(string Requested_Filter_String_1)
         {
             System.Collections.Generic.List<string> lstFilter = null;
-            String SellerTypeColName;
+            String Col_Name;
             string Filter_Str = "";
             try
             {
-                SellerTypeColName = "ISNULL(POSTNAME, '') + ' ' + ISNULL(EMPNAME,'')";
+                Col_Name = "ISNULL(POSTNAME, '') + ' ' + ISNULL(EMPNAME,'')";
                 lstFilter = WelbeNia.Util.GetListOfStringForRowFilterLikeOperator(Requested_Filter_String_1);
                 if (lstFilter.Count > 0)
                 {
                     foreach (string Str in lstFilter)
                     {
-                        Filter_Str = Filter_Str + (Filter_Str == "" ? "" : " AND ") + SellerTypeColName + " LIKE '%" + Str + "%'";
+                        Filter_Str = Filter_Str + (Filter_Str == "" ? "" : " AND ") + Col_Name + " LIKE '%" + Str + "%'";
                     }
                 }
 

@@ -422,7 +422,7 @@ namespace SynoRo.UI
 
         ulData.DataSyncWEnv = DSWEnv;
 
-        ulData.Upload(UPara, new DataSync.UploadData.DialogBoxClosedDeligate(this.uploadDialogBoxClosed));
+        ulData.Upload(UPara, new DataSync.UploadData.DialogBoxClosedDelegate(this.uploadDialogBoxClosed));
 
         if (ulData.HasError == true)
           DisplayAlert("", ulData.ErrStr, "Ok");
@@ -562,16 +562,16 @@ namespace SynoRo.UI
     {
       try
       {
-        bool SubMiitDone = (drv_1["SUBMITDATE"] == DBNull.Value ? false : true);
+        bool SubmitDone = (drv_1["SUBMITDATE"] == DBNull.Value ? false : true);
 
         var vc = drv_1["VCELL"] as ViewCell;
         (vc.FindByName("lblGkUpLoad") as View).IsVisible = (WelbeNia.NullTo.Int32(drv_1["UPDTFLG"]) == 3 ? false : true);
-        (vc.FindByName("lblGkSubmit") as View).IsVisible = (SubMiitDone == true ? false : true);
-        (vc.FindByName("lblGkEdit") as View).IsVisible = (SubMiitDone == true ? false : true);
-        (vc.FindByName("lblGkDcrCalls") as View).IsVisible = (SubMiitDone == true ? false : true);
+        (vc.FindByName("lblGkSubmit") as View).IsVisible = (SubmitDone == true ? false : true);
+        (vc.FindByName("lblGkEdit") as View).IsVisible = (SubmitDone == true ? false : true);
+        (vc.FindByName("lblGkDcrCalls") as View).IsVisible = (SubmitDone == true ? false : true);
 
         var sl = vc.FindByName("slGkButton2") as View;
-        sl.IsVisible = (SubMiitDone == true ? false : true);
+        sl.IsVisible = (SubmitDone == true ? false : true);
 
         if (sl.IsVisible == true)
         {
@@ -723,28 +723,28 @@ namespace SynoRo.UI
     {
       var MenuItems = new List<string>();
 
-      bool SubMiitDone = false;
+      bool SubmitDone = false;
 
       try
       {
-        SubMiitDone = (drv_1["SUBMITDATE"] == DBNull.Value ? false : true);
+        SubmitDone = (drv_1["SUBMITDATE"] == DBNull.Value ? false : true);
         bool DcrCreated = !String.IsNullOrWhiteSpace(WelbeNia.NullTo.Str(drv_1["DCRGUID"]));
 
 
-        if (DcrCreated == true && SubMiitDone == false)
+        if (DcrCreated == true && SubmitDone == false)
           MenuItems.Add(ActionMenuItems.Calls);
 
-        if (DcrCreated == true && SubMiitDone == false)
+        if (DcrCreated == true && SubmitDone == false)
           MenuItems.Add(ActionMenuItems.Edit);
 
         if (DcrCreated == true && WelbeNia.NullTo.Int32(drv_1["UPDTFLG"]) != 3)
           MenuItems.Add(ActionMenuItems.Upload);
 
-        if (DcrCreated == true && SubMiitDone == false)
+        if (DcrCreated == true && SubmitDone == false)
           MenuItems.Add(ActionMenuItems.ExpenseEntry);
 
 
-        if (DcrCreated == true && SubMiitDone == false)
+        if (DcrCreated == true && SubmitDone == false)
           MenuItems.Add(ActionMenuItems.Submit);
 
 

@@ -418,16 +418,16 @@ namespace SynoRo.UI
             if (InputPara.OpenMode == DoOpenMode.Add || m_dtDcrCall.VisitStatus != VisitStatusEnum.Visited)
             {
                 if (m_geoLocProvider == null) m_geoLocProvider = DependencyService.Get<IGeoLocationInfoProvider>();
-                if (!m_geoLocProvider.IsListnerStarted)
+                if (!m_geoLocProvider.IsListenerStarted)
                 {
-                    b = m_geoLocProvider.StartLocationListner(out sMsg);
+                    b = m_geoLocProvider.StartLocationListener(out sMsg);
                 }
             }
         }
 
         private void geoLocProvider_Stop()
         {
-            if (m_geoLocProvider != null) m_geoLocProvider.StopLocationListner();
+            if (m_geoLocProvider != null) m_geoLocProvider.StopLocationListener();
         }
 
         private bool OpenDo()

@@ -371,9 +371,9 @@ namespace SynoRo.UI
             if (InputPara.OpenMode != DoOpenMode.Add && m_dtDcrCall.VisitStatus == VisitStatusEnum.Visited) return;
 
             if (m_geoLocProvider == null) m_geoLocProvider = DependencyService.Get<IGeoLocationInfoProvider>();
-            if (!m_geoLocProvider.IsListnerStarted)
+            if (!m_geoLocProvider.IsListenerStarted)
             {
-                m_geoLocProvider.StartLocationListner(out string errMsg);
+                m_geoLocProvider.StartLocationListener(out string errMsg);
             }
         }
 
@@ -382,7 +382,7 @@ namespace SynoRo.UI
         {
             if (m_geoLocProvider != null)
             {
-                m_geoLocProvider.StopLocationListner();
+                m_geoLocProvider.StopLocationListener();
             }
         }
 

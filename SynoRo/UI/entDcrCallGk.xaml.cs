@@ -253,7 +253,7 @@ namespace SynoRo.UI
 				List<DownLoadMasters.DownLoadMastersEnum> lstDownLoadMastersEnum = new List<DownLoadMasters.DownLoadMastersEnum>();
 				lstDownLoadMastersEnum.Add(DownLoadMasters.DownLoadMastersEnum.JointWorkingCalls);
 
-				m_dlMst.DownLoad(lstDownLoadMastersEnum, new DownLoadMasters.DialogBoxClosedDeligate(m_dlMst_Closed));
+				m_dlMst.DownLoad(lstDownLoadMastersEnum, new DownLoadMasters.DialogBoxClosedDelegate(m_dlMst_Closed));
 				if (m_dlMst.HasError) { DisplayAlert("", m_dlMst.ErrStr, "Ok"); m_dlMst = null; }
 			}
 			catch (Exception ex)

@@ -132,26 +132,26 @@ namespace SynoRo.UI
 
 		private bool DownLoadData()
 		{
-            SynoRo.DataSync.DataSyncWorkEnvironment pse;
+            SynoRo.DataSync.DataSyncWorkEnvironment dSWEnv;
             DataAccess dAcc = null;
             HttpWebResponse hRes = null;
             string sUrl, sPara;
-            OsDetailRetuVal hReRe;
+            OsDetailRetuVal retuVal;
             try
             {
                 dAcc = UtildAcc.GetNew_Opened_dAcc(RunTimeConfig.g_dAcc);
                 if (dAcc == null)
                     return false;
 
-                if (!UtilDataSync.GetDataSyncWorkEnv(dAcc, out pse, out m_eStr))
+                if (!UtilDataSync.GetDataSyncWorkEnv(dAcc, out dSWEnv, out m_eStr))
                     return false;
 
-                sUrl = pse.ServerUrl1;
+                sUrl = dSWEnv.ServerUrl1;
                 sUrl += (sUrl.Length > 0 && sUrl.Substring(sUrl.Length - 1, 1) != "/") ? "/" : "";
                 sUrl += "DownLoadData.SVC/OsDetail";
 
                 OsDetailInputPara rInp = new OsDetailInputPara();
-                rInp.logininfo = pse.LogInInfo;
+                rInp.logininfo = dSWEnv.LogInInfo;
                 DateTime dtNow = DateTime.Now;
                 rInp.asondate = UtilDataSync.Date2JSonDate(dtNow.Date);
                 if (!WebApi.SerializeInJSon(rInp, out sPara, out m_eStr))
@@ -166,22 +166,22 @@ namespace SynoRo.UI
                     return false;
                 }
 
-                if (!WebApi.DeSerializeFromJSon<OsDetailRetuVal>(sPara, out hReRe, out m_eStr))
+                if (!WebApi.DeSerializeFromJSon<OsDetailRetuVal>(sPara, out retuVal, out m_eStr))
                     return false;
 
-                if (hReRe.errinfo == null)
+                if (retuVal.errinfo == null)
                 {
                     m_eStr = "Error Info. Was Not Returned From Server.";
                     return false;
                 }
-                if (hReRe.errinfo.errcode != 0)
+                if (retuVal.errinfo.errcode != 0)
                 {
-                    m_eStr = hReRe.errinfo.errdesc;
+                    m_eStr = retuVal.errinfo.errdesc;
                     return false;
                 }
 
                 Dictionary<string, List<string>> dic = new Dictionary<string, List<string>>();
-                foreach (OsDetailValRecord ArRec in hReRe.lov)
+                foreach (OsDetailValRecord ArRec in retuVal.lov)
                 {
                     if (ArRec.osamount <= 0)
                         continue;
@@ -195,7 +195,7 @@ namespace SynoRo.UI
                         dic[ArRec.glrid].Add(ArRec.mktgeoridpool);
                 }
 
-                foreach (OsDetailValRecord ArRec in hReRe.lov)
+                foreach (OsDetailValRecord ArRec in retuVal.lov)
                 {
                     DisplayElement deRecPost = m_deMain.GetElement(ArRec.postrid, DisplayElement.TypeIdEnum.Post);
                     if (deRecPost != null)
@@ -213,20 +213,20 @@ namespace SynoRo.UI
                         DisplayElement deRecCur = deRecPost;
                         if (m_SfmLineNo > 0)
                         {
-                            DisplayElement deRecPoo = deRecCur.Children.Find(c => c.Rid == ArRec.mktgeoridpool && c.TypeId == DisplayElement.TypeIdEnum.Pool);
-                            if (deRecPoo == null)
+                            DisplayElement deRecPool = deRecCur.Children.Find(c => c.Rid == ArRec.mktgeoridpool && c.TypeId == DisplayElement.TypeIdEnum.Pool);
+                            if (deRecPool == null)
                             {
-                                deRecPoo = new DisplayElement();
-                                deRecPoo.Rid = ArRec.mktgeoridpool;
-                                deRecPoo.Name = ArRec.mktgeonamepool;
-                                deRecPoo.TypeId = DisplayElement.TypeIdEnum.Pool;
-                                deRecPoo.Parent = deRecCur;
-                                deRecCur.Children.Add(deRecPoo);
+                                deRecPool = new DisplayElement();
+                                deRecPool.Rid = ArRec.mktgeoridpool;
+                                deRecPool.Name = ArRec.mktgeonamepool;
+                                deRecPool.TypeId = DisplayElement.TypeIdEnum.Pool;
+                                deRecPool.Parent = deRecCur;
+                                deRecCur.Children.Add(deRecPool);
                             }
-                            deRecPoo.OsAmount = Math.Round(deRecPoo.OsAmount + discOsAmt, 2);
-                            deRecPoo.OdAmount = Math.Round(deRecPoo.OdAmount + discOdAmt, 2);
+                            deRecPool.OsAmount = Math.Round(deRecPool.OsAmount + discOsAmt, 2);
+                            deRecPool.OdAmount = Math.Round(deRecPool.OdAmount + discOdAmt, 2);
 
-                            deRecCur = deRecPoo;
+                            deRecCur = deRecPool;
                         }
                         DisplayElement deRecGL = deRecCur.Children.Find(c => c.Rid == ArRec.glrid && c.TypeId == DisplayElement.TypeIdEnum.GL);
                         if (deRecGL == null)

@@ -51,34 +51,30 @@ namespace SynoRo.UI
 
             public DisplayElement GetElement(string Rid_1, TypeIdEnum TypeId_1)
             {
-                DisplayElement _function_val = default(DisplayElement);
+                DisplayElement de = null;
 
-                DisplayElement d;
-
-                _function_val = null;
                 if (Rid == Rid_1 && TypeId == TypeId_1)
                 {
-                    _function_val = this;
-                    return _function_val;
+                    de = this;
+                    return de;
                 }
-                foreach (DisplayElement d_0 in Children)
+                foreach (DisplayElement d in Children)
                 {
-                    d = d_0;
                     if (d.TypeId == TypeId_1 && d.Rid == Rid_1)
                     {
-                        _function_val = d;
-                        return _function_val;
+                        de = d;
+                        return de;
                     }
                     else
                     {
-                        _function_val = d.GetElement(Rid_1, TypeId_1);
-                        if (_function_val != null)
+                        de = d.GetElement(Rid_1, TypeId_1);
+                        if (de != null)
                         {
-                            return _function_val;
+                            return de;
                         }
                     }
                 }
-                return _function_val;
+                return de;
             }
 
             public void AddValueInParent(ValueIdEnum Id_1, double Value_1)
