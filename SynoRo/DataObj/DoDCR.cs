@@ -564,7 +564,7 @@ namespace SynoRo.DataObj
                     dRow["POSTRIDJW4"] = string.IsNullOrWhiteSpace(p_PostRidJw4) ? (object)DBNull.Value : p_PostRidJw4;
                     dRow["CHANGEREASON"] = string.IsNullOrWhiteSpace(p_ChangeReason) ? (object)DBNull.Value : p_ChangeReason;
                     dRow["REMARK"] = string.IsNullOrWhiteSpace(p_Remark) ? (object)DBNull.Value : p_Remark;
-                    dRow["UPDTFLG"] = 1;
+                    dRow["UPDTFLG"] = (int)UpdtFlgEnum.Updated;
                 }
 
                 if ((!m_dAcc.WriteToDatabase(m_dTblDCR, "DCR", "GUID", out msgStr_Retu)))
@@ -826,7 +826,7 @@ namespace SynoRo.DataObj
 
         public static bool IsUpdatableUpdtFlg(int UpdtFlg_1)
         {
-            return (UpdtFlg_1 <= 1);
+            return (UpdtFlg_1 <= (int)UpdtFlgEnum.Updated);
         }
 
         public static string UpdtFlgStatusName(int UpdtFlg_1)
@@ -836,7 +836,7 @@ namespace SynoRo.DataObj
             {
                 functionReturnValue = "Upload Started";
             }
-            else if ((UpdtFlg_1 == 3))
+            else if ((UpdtFlg_1 == (int)UpdtFlgEnum.UpLoaded))
             {
                 functionReturnValue = "Uploaded.";
             }

@@ -664,7 +664,7 @@ namespace SynoRo.DataObj
                     {
                         drCur["GEOLOCDATETIME"] = p_GeoLocDateTime;
                     }
-                    drCur["UPDTFLG"] = 1;
+                    drCur["UPDTFLG"] = (int)UpdtFlgEnum.Updated;
                 }
                 if (m_dAcc.WriteToDatabase(m_dTblDCRCall, "DCRCALL", "GUID", out strErrMsg) != true)
                 {
@@ -677,7 +677,7 @@ namespace SynoRo.DataObj
                 {
                     return objErrInfo;
                 }
-                objErrInfo = DoDCR.UpdateUpdtFlg(DcrGuid_1, 1, m_dAcc);
+                objErrInfo = DoDCR.UpdateUpdtFlg(DcrGuid_1, (int)UpdtFlgEnum.Updated, m_dAcc);
                 if (objErrInfo.GetErrorState != ErrorStateEnum.NoError)
                 {
                     objErrInfo.AddErrorString("Error Occurred While Trying To Update DCR Update Flag.");
@@ -774,7 +774,7 @@ namespace SynoRo.DataObj
                     objErrInfo.AddErrorString(strErrMsg + " Error Occurred While Trying To Start Database Transaction.");
                     return objErrInfo;
                 }
-                objErrInfo = DoDCR.UpdateUpdtFlg(NullTo.Str(Util.GetName("DCRCALL", "GUID", "'" + SqlStr(DCRCallGuid_1) + "'", "DCRGUID", dAcc)), 1, dAcc);
+                objErrInfo = DoDCR.UpdateUpdtFlg(NullTo.Str(Util.GetName("DCRCALL", "GUID", "'" + SqlStr(DCRCallGuid_1) + "'", "DCRGUID", dAcc)), (int)UpdtFlgEnum.Updated, dAcc);
                 if (objErrInfo.GetErrorState != ErrorStateEnum.NoError)
                 {
                     return objErrInfo;

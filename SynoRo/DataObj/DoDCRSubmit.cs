@@ -196,10 +196,10 @@ namespace SynoRo.DataObj
             {
                 DataRow dMstRow = m_dTblDcr.Rows[0];
                 int iWorkAt = NullTo.Int32(dMstRow["WORKAT"]);
-                if (NullTo.Int32(dMstRow["WTCATE"]) != 1)
+                if (NullTo.Int32(dMstRow["WTCATE"]) != (int)WorkTypeCateEnum.FieldWork)
                     return loErr;
                 List<CityInfoClass> lstCityInfo = GetListOfCityInfo();
-                if (iWorkAt == 0)
+                if (iWorkAt == (int)WorkAtEnum.HQ)
                 {
                     if (lstCityInfo.Count <= 0)
                     {
@@ -231,7 +231,7 @@ namespace SynoRo.DataObj
                     }
 
                 }
-                else if (iWorkAt == 1)
+                else if (iWorkAt == (int)WorkAtEnum.ES)
                 {
                     if (lstCityInfo.Count < 2)
                     {
@@ -260,7 +260,7 @@ namespace SynoRo.DataObj
                     }
 
                 }
-                else if (iWorkAt == 2)
+                else if (iWorkAt == (int)WorkAtEnum.OS)
                 {
                     if (lstCityInfo.Count <= 0)
                     {
@@ -314,7 +314,7 @@ namespace SynoRo.DataObj
             {
                 DataRow dMstRow = m_dTblDcr.Rows[0];
                 int iWorkAt = NullTo.Int32(dMstRow["WORKAT"]);
-                if (NullTo.Int32(dMstRow["WTCATE"]) != 1)
+                if (NullTo.Int32(dMstRow["WTCATE"]) != (int)WorkTypeCateEnum.FieldWork)
                     return loErr;
                 List<CityInfoClass> lstCityInfo = GetListOfCityInfo();
                 foreach (CityInfoClass cityInfo in lstCityInfo)

@@ -48,26 +48,26 @@ namespace SynoRo.DataSync
                 }
                 if (WelbeNia.WebApi.WebResponse_Get_Response_String(hwResponse, out sRetuVal, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Retrieve Response String.";
                     return errInfo;
                 }
 
                 if (WelbeNia.WebApi.DeSerializeFromJSon(sRetuVal, out m_RetuVal, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc   = sErrMsg + " Error Occurred While Trying To Create List Of Cities From Web Response.";
                     return errInfo;
                 }
                 if (m_RetuVal == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Can't Create List Of Cities From Response String.";
                     return errInfo;
                 }
                 if (m_RetuVal.errinfo == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Web Server Has Returned Null Error Info.";
                     return errInfo;
                 }
@@ -76,7 +76,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception e)
             {
-                errInfo.errcode = 1;
+                errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 errInfo.errdesc = e.Message + " Error Occurred In DownLoadCityMaster.DownLoadData().";
             }
             finally
@@ -92,7 +92,7 @@ namespace SynoRo.DataSync
             {
                 if (m_RetuVal == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Data Is Not Downloaded";
                     return errInfo;
                 }
@@ -103,7 +103,7 @@ namespace SynoRo.DataSync
                 string sErrMsg;
                 if (dAcc_1.GetDataTable(sSql, out dt, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Create Table Of City Master IDs.";
                     return errInfo;
                 }
@@ -164,7 +164,7 @@ namespace SynoRo.DataSync
                     }
                     if (dAcc_1.ExecuteQuery(sSql, out sErrMsg) == false)
                     {
-                        errInfo.errcode = 1;
+                        errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                         errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Insert/Update Records In City Master Table.";
                         return errInfo;
                     }
@@ -178,7 +178,7 @@ namespace SynoRo.DataSync
                         sSql = "DELETE FROM CITYMST WHERE RID = " + SqlLiteral.Quote(NullTo.Str(r["RID"]));
                         if (dAcc_1.ExecuteQuery(sSql, out sErrMsg) == false)
                         {
-                            errInfo.errcode = 1;
+                            errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                             errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Delete Additional Records.";
                             return errInfo;
                         }
@@ -188,7 +188,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception e)
             {
-                errInfo.errcode = 1;
+                errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 errInfo.errdesc = e.Message + " Error Occurred In DownLoadCityMaster.WriteData().";
             }
             return errInfo;

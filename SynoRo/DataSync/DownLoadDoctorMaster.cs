@@ -67,26 +67,26 @@ namespace SynoRo.DataSync
                 }
                 if (WelbeNia.WebApi.WebResponse_Get_Response_String(hwResponse, out sRetuVal, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Retrieve Response String.";
                     return errInfo;
                 }
 
                 if (WelbeNia.WebApi.DeSerializeFromJSon(sRetuVal, out m_RetuVal, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Create List Of Doctors From Web Response.";
                     return errInfo;
                 }
                 if (m_RetuVal == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Can't Create List Of Doctors From Response String.";
                     return errInfo;
                 }
                 if (m_RetuVal.errinfo == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Web Server Has Returned Null Error Info.";
                     return errInfo;
                 }
@@ -95,7 +95,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception e)
             {
-                errInfo.errcode = 1;
+                errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 errInfo.errdesc = e.Message + " Error Occurred In DownLoadDoctorMaster.DownLoadData().";
             }
             finally
@@ -111,7 +111,7 @@ namespace SynoRo.DataSync
             {
                 if (m_RetuVal == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Data Is Not Downloaded";
                     return errInfo;
                 }
@@ -122,7 +122,7 @@ namespace SynoRo.DataSync
                 string sErrMsg;
                 if (dAcc_1.GetDataTable(sSql, out dt, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Create Table Of Doctor Master IDs.";
                     return errInfo;
                 }
@@ -223,7 +223,7 @@ namespace SynoRo.DataSync
                     }
                     if (dAcc_1.ExecuteQuery(sSql, out sErrMsg) == false)
                     {
-                        errInfo.errcode = 1;
+                        errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                         errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Insert/Update Records In Doctor Master Table.";
                         return errInfo;
                     }
@@ -237,7 +237,7 @@ namespace SynoRo.DataSync
                         sSql = "DELETE FROM DRMST WHERE RID = " + SqlLiteral.Quote(NullTo.Str(r["RID"]));
                         if (dAcc_1.ExecuteQuery(sSql, out sErrMsg) == false)
                         {
-                            errInfo.errcode = 1;
+                            errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                             errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Delete Additional Records.";
                             return errInfo;
                         }
@@ -247,7 +247,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception e)
             {
-                errInfo.errcode = 1;
+                errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 errInfo.errdesc = e.Message + " Error Occurred In DownLoadDoctorMaster.WriteData().";
             }
             return errInfo;

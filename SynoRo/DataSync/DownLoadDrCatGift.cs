@@ -47,26 +47,26 @@ namespace SynoRo.DataSync
                 }
                 if (WelbeNia.WebApi.WebResponse_Get_Response_String(hwResponse, out sRetuVal, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Retrieve Response String.";
                     return errInfo;
                 }
 
                 if (WelbeNia.WebApi.DeSerializeFromJSon(sRetuVal, out m_RetuVal, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Create List Of Dr. Category Wise Gift Item From Web Response.";
                     return errInfo;
                 }
                 if (m_RetuVal == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Can't Create List Of Dr. Category & Gigt Item From Response String.";
                     return errInfo;
                 }
                 if (m_RetuVal.errinfo == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Web Server Has Returned Null Error Info.";
                     return errInfo;
                 }
@@ -75,7 +75,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception e)
             {
-                errInfo.errcode = 1;
+                errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 errInfo.errdesc = e.Message + " Error Occurred In DownLoadDrCatGift.DownLoadData().";
             }
             finally
@@ -91,7 +91,7 @@ namespace SynoRo.DataSync
             {
                 if (m_RetuVal == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Data Is Not Downloaded";
                     return errInfo;
                 }
@@ -100,7 +100,7 @@ namespace SynoRo.DataSync
                 string sSql = "DELETE FROM DRCATGIFT";
                 if (dAcc_1.ExecuteQuery(sSql, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + "\nError Occurred While Trying To Delete Dr. Category & Gift Item Link";
                     return errInfo;
                 }
@@ -132,7 +132,7 @@ namespace SynoRo.DataSync
                     #endregion - Create Query To Insert
                     if (dAcc_1.ExecuteQuery(sSql, out sErrMsg) == false)
                     {
-                        errInfo.errcode = 1;
+                        errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                         errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Insert Records In Doctor Category & Gift Item Table.";
                         return errInfo;
                     }
@@ -141,7 +141,7 @@ namespace SynoRo.DataSync
             }
             catch(Exception e)
             {
-                errInfo.errcode = 1;
+                errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 errInfo.errdesc = e.Message + " Error Occurred In DownLoadDrCatGift.WriteData().";
             }
                 return errInfo;

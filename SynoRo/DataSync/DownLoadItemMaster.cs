@@ -49,26 +49,26 @@ namespace SynoRo.DataSync
                 }
                 if (WelbeNia.WebApi.WebResponse_Get_Response_String(hwResponse, out sRetuVal, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Retrieve Response String.";
                     return errInfo;
                 }
 
                 if (WelbeNia.WebApi.DeSerializeFromJSon(sRetuVal, out m_RetuVal, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Create List Of Items From Web Response.";
                     return errInfo;
                 }
                 if (m_RetuVal == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Can't Create List Of Items From Response String.";
                     return errInfo;
                 }
                 if (m_RetuVal.errinfo == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Web Server Has Returned Null Error Info.";
                     return errInfo;
                 }
@@ -77,7 +77,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception e)
             {
-                errInfo.errcode = 1;
+                errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 errInfo.errdesc = e.Message + " Error Occurred In DownLoadItemMaster.DownLoadData().";
             }
             finally
@@ -93,7 +93,7 @@ namespace SynoRo.DataSync
             {
                 if (m_RetuVal == null)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = "Data Is Not Downloaded";
                     return errInfo;
                 }
@@ -104,7 +104,7 @@ namespace SynoRo.DataSync
                 string sErrMsg;
                 if (dAcc_1.GetDataTable(sSql, out dt, out sErrMsg) == false)
                 {
-                    errInfo.errcode = 1;
+                    errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Create Table Of Item Master IDs.";
                     return errInfo;
                 }
@@ -167,7 +167,7 @@ namespace SynoRo.DataSync
                     }
                     if (dAcc_1.ExecuteQuery(sSql, out sErrMsg) == false)
                     {
-                        errInfo.errcode = 1;
+                        errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                         errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Insert/Update Records In Item Master Table.";
                         return errInfo;
                     }
@@ -181,7 +181,7 @@ namespace SynoRo.DataSync
                         sSql = "DELETE FROM IMST WHERE RID = " + SqlLiteral.Quote(NullTo.Str(r["RID"]));
                         if (dAcc_1.ExecuteQuery(sSql, out sErrMsg) == false)
                         {
-                            errInfo.errcode = 1;
+                            errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                             errInfo.errdesc = sErrMsg + " Error Occurred While Trying To Delete Additional Records.";
                             return errInfo;
                         }
@@ -191,7 +191,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception e)
             {
-                errInfo.errcode = 1;
+                errInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 errInfo.errdesc = e.Message + " Error Occurred In DownLoadItemMaster.WriteData().";
             }
             return errInfo;

@@ -59,14 +59,14 @@ namespace SynoRo.DataSync
                 // *** Get Responses
                 if (Ip_1 == null)
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = "Input Para Is Null.";
                     return e;
                 }
                 if (Ip_1.logininfo == null ||
                     Ip_1.dcrdate == null)
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = "Input Para LoginInfo Or Dcr Date Is Null.";
                     return e;
                 }
@@ -82,7 +82,7 @@ namespace SynoRo.DataSync
                 }
                 catch (System.Exception exc)
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = exc.Message + " Error Occurred While Trying To Create Dcr Date From Input Para.";
                     return e;
                 }
@@ -92,7 +92,7 @@ namespace SynoRo.DataSync
                                                    out js,
                                                    out s))
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = s + " Error Occurred While Trying To Create JSON From Input Para.";
                     return e;
                 }
@@ -118,7 +118,7 @@ namespace SynoRo.DataSync
                                                                     out js,
                                                                     out s))
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = s + " Error Occurred While Trying To Retrieve Response String.";
                     return e;
                 }
@@ -130,21 +130,21 @@ namespace SynoRo.DataSync
                                                                         out m_RetuVal,
                                                                         out s))
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = s + " Error Occurred While Trying To Create Joint Working Call List From Web Response.";
                     return e;
                 }
 
                 if (m_RetuVal == null)
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = "Can't Create List Of Joint Working From Response String.";
                     return e;
                 }
 
                 if (m_RetuVal.errinfo == null)
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = "Web Server Has Returned Null Error Info.";
                     return e;
                 }
@@ -154,7 +154,7 @@ namespace SynoRo.DataSync
             }
             catch(System.Exception exc)
             {
-                e.errcode = 1;
+                e.errcode = UtilDataSync.ErrCode.UserDefined;
                 e.errdesc = exc.Message + " Error Occurred In DownLoadJwCall.DownLoadData().";
                 return e;
             }
@@ -182,7 +182,7 @@ namespace SynoRo.DataSync
             {
                 if (m_RetuVal == null)
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = "Data Is Not Downloaded";
                     return e;
                 }
@@ -204,7 +204,7 @@ namespace SynoRo.DataSync
 
                 if (!dAcc_1.BeginTrans(out s))
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = s + " Error Occurred While Trying To Start Local Database Transaction.";
                     return e;
                 }
@@ -213,7 +213,7 @@ namespace SynoRo.DataSync
                 s = "SELECT DISTINCT DRRID FROM DCRCALL WHERE DCRGUID = " + WelbeNia.Util.StringValue4Db(dcrguid, true) + " AND CALLTYPE = " + ((int)DataObj.CallTypeEnum.Doctor).ToString();
                 if (!dAcc_1.GetDataTable(s, out dt, out s))
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = s + "\nError Occurred While Trying Retrieve DCR Call Records.";
                     return e;
                 }
@@ -303,7 +303,7 @@ namespace SynoRo.DataSync
                     s = "INSERT INTO DCRCALL (" + cols + ") VALUES (" + vals + ")";
                     if (!dAcc_1.ExecuteQuery(s, out s))
                     {
-                        e.errcode = 1;
+                        e.errcode = UtilDataSync.ErrCode.UserDefined;
                         e.errdesc = s + "\nError Occurred While Trying To Add Joint Working Call.";
                         return e;
                     }
@@ -315,21 +315,21 @@ namespace SynoRo.DataSync
                 if (nw > 0)
                 {
                     SynoRo.DataObj.DoDCR.UpdateUpdtFlg(dcrguid,
-                                                        1,
+                                                        (int)DataObj.UpdtFlgEnum.Updated,
                                                         dAcc_1);
                 }
 
                 // End Transaction
                 if (!dAcc_1.CommitTrans(ref s))
                 {
-                    e.errcode = 1;
+                    e.errcode = UtilDataSync.ErrCode.UserDefined;
                     e.errdesc = s + " Error Occurred While Trying To Commit Local Database Transaction.";
                     return e;
                 }
             }
             catch(System.Exception exc)
             {
-                e.errcode = 1;
+                e.errcode = UtilDataSync.ErrCode.UserDefined;
                 e.errdesc = exc.Message + " Error Occurred In DownLoadChemistMaster.WriteData().";
                 return e;
             }

@@ -68,14 +68,14 @@ namespace SynoRo.DataSync
 
                 if (Ip_1 == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Input Para Is Null.";
                     return returnValue;
                 }
 
                 if (Ip_1.logininfo == null || Ip_1.fromdate == null || Ip_1.todate == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Input Para LoginInfo Or Date Range Is Null.";
                     return returnValue;
                 }
@@ -87,14 +87,14 @@ namespace SynoRo.DataSync
                 }
                 catch (Exception excp_1)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = excp_1.Message + " Error Occurred While Trying To Create Data Range From Input Para.";
                     return returnValue;
                 }
 
                 if (!WelbeNia.WebApi.SerializeInJSon(Ip_1, out strIp, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Create JSON From Input Para.";
                     return returnValue;
                 }
@@ -117,28 +117,28 @@ namespace SynoRo.DataSync
 
                 if (!WelbeNia.WebApi.WebResponse_Get_Response_String(response, out strResponse, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Retrieve Response String.";
                     return returnValue;
                 }
 
                 if (!WelbeNia.WebApi.DeSerializeFromJSon<MpRetuVal>(strResponse, out m_RetuVal, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Create Monthly Plan From Web Response.";
                     return returnValue;
                 }
 
                 if (m_RetuVal == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Can't Create List Of Daily Plan From Response String.";
                     return returnValue;
                 }
 
                 if (m_RetuVal.errinfo == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Web Server Has Returned Null Error Info.";
                     return returnValue;
                 }
@@ -147,7 +147,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception excp_1)
             {
-                returnValue.errcode = 1;
+                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                 returnValue.errdesc = excp_1.Message + " Error Occurred In DownLoadMP.DownLoadData().";
             }
             finally
@@ -172,7 +172,7 @@ namespace SynoRo.DataSync
 
                 if (m_RetuVal == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Data Is Not Downloaded";
                     return returnValue;
                 }
@@ -183,7 +183,7 @@ namespace SynoRo.DataSync
 
                 if (!dAcc_1.GetDataTable(strQry, out dt, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Create Table Of Daily Plan IDs.";
                     return returnValue;
                 }
@@ -196,7 +196,7 @@ namespace SynoRo.DataSync
                     //start the transasction
                     if (!dAcc_1.BeginTrans(out strErr))
                     {
-                        returnValue.errcode = 1;
+                        returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                         returnValue.errdesc = strErr + " Error Occurred While Trying To Start Local Database Transaction.";
                         return returnValue;
                     }
@@ -212,7 +212,7 @@ namespace SynoRo.DataSync
 
                             if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                             {
-                                returnValue.errcode = 1;
+                                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                                 returnValue.errdesc = strErr + " Error Occurred While Trying To Remove Day Planing Record Of Date " + mpDcrDateDb.ToString("dd/MM/yyyy");
                                 return returnValue;
                             }
@@ -221,7 +221,7 @@ namespace SynoRo.DataSync
 
                             if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                             {
-                                returnValue.errcode = 1;
+                                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                                 returnValue.errdesc = strErr + " Error Occurred While Trying To Remove Day Plannig City Record Of Date " + mpDcrDateDb.ToString("dd/MM/yyyy");
                                 return returnValue;
                             }
@@ -230,7 +230,7 @@ namespace SynoRo.DataSync
 
                             if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                             {
-                                returnValue.errcode = 1;
+                                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                                 returnValue.errdesc = strErr + " Error Occurred While Trying To Remove Day Plannig Call Record Of Date " + mpDcrDateDb.ToString("dd/MM/yyyy");
                                 return returnValue;
                             }
@@ -274,7 +274,7 @@ namespace SynoRo.DataSync
                     strQry = "INSERT INTO MP (" + strGetAllRids + ") VALUES (" + strIdInt + ")";
                     if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                     {
-                        returnValue.errcode = 1;
+                        returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                         returnValue.errdesc = strErr + " Error Occurred While Trying To Insert/Update Records In Day Plannig Table.";
                         return returnValue;
                     }
@@ -298,7 +298,7 @@ namespace SynoRo.DataSync
 
                         if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                         {
-                            returnValue.errcode = 1;
+                            returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                             returnValue.errdesc = strErr + " Error Occurred While Trying To Add Day Planning City Records.";
                             return returnValue;
                         }
@@ -344,7 +344,7 @@ namespace SynoRo.DataSync
 
                         if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                         {
-                            returnValue.errcode = 1;
+                            returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                             returnValue.errdesc = strErr + " Error Occurred While Trying To Add Day Planning Call Records.";
                             return returnValue;
                         }
@@ -353,7 +353,7 @@ namespace SynoRo.DataSync
                     //commit the transaction
                     if (!dAcc_1.CommitTrans(ref strErr))
                     {
-                        returnValue.errcode = 1;
+                        returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                         returnValue.errdesc = strErr + " Error Occurred While Trying To Commit Local Database Transaction.";
                         return returnValue;
                     }
@@ -361,7 +361,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception excp_1)
             {
-                returnValue.errcode = 1;
+                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                 returnValue.errdesc = excp_1.Message + " Error Occurred In DownLoadChemistMaster.WriteData().";
             }
             finally

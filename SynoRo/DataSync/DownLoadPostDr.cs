@@ -44,28 +44,28 @@ namespace SynoRo.DataSync
 
                 if (!WelbeNia.WebApi.WebResponse_Get_Response_String(response, out strResponse, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Retrieve Response String.";
                     return returnValue;
                 }
 
                 if (!WelbeNia.WebApi.DeSerializeFromJSon<PostDrRetuVal>(strResponse, out m_RetuVal, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Create List Of Post Dr. From Web Response.";
                     return returnValue;
                 }
 
                 if (m_RetuVal == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Can't Create List Of Post Dr. From Response String.";
                     return returnValue;
                 }
 
                 if (m_RetuVal.errinfo == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Web Server Has Returned Null Error Info.";
                     return returnValue;
                 }
@@ -74,7 +74,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception excp_1)
             {
-                returnValue.errcode = 1;
+                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                 returnValue.errdesc = excp_1.Message + " Error Occurred In DownLoadPostDr.DownLoadData().";
             }
             finally
@@ -94,7 +94,7 @@ namespace SynoRo.DataSync
 
                 if (m_RetuVal == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Data Is Not Downloaded";
                     return returnValue;
                 }
@@ -104,7 +104,7 @@ namespace SynoRo.DataSync
 
                 if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + "\nError Occurred While Trying To Delete Post Dr.";
                     return returnValue;
                 }
@@ -131,7 +131,7 @@ namespace SynoRo.DataSync
                     strQry = "INSERT INTO POSTDR (" + s1 + ") VALUES (" + s2 + ")";
                     if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                     {
-                        returnValue.errcode = 1;
+                        returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                         returnValue.errdesc = strErr + " Error Occurred While Trying To Insert Records In Post Dr. Table.";
                         return returnValue;
                     }
@@ -139,7 +139,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception excp_1)
             {
-                returnValue.errcode = 1;
+                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                 returnValue.errdesc = excp_1.Message + " Error Occurred In DownLoadPostDr.WriteData().";
             }
 

@@ -51,28 +51,28 @@ namespace SynoRo.DataSync
 
                 if (!WelbeNia.WebApi.WebResponse_Get_Response_String(response, out strResponse, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Retrieve Response String.";
                     return returnValue;
                 }
 
                 if (!WelbeNia.WebApi.DeSerializeFromJSon<PostMstRetuVal>(strResponse, out m_RetuVal, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Create List Of Posts From Web Response.";
                     return returnValue;
                 }
 
                 if (m_RetuVal == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Can't Create List Of Posts From Response String.";
                     return returnValue;
                 }
 
                 if (m_RetuVal.errinfo == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Web Server Has Returned Null Error Info.";
                     return returnValue;
                 }
@@ -81,7 +81,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception excp_1)
             {
-                returnValue.errcode = 1;
+                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                 returnValue.errdesc = excp_1.Message + " Error Occurred In DownLoadPostMaster.DownLoadData().";
             }
             finally
@@ -102,7 +102,7 @@ namespace SynoRo.DataSync
 
                 if (m_RetuVal == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Data Is Not Downloaded";
                     return returnValue;
                 }
@@ -110,7 +110,7 @@ namespace SynoRo.DataSync
                 strQry = "SELECT DISTINCT RID FROM POSTMST";
                 if (!dAcc_1.GetDataTable(strQry, out dt, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Create Table Of Post Master IDs.";
                     return returnValue;
                 }
@@ -181,7 +181,7 @@ namespace SynoRo.DataSync
 
                     if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                     {
-                        returnValue.errcode = 1;
+                        returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                         returnValue.errdesc = strErr + " Error Occurred While Trying To Insert/Update Records In Post Master Table.";
                         return returnValue;
                     }
@@ -195,7 +195,7 @@ namespace SynoRo.DataSync
 
                         if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                         {
-                            returnValue.errcode = 1;
+                            returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                             returnValue.errdesc = strErr + " Error Occurred While Trying To Delete Additional Records.";
                             return returnValue;
                         }
@@ -204,7 +204,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception excp_1)
             {
-                returnValue.errcode = 1;
+                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                 returnValue.errdesc = excp_1.Message + " Error Occurred In DownLoadPostMaster.WriteData().";
             }
 

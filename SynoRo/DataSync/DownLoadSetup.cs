@@ -41,28 +41,28 @@ namespace SynoRo.DataSync
 
                 if (!WelbeNia.WebApi.WebResponse_Get_Response_String(response, out strResponse, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Retrieve Response String.";
                     return returnValue;
                 }
 
                 if (!WelbeNia.WebApi.DeSerializeFromJSon<SetupRetuVal>(strResponse, out m_RetuVal, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Create Setup Value From Web Response.";
                     return returnValue;
                 }
 
                 if (m_RetuVal == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Can't Create Setup Value From Response String.";
                     return returnValue;
                 }
 
                 if (m_RetuVal.errinfo == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Web Server Has Returned Null Error Info.";
                     return returnValue;
                 }
@@ -71,7 +71,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception excp_1)
             {
-                returnValue.errcode = 1;
+                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                 returnValue.errdesc = excp_1.Message + " Error Occurred In DownLoadSetup.DownLoadData().";
             }
             finally
@@ -91,7 +91,7 @@ namespace SynoRo.DataSync
 
                 if (m_RetuVal == null)
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = "Data Is Not Downloaded";
                     return returnValue;
                 }
@@ -106,7 +106,7 @@ namespace SynoRo.DataSync
 
                 if (!dAcc_1.ExecuteQuery(strQry, out strErr))
                 {
-                    returnValue.errcode = 1;
+                    returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                     returnValue.errdesc = strErr + " Error Occurred While Trying To Update Records In Setup Table.";
                     return returnValue;
                 }
@@ -114,7 +114,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception excp_1)
             {
-                returnValue.errcode = 1;
+                returnValue.errcode = UtilDataSync.ErrCode.UserDefined;
                 returnValue.errdesc = excp_1.Message + " Error Occurred In DownLoadSetup.WriteData().";
             }
 

@@ -51,26 +51,26 @@ namespace SynoRo.DataSync
 
                 if (!WebApi.WebResponse_Get_Response_String(oHttpWebResp, out WebResponseString, out eInfo.errdesc))
                 {
-                    eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                    eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     eInfo.errdesc += " Error Occurred While Trying To Retrieve Response String.";
                     goto ExitFunction;
                 }
 
                 if (!WebApi.DeSerializeFromJSon<WtMstRetuVal>(WebResponseString, out m_RetuVal, out eInfo.errdesc))
                 {
-                    eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                    eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     eInfo.errdesc += " Error Occurred While Trying To Create List Of Work Types From Web Response.";
                     goto ExitFunction;
                 }
                 if (m_RetuVal == null)
                 {
-                    eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                    eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     eInfo.errdesc = "Can't Create List Of Work Types From Response String.";
                     goto ExitFunction;
                 }
                 if (m_RetuVal.errinfo == null)
                 {
-                    eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                    eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     eInfo.errdesc = "Web Server Has Returned Null Error Info.";
                     goto ExitFunction;
                 }
@@ -79,7 +79,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception e)
             {
-                eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 eInfo.errdesc = e.Message + " Error Occurred In DownLoadWorkTypeMaster.DownLoadData().";
             }
             finally
@@ -97,7 +97,7 @@ namespace SynoRo.DataSync
             {
                 if (m_RetuVal == null)
                 {
-                    eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                    eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     eInfo.errdesc = "Data Is Not Downloaded";
                     goto ExitFunction;
                 }
@@ -110,7 +110,7 @@ namespace SynoRo.DataSync
 
                 if (!dAcc_1.GetDataTable(sqlQry, out Dt1, out DbErrStr))
                 {
-                    eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                    eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                     eInfo.errdesc = DbErrStr + " Error Occurred While Trying To Create Table Of Work Type Master IDs.";
                     goto ExitFunction;
                 }
@@ -180,7 +180,7 @@ namespace SynoRo.DataSync
 
                     if (!dAcc_1.ExecuteQuery(sqlQry, out DbErrStr))
                     {
-                        eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                        eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                         eInfo.errdesc = DbErrStr + " Error Occurred While Trying To Insert/Update Records In Work Type Master Table.";
                         goto ExitFunction;
                     }
@@ -194,7 +194,7 @@ namespace SynoRo.DataSync
                     sqlQry = "DELETE FROM WTMST WHERE RID = " + QuoteSql(NullTo.Str(Dr["RID"]));
                     if (!dAcc_1.ExecuteQuery(sqlQry, out DbErrStr))
                     {
-                        eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                        eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                         eInfo.errdesc = DbErrStr + " Error Occurred While Trying To Delete Additional Records.";
                         goto ExitFunction;
                     }
@@ -203,7 +203,7 @@ namespace SynoRo.DataSync
             }
             catch (Exception e)
             {
-                eInfo.errcode = 1;// Utilities are returning 1 on Error so hardcoding it
+                eInfo.errcode = UtilDataSync.ErrCode.UserDefined;
                 eInfo.errdesc = e.Message + " Error Occurred In DownLoadWorkTypeMaster.WriteData().";
             }
             ExitFunction:

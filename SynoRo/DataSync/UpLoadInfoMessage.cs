@@ -23,25 +23,25 @@ namespace SynoRo.DataSync
                 inPara.msg = Message_1;
 
                 if (WebApi.SerializeInJSon(inPara, out jSonStr, out errstr) == false) {
-                    ReturnInfo_Ret.errcode = 1;
+                    ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     ReturnInfo_Ret.errstr = errstr + " Error Occurred While Creating JSON String Of Info. Message Data.";
                     return ReturnInfo_Ret;
                 }
 
                 HttpWebResponse webResp;
                 if (WebApi.PostData(url, Encoding.UTF8.GetBytes(jSonStr), out webResp, out errstr) == false) {
-                    ReturnInfo_Ret.errcode = 1;
+                    ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     ReturnInfo_Ret.errstr = errstr + " Error Occurred While Sending Data To Server.";
                     return ReturnInfo_Ret;
                 }
                 if (WebApi.WebResponse_Get_Response_String(webResp, out jSonStr, out errstr) == false) {
-                    ReturnInfo_Ret.errcode = 1;
+                    ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     ReturnInfo_Ret.errstr = errstr + " Error Occurred While Trying To Retrieve JSON String From Web Response.";
                     return ReturnInfo_Ret;
                 }
                 InfoMsgRetuVal InfoMsgRetuVal_In;
                 if (WebApi.DeSerializeFromJSon<InfoMsgRetuVal>(jSonStr, out InfoMsgRetuVal_In, out errstr) == false) {
-                    ReturnInfo_Ret.errcode = 1;
+                    ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     ReturnInfo_Ret.errstr = errstr + " Error Occurred While Trying To Conver Response JSON To Object.";
                     return ReturnInfo_Ret;
                 }
@@ -52,7 +52,7 @@ namespace SynoRo.DataSync
                 }
             }
             catch(Exception ex) {
-                ReturnInfo_Ret.errcode = 1;
+                ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                 ReturnInfo_Ret.errstr = ex.Message + " Error Occurred In UploadInfoMessage.Upload().";
             }
             return ReturnInfo_Ret;

@@ -35,25 +35,25 @@ namespace SynoRo.DataSync
                 inPara.lstlocinfo = lstLocInfo;
 
                 if (WebApi.SerializeInJSon(inPara, out jSonStr, out errstr) == false) {
-                    ReturnInfo_Ret.errcode = 1;
+                    ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     ReturnInfo_Ret.errstr = errstr + " Error Occurred While Creating JSON String Of Location Info. Data.";
                     return ReturnInfo_Ret;
                 }
 
                 HttpWebResponse webResp;
                 if (WebApi.PostData(url, Encoding.UTF8.GetBytes(jSonStr), out webResp, out errstr) == false) {
-                    ReturnInfo_Ret.errcode = 1;
+                    ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     ReturnInfo_Ret.errstr = errstr + " Error Occurred While Sending Data To Server.";
                     return ReturnInfo_Ret;
                 }
                 if (WebApi.WebResponse_Get_Response_String(webResp, out jSonStr, out errstr) == false) {
-                    ReturnInfo_Ret.errcode = 1;
+                    ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     ReturnInfo_Ret.errstr = errstr + " Error Occurred While Trying To Retrieve JSON String From Web Response.";
                     return ReturnInfo_Ret;
                 }
                 LocInfoRetuVal locInfoRetuVal;
                 if (WebApi.DeSerializeFromJSon<LocInfoRetuVal>(jSonStr, out locInfoRetuVal, out errstr) == false) {
-                    ReturnInfo_Ret.errcode = 1;
+                    ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     ReturnInfo_Ret.errstr = errstr + " Error Occurred While Trying To Conver Response JSON To Object.";
                     return ReturnInfo_Ret;
                 }
@@ -66,7 +66,7 @@ namespace SynoRo.DataSync
                 DeleteRecords(dAcc_1, maxEDatetime);
             }
             catch(Exception ex) {
-                ReturnInfo_Ret.errcode = 1;
+                ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                 ReturnInfo_Ret.errstr = ex.Message + " Error Occurred In UploadLocInfo.Upload().";
             }
             return ReturnInfo_Ret;
@@ -82,7 +82,7 @@ namespace SynoRo.DataSync
                 DataTable dt;
                 sqlStr = "SELECT * FROM LOCINFO Order By EDATETIME";
                 if (dAcc_1.GetDataTable(sqlStr, out dt, out errStr) == false) {
-                    ReturnInfo_Ret.errcode = 1;
+                    ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     ReturnInfo_Ret.errstr = errStr;
                 }
                 LocInfo locInfoRec;
@@ -112,7 +112,7 @@ namespace SynoRo.DataSync
                 }
 
             } catch (Exception ex) {
-                ReturnInfo_Ret.errcode = 1;
+                ReturnInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                 ReturnInfo_Ret.errstr = ex.Message + "\nError Occurred In UploadLocInfo.PopulateLocInfo().";
             }
 

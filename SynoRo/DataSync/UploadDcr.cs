@@ -21,7 +21,7 @@ namespace SynoRo.DataSync
                 DcrRecord dcrRec;
                 string errstr;
                 if (this.PopulateDcr(DcrGuid_1, dAcc_1, out dcrRec, out errstr) == false) {
-                    RetuInfo_Ret.errcode = 1;
+                    RetuInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     RetuInfo_Ret.errstr = errstr;
                     return RetuInfo_Ret;
                 }
@@ -31,24 +31,24 @@ namespace SynoRo.DataSync
 
                 string jSonStr;
                 if (WebApi.SerializeInJSon(dcrRec, out jSonStr, out errstr) == false) {
-                    RetuInfo_Ret.errcode = 1;
+                    RetuInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     RetuInfo_Ret.errstr = errstr + " Error Occurred While Trying To Creat JSON Of DCR.";
                     return RetuInfo_Ret;
                 }
                 HttpWebResponse webResp;
                 if (WebApi.PostData(url, Encoding.UTF8.GetBytes(jSonStr), out webResp, out errstr) == false) {
-                    RetuInfo_Ret.errcode = 1;
+                    RetuInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     RetuInfo_Ret.errstr = errstr + " Error Occurred While Post Data.";
                     return RetuInfo_Ret;
                 }
                 if (WebApi.WebResponse_Get_Response_String(webResp, out jSonStr, out errstr) == false) {
-                    RetuInfo_Ret.errcode = 1;
+                    RetuInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     RetuInfo_Ret.errstr = errstr + " Error Occurred While Trying To Get Response String.";
                     return RetuInfo_Ret;
                 }
                 DcrRetuVal DcrRetuVal_In;
                 if (WebApi.DeSerializeFromJSon<DcrRetuVal>(jSonStr, out DcrRetuVal_In, out errstr) == false) {
-                    RetuInfo_Ret.errcode = 1;
+                    RetuInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     RetuInfo_Ret.errstr = errstr + " Error Occurred While Trying To Convert Response JSON To Object.";
                     return RetuInfo_Ret;
                 }
@@ -64,7 +64,7 @@ namespace SynoRo.DataSync
                 }
                 else
                 {
-                    RetuInfo_Ret.errcode = 1;
+                    RetuInfo_Ret.errcode = UtilDataSync.ErrCode.UserDefined;
                     RetuInfo_Ret.errstr = errstr + " Error Occurred While Trying To Mark DCR As Uploaded.";
                 }
             }

@@ -186,7 +186,7 @@ namespace SynoRo.UI
             if (GetWtCateDelegateHandler != null)
                 curWtCate = GetWtCateDelegateHandler();
 
-            Sel_Dlg_CityMaster.Show(curWtCate == 1, CitySelected, null);
+            Sel_Dlg_CityMaster.Show(curWtCate == (int)DataObj.WorkTypeCateEnum.FieldWork, CitySelected, null);
         } // lblDtGeoRidCityHelp_Tapped
 
         private void CitySelected(SelectionListDialog.CityMaster.SelectedItemInfo selItem_1)

@@ -174,9 +174,9 @@ namespace SynoRo.UI
 
         m_dTblGk.Clear();
 
-        WatDtSql = "SELECT " + 0 + " AS WORKAT, 'HQ' AS WORKATNAME " +
-                  " UNION SELECT " + 1 + " AS WORKAT, 'EX' AS WORKATNAME " +
-                  " UNION SELECT " + 2 + " AS WORKAT, 'OS' AS WORKATNAME ";
+        WatDtSql = "SELECT " + (int)DataObj.WorkAtEnum.HQ + " AS WORKAT, 'HQ' AS WORKATNAME " +
+                  " UNION SELECT " + (int)DataObj.WorkAtEnum.ES + " AS WORKAT, 'EX' AS WORKATNAME " +
+                  " UNION SELECT " + (int)DataObj.WorkAtEnum.OS + " AS WORKAT, 'OS' AS WORKATNAME ";
 
 
         SqlCmd = "SELECT DCR.GUID AS DCRGUID, DCR.ACDATE, DCR.SUBMITDATE, DCR.POSTRID, DCR.SFMLINENO, DCR.UPDTFLG, WT.WTCODE, WAT.WORKATNAME, " +
@@ -385,7 +385,7 @@ namespace SynoRo.UI
         if (drv_1 == null)
           return;
 
-        if (WelbeNia.NullTo.Int32(drv_1["UPDTFLG"]) == 3)
+        if (WelbeNia.NullTo.Int32(drv_1["UPDTFLG"]) == (int)DataObj.UpdtFlgEnum.UpLoaded)
           return;
 
 
@@ -565,7 +565,7 @@ namespace SynoRo.UI
         bool SubmitDone = (drv_1["SUBMITDATE"] == DBNull.Value ? false : true);
 
         var vc = drv_1["VCELL"] as ViewCell;
-        (vc.FindByName("lblGkUpLoad") as View).IsVisible = (WelbeNia.NullTo.Int32(drv_1["UPDTFLG"]) == 3 ? false : true);
+        (vc.FindByName("lblGkUpLoad") as View).IsVisible = (WelbeNia.NullTo.Int32(drv_1["UPDTFLG"]) == (int)DataObj.UpdtFlgEnum.UpLoaded ? false : true);
         (vc.FindByName("lblGkSubmit") as View).IsVisible = (SubmitDone == true ? false : true);
         (vc.FindByName("lblGkEdit") as View).IsVisible = (SubmitDone == true ? false : true);
         (vc.FindByName("lblGkDcrCalls") as View).IsVisible = (SubmitDone == true ? false : true);
@@ -650,7 +650,7 @@ namespace SynoRo.UI
         }
 
         drv["SUBMITDATE"] = DcrSubDt;
-        drv["UPDTFLG"] = 1;
+        drv["UPDTFLG"] = (int)DataObj.UpdtFlgEnum.Updated;
 
         if (DependencyService.Get<NetworkInfo.INetworkInfo>().NetworkIsConnected() == true)
           UploadDcr(drv);
@@ -737,7 +737,7 @@ namespace SynoRo.UI
         if (DcrCreated == true && SubmitDone == false)
           MenuItems.Add(ActionMenuItems.Edit);
 
-        if (DcrCreated == true && WelbeNia.NullTo.Int32(drv_1["UPDTFLG"]) != 3)
+        if (DcrCreated == true && WelbeNia.NullTo.Int32(drv_1["UPDTFLG"]) != (int)DataObj.UpdtFlgEnum.UpLoaded)
           MenuItems.Add(ActionMenuItems.Upload);
 
         if (DcrCreated == true && SubmitDone == false)

@@ -185,7 +185,7 @@ namespace SynoRo.UI
 				entDcrCallDtChem FrmDCrCallChemD;
 
 				Page PageDCrCall;
-				if (m_CallType == 1)
+				if (m_CallType == (int)DataObj.CallTypeEnum.Chemist)
 				{
 					FrmDCrCallChemD = new entDcrCallDtChem();
 					FrmDCrCallChemD.InputPara.OpenMode = OpenMode_1;
@@ -357,7 +357,7 @@ namespace SynoRo.UI
 		{
 			try
 			{
-				m_CallType = 1;
+				m_CallType = (int)DataObj.CallTypeEnum.Chemist;
 				this.NavigateTo_entDcrCallDtDr(DataObj.DoOpenMode.Add, null);
 			}
 			catch { }
@@ -367,7 +367,7 @@ namespace SynoRo.UI
 		{
 			try
 			{
-				m_CallType = 2;
+				m_CallType = (int)DataObj.CallTypeEnum.Doctor;
 				this.NavigateTo_entDcrCallDtDr(DataObj.DoOpenMode.Add, null);
 			}
 			catch { }

@@ -94,11 +94,11 @@ namespace SynoRo.UI
 			try
 			{
 				var items = new List<WelbeNia.SelectionItem<int>>();
-				items.Add(new WelbeNia.SelectionItem<int>(1, "Phone/Fax"));
-				items.Add(new WelbeNia.SelectionItem<int>(2, "Postage"));
-				items.Add(new WelbeNia.SelectionItem<int>(3, "Stationary"));
-				items.Add(new WelbeNia.SelectionItem<int>(4, "Customer Meet"));
-				items.Add(new WelbeNia.SelectionItem<int>(0, "Other"));
+				items.Add(new WelbeNia.SelectionItem<int>((int)DataObj.ExpenseTypeEnum.PhoneFax, "Phone/Fax"));
+				items.Add(new WelbeNia.SelectionItem<int>((int)DataObj.ExpenseTypeEnum.Postage, "Postage"));
+				items.Add(new WelbeNia.SelectionItem<int>((int)DataObj.ExpenseTypeEnum.Stationary, "Stationary"));
+				items.Add(new WelbeNia.SelectionItem<int>((int)DataObj.ExpenseTypeEnum.CustomerMeet, "Customer Meet"));
+				items.Add(new WelbeNia.SelectionItem<int>((int)DataObj.ExpenseTypeEnum.Other, "Other"));
 
 				sfCmbDtExpType.SelectedValuePath = "Id";
 				sfCmbDtExpType.DisplayMemberPath = "ItemName";
