@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using JaltaLix;
 using Xamarin.Forms;
 
-// 2020-12-12:TASK20200901:Create a new database to capture master data
-// 2020-12-12:TASK20201201:Create a new database to capture transactions
-// 2020-12-15:TASK20201201:Create a table to capture transaction visit's cities
-// 2020-12-15:TASK20201201:Create a table to capture transaction visit's calls
+// Create a new database to capture master data
+// Create a new database to capture transactions
+// Create a table to capture transaction visit's cities
+// Create a table to capture transaction visit's calls
 public class DbStructure
 {
     public static List<TableDefinition> GetStructure()
@@ -19,7 +19,7 @@ public class DbStructure
         };
     }
 
-    // 2020-12-02:TASK20201201:Create a table to capture setup information
+    // Create a table to capture setup information
     private static TableDefinition SetUp()
     {
         var tbl = new TableDefinition
@@ -36,7 +36,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20200901:Create a new database to capture master data
+    // Create a new database to capture master data
     private static TableDefinition DrMst()
     {
         var tbl = new TableDefinition
@@ -75,7 +75,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20200901:Create a new database to capture master data
+    // Create a new database to capture master data
     private static TableDefinition ChemMst()
     {
         var tbl = new TableDefinition
@@ -106,7 +106,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20201201:Create a new database to capture transactions
+    // Create a new database to capture transactions
     private static TableDefinition MP()
     {
         var tbl = new TableDefinition
@@ -125,7 +125,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-15:TASK20201201:Create a table to capture transaction visit's cities
+    // Create a table to capture transaction visit's cities
     private static TableDefinition MPCity()
     {
         var tbl = new TableDefinition
@@ -138,7 +138,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-15:TASK20201201:Create a table to capture transaction visit's calls
+    // Create a table to capture transaction visit's calls
     private static TableDefinition MPCall()
     {
         var tbl = new TableDefinition
@@ -158,7 +158,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20201201:Create a new database to capture transactions
+    // Create a new database to capture transactions
     private static TableDefinition DCR()
     {
         var tbl = new TableDefinition
@@ -184,7 +184,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-15:TASK20201201:Create a table to capture transaction visit's cities
+    // Create a table to capture transaction visit's cities
     private static TableDefinition DCRCity()
     {
         var tbl = new TableDefinition
@@ -202,7 +202,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-15:TASK20201201:Create a table to capture transaction visit's calls
+    // Create a table to capture transaction visit's calls
     private static TableDefinition DCRCall()
     {
         var tbl = new TableDefinition
@@ -239,7 +239,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-15:TASK20201201:Create a table to capture items given during transaction visit's calls
+    // Create a table to capture items given during transaction visit's calls
     private static TableDefinition DCRCallItem()
     {
         var tbl = new TableDefinition
@@ -256,7 +256,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-15:TASK20201201:Create a table to capture expenses
+    // Create a table to capture expenses
     private static TableDefinition DCRExp()
     {
         var tbl = new TableDefinition
@@ -276,7 +276,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20201201:Create a new database to capture transactions
+    // Create a new database to capture transactions
     private static TableDefinition DashBoardInfo()
     {
         var tbl = new TableDefinition
@@ -289,7 +289,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20201201:Create a new database to capture transactions
+    // Create a new database to capture transactions
     private static TableDefinition KeyValPair()
     {
         var tbl = new TableDefinition
@@ -302,7 +302,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20200901:Create a new database to capture master data
+    // Create a new database to capture master data
     private static TableDefinition DrCateGift()
     {
         var tbl = new TableDefinition
@@ -317,7 +317,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20200901:Create a new database to capture master data
+    // Create a new database to capture master data
     private static TableDefinition ChemCatGift()
     {
         var tbl = new TableDefinition
@@ -332,7 +332,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20200901:Create a new database to capture master data
+    // Create a new database to capture master data
     private static TableDefinition PostDr()
     {
         var tbl = new TableDefinition
@@ -345,7 +345,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20200901:Create a new database to capture master data
+    // Create a new database to capture master data
     private static TableDefinition CityMst()
     {
         var tbl = new TableDefinition
@@ -360,7 +360,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20200901:Create a new database to capture master data
+    // Create a new database to capture master data
     private static TableDefinition Imst()
     {
         var tbl = new TableDefinition
@@ -376,7 +376,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20200901:Create a new database to capture master data
+    // Create a new database to capture master data
     private static TableDefinition WtMst()
     {
         var tbl = new TableDefinition
@@ -393,7 +393,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20200901:Create a new database to capture master data
+    // Create a new database to capture master data
     private static TableDefinition PostMst()
     {
         var tbl = new TableDefinition
@@ -413,7 +413,7 @@ public class DbStructure
         return tbl;
     }
 
-    // 2020-12-12:TASK20201201:Create a new database to capture transactions
+    // Create a new database to capture transactions
     private static TableDefinition LocInfo()
     {
         var tbl = new TableDefinition
