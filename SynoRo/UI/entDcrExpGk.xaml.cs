@@ -46,7 +46,7 @@ namespace SynoRo.UI
 
         private int m_FormState;
 
-        private DataTable m_dTblDctExp;
+        private DataTable m_dTblDcrExp;
 
         #region Page Event
         protected override void OnAppearing()
@@ -303,13 +303,13 @@ namespace SynoRo.UI
 
                 string Errs;
 
-                if(!RunTimeConfig.g_dAcc.GetDataTable(sSql, out m_dTblDctExp, out Errs))
+                if(!RunTimeConfig.g_dAcc.GetDataTable(sSql, out m_dTblDcrExp, out Errs))
                 {
                     DisplayAlert("", Errs + "\nError Occurred While Trying To Retrieve Expense Records.", "Ok");
                     return false;
                 }
 
-                lvGk.ItemsSource = m_dTblDctExp.DefaultView;
+                lvGk.ItemsSource = m_dTblDcrExp.DefaultView;
 
                 return true;
             }
