@@ -18,47 +18,45 @@ namespace SynoRo.Droid
         {
             try
             {
-                Type type14 = Type.GetType(Service_Class_Name_1, false, true);
-                if (type14 == null)
+                Type serviceType = Type.GetType(Service_Class_Name_1, false, true);
+                if (serviceType == null)
                 {
                     return;
                 }
 
-                global::Android.Content.Intent intent5 = new Android.Content.Intent(global::Android.App.Application.Context, type14);
+                global::Android.Content.Intent intent = new Android.Content.Intent(global::Android.App.Application.Context, serviceType);
 
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.O)
                 {
-                    global::Android.App.Application.Context.StartForegroundService(intent5);
+                    global::Android.App.Application.Context.StartForegroundService(intent);
                 }
                 else
                 {
-                    global::Android.App.Application.Context.StartService(intent5);
+                    global::Android.App.Application.Context.StartService(intent);
                 }
 
 
             }
-            catch (global::System.Exception ex)
+            catch (global::System.Exception)
             {
-                ex = ex;
             }
         }
         void ServiceStartStop.IServiceStartStop.Stop(string Service_Class_Name_1)
         {
             try
             {
-                Type type14 = Type.GetType(Service_Class_Name_1, false, true);
-                if (type14 == null)
+                Type serviceType = Type.GetType(Service_Class_Name_1, false, true);
+                if (serviceType == null)
                 {
                     return;
                 }
 
-                global::Android.Content.Intent intent5 = new Android.Content.Intent(global::Android.App.Application.Context, type14);
+                global::Android.Content.Intent intent = new Android.Content.Intent(global::Android.App.Application.Context, serviceType);
 
-                global::Android.App.Application.Context.StopService(intent5);
+                global::Android.App.Application.Context.StopService(intent);
             }
-            catch (global::System.Exception ex)
+            catch (global::System.Exception)
             {
-                ex = ex;
             }
         }
     }
