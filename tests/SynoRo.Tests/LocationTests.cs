@@ -36,9 +36,17 @@ namespace SynoRo.Tests
             return condition();
         }
 
+        /// <summary>mr01 captures from 0.01 to 23.59: a test that needs a capture and an upload a minute later waits out the minutes around midnight.</summary>
+        static void WithinMr01sHours()
+        {
+            var sinceFourMinutesToMidnight = DateTime.Now.AddMinutes(4).TimeOfDay;
+            if (sinceFourMinutesToMidnight < TimeSpan.FromMinutes(5.2)) Thread.Sleep(TimeSpan.FromMinutes(5.2) - sinceFourMinutesToMidnight);
+        }
+
         [Fact]
         public void TheMainPageStartsTheCaptureWhichStoresAndUploadsThePosition()
         {
+            WithinMr01sHours();
             Environment.SetEnvironmentVariable("SYNORO_GPS", "18.5204,73.8567,7");
             using var phone = m_Server.Prepared("mr01", "mr123");
             Assert.True(Within(10, () => phone.Query("SELECT * FROM LOCINFO").Rows.Count > 0));
@@ -61,6 +69,7 @@ namespace SynoRo.Tests
         [Fact]
         public void NothingIsStoredWithoutAFixOrOutsideTheHours()
         {
+            WithinMr01sHours();
             Environment.SetEnvironmentVariable("SYNORO_GPS", "18.5204,73.8567,7");
             using var phone = m_Server.Prepared("mr01", "mr123");
             Assert.Equal(1, RowsAfterARestart(phone));
